@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// No behaviour of its own; everything comes from PopupBase.
+/// </summary>
+public class ChallengeGamePopup : PopupBase {
+
+}

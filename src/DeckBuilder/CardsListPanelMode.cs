@@ -1,0 +1,10 @@
+using DeckBuilder.Legacy;
+
+namespace DeckBuilder
+{
+    public enum CardsListPanelMode
+    {
+        WithFilterPanel,
+        WithoutFilterPanel
+    }
+}

@@ -1,0 +1,7 @@
+namespace DeckBuilder{
+	public enum PanelType{
+		pool,
+		deck,
+	}
+	
+}

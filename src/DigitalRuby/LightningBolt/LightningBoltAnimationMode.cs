@@ -1,0 +1,10 @@
+namespace DigitalRuby.LightningBolt
+{
+	public enum LightningBoltAnimationMode
+	{
+		None,
+		Random,
+		Loop,
+		PingPong
+	}
+}

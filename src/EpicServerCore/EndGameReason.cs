@@ -1,0 +1,23 @@
+using EC.Cards;
+using EpicServerCore;
+using UnityEngine;
+using System;
+
+using Newtonsoft.Json.Linq;
+
+using Com.BelvaRo;
+
+namespace EpicServerCore
+{
+[System.Serializable]
+[System.Reflection.Obfuscation(ApplyToMembers=true,Exclude=false)]
+public enum EndGameReason
+{
+	ZeroHealth,
+	DeckEmpty,
+	TutorialEnd,
+	Concede,
+	Timer,
+	Left
+}
+}

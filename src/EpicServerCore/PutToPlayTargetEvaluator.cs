@@ -1,0 +1,9 @@
+namespace EpicServerCore
+{
+    /// <summary>
+    /// Puts to play with the same scoring as recovery.
+    /// </summary>
+    public class PutToPlayTargetEvaluator : RecoverTargetEvaluator
+    {
+    }
+}

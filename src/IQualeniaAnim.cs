@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+using Newtonsoft.Json.Linq;
+
+
+
+public interface IQualeniaAnim
+{
+	void Start();
+	void Tick();
+	bool IsEnded { get; }
+	void End();
+	void CreateDebug(GameObject o);
+}

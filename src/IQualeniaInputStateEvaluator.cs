@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+public interface IQualeniaInputStateEvaluator
+{
+	string EvaluateState(GameObject o);
+}

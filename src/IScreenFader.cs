@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IScreenFader
+{
+	bool IsFadedOut {get;}
+	void StartFader();
+}

@@ -1,0 +1,3 @@
+using Newtonsoft.Json.Linq;
+
+public delegate void JsonDelegate(JObject json);

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no members; exposed as LobbyUIController.panels.
+/// </summary>
+public class LobbyPanelsManager : MonoBehaviour
+{
+}

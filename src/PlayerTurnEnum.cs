@@ -1,0 +1,5 @@
+public enum PlayerTurnEnum
+{
+	MyTurn,
+	OppTurn
+}

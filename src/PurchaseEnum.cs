@@ -1,0 +1,9 @@
+using System.Reflection;
+
+[Obfuscation(ApplyToMembers=false, Exclude=true)]
+public enum PurchaseEnum
+{
+	CoreSet,
+	Tyrants,
+	Uprising
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.UI.ProceduralImage;
+
+[ModifierID("Round")]
+public class RoundModifier : ProceduralImageModifier {
+    public override Vector4 CalculateRadius(Rect imageRect) {
+        // Half the shorter side, e.g. 200x80 gives 40 on each corner.
+        float r = Mathf.Min(imageRect.width, imageRect.height) * 0.5f;
+        return new Vector4(r, r, r, r);
+    }
+}

@@ -1,0 +1,5 @@
+enum ServerResponseStatus
+{
+	OK,
+	SteamError
+}

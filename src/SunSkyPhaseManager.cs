@@ -1,0 +1,34 @@
+using EpicServerCore;
+using Qualenia;
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+using Qualenia.Object;
+
+using DG.Tweening;
+
+public class SunSkyPhaseManager : MonoBehaviour
+{
+	public SunSkyPhaseInfo[] phaseInfo;
+	public Battleboard battleBoard;
+
+	public SunSkyTimeStepper sunSkyTimer;
+
+	/// <summary>
+	/// Picks the first entry matching both phase and whose turn it is; if none matches, the sky
+	/// target time is left unchanged.
+	/// </summary>
+	public void Apply(PhaseInfo phaseInfo)
+	{
+		PlayerTurnEnum turnStatus = (phaseInfo.CurrentPlayerId == battleBoard.myPlayer.Player.Id) ? PlayerTurnEnum.OurTurn : PlayerTurnEnum.OpponentTurn;
+
+		foreach (SunSkyPhaseInfo info in this.phaseInfo)
+		{
+			if (info.Phase == phaseInfo.Phase && info.PlayerTurn == turnStatus)
+			{
+				sunSkyTimer.TargetTime = info.SunSkyTime;
+				return;
+			}
+		}
+	}
+}

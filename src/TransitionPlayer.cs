@@ -1,0 +1,5 @@
+public enum TransitionPlayer {
+	Me,
+	Opponent,
+	Any
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using DG.Tweening;
+
+public class WinInputMode : QualeniaInputMode
+{
+    private bool IsCampaign;
+
+    public override void Activate()
+    {
+        base.Activate();
+    }
+}

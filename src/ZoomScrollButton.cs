@@ -1,0 +1,9 @@
+using UnityEngine;
+
+using Com.BelvaRo;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+public class ZoomScrollButton : MonoBehaviour {
+}
