@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using qualenia.cardsystem;
-using qualenia.Functional;
 
 public class ArenaWaitingScreenController : MonoBehaviour {
     [SerializeField] private Nav2Screen screen;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using EpicServerCore;
 using UnityEngine;
 

@@ -3,25 +3,19 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using EpicCards.BattleBoard;
 using EpicCardsShared;
 using Infrastructure;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using serverapi;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Qualenia;
 using Qualenia.Core;
 using com.belvaro;
 using epic.ui;
 using UnityEngine.Events;
-using GarsaRelInternal;
 using qualenia.cardsystem;
 using EpicServerCore;
-using com.qualenia.wwgframework;
 using EpicTutorial;
 
 public class Battleboard : MonoBehaviour

@@ -1,5 +1,4 @@
 using EpicServerCore;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

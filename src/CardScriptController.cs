@@ -8,7 +8,6 @@ using Qualenia.Xml;
 using UT = UnityEngine;
 using Object = System.Object;
 
-using Qualenia.Object;
 using Debug = UnityEngine.Debug;
 
 /// <summary>

@@ -1,15 +1,11 @@
-using epicgameserver.epiccardsshared.Play;
 using DeckBuilder;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using UnityEngine;
 using TMPro;
-using SimpleJSON;
 using com.belvaro;
 using qualenia.cardsystem;
-using UGameEngine;
-using BelvaRo.Cards;
 
 /// <summary>
 /// Challenges a named player; the name is remembered in PlayerPrefs only after a request succeeds.

@@ -1,8 +1,6 @@
 using UnityEngine;
 
-using TMPro;
 using Newtonsoft.Json.Linq;
-using com.calvelor.engine;
 
 public class ChallengeUIController : BaseUIController {
   private static ChallengeUIController _instance;

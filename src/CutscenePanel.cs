@@ -4,7 +4,6 @@ using EpicServerCore;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using ANT;
 
 /// <summary>
 /// Story panel for a map stop. The POI content picks one of three layouts: empty content is a camp,

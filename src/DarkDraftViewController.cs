@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CielaSpike;
 using com.belvaro;
-using DG.Tweening;
 using epicgameserver.Models;
 using EpicServerCore;
 using EpicCardsShared;
@@ -15,7 +14,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using qualenia.Functional;
 using Debug = UnityEngine.Debug;
-using Mediation;
 using Infrastructure;
 
 /// <summary>

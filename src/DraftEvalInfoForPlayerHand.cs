@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using epic.darkdraft;
 using epicgameserver.Models;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using darkdraft.ai;

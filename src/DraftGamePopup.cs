@@ -4,7 +4,6 @@ using com.belvaro;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using TMPro;
 
 /// <summary>
 /// Lists the player's drafts; when there are none it closes and goes straight to the queue.

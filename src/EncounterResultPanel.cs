@@ -4,7 +4,6 @@ using EpicServerCore;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using ANT;
 
 /// <summary>
 /// Shows the result of a finished battle. The result strings are compared case-sensitively: "won",

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using UniRx;
 using Object = UnityEngine.Object;
 using com.belvaro;
 /// <summary>

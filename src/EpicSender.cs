@@ -4,11 +4,9 @@ using EpicServerCore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using Qualenia.Serializable;
 using com.belvaro;
 using com.belvaro.rtnetwork;
 using qualenia.Functional;
-using EpicServerCore.Models;
 
 /// <summary>
 /// Posts one move as a coroutine and reports the outcome through the request's status, response and

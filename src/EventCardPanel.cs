@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using DG.Tweening;
 using EpicServerCore;
 using EpicTutorial;
 using UnityEngine;

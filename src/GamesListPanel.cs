@@ -1,4 +1,3 @@
-using epicgameserver.epiccardsshared.Play;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 public enum RenderBillBoardType {
 	Normal,Horizontal,Vertical

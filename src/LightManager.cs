@@ -1,6 +1,5 @@
 using UnityEngine;
 using EpicServerCore;
-using DG.Tweening;
 
 public class LightManager : MonoBehaviour
 {

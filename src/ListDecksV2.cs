@@ -7,7 +7,6 @@ using EpicServerCore;
 using Infrastructure;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using qualenia.cardsystem;
 using com.belvaro;

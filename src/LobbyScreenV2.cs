@@ -3,7 +3,6 @@ using DeckBuilder;
 using EpicServerCore;
 using Infrastructure;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using qualenia.cardsystem;
 
 public class LobbyScreenV2 : MonoBehaviour

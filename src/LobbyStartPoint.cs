@@ -1,26 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ANT;
 using com.belvaro;
 using EpicServerCore;
-using EpicServerCore.Epicentation;
-using epicgameserver.epiccardsshared.Api;
-using epicgameserver.epiccardsshared.Requests;
 using epicgameserver.epiccardsshared.Profile;
 using EpicCardsShared;
 using Infrastructure;
-using MainMenu.LogIn;
 using Newtonsoft.Json;
-using SocketIO;
-using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 using qualenia.cardsystem;
 using Qualenia.Core;
-using ANT_Memory;
 using EpicCampaignCore;
 
 /// <summary>

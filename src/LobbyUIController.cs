@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using DG.Tweening;
 
 /// <summary>
 /// Lobby menu handlers; the login-gated actions route to LoginScreen or an info popup when no user

@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using epicgameserver.epiccardsshared.Profile;
 using Newtonsoft.Json.Linq;
-using Stores;
 using UnityEngine;
 using Qualenia.Object;
-using Qualenia.Serializable;
 using com.belvaro;
 
 /// <summary>

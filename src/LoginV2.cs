@@ -1,5 +1,4 @@
 using System;
-using CodeStage.AntiCheat.ObscuredTypes;
 using com.belvaro;
 using epicgameserver.epiccardsshared.Profile;
 using Newtonsoft.Json;

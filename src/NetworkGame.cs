@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using Qualenia.Object;
-using UnityEngine.Assertions;
 
 public class NetworkGamePlayer {
     public string Name;

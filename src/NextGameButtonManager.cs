@@ -1,12 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using TMPro;
-using GameCore.GameplaySystem.Core;
-using PixelShader2;
 using com.belvaro;
-using DG.Tweening;
 using EpicTutorial;
-using EpicTools;
 
 public class NextGameButtonManager : MonoBehaviour
 {

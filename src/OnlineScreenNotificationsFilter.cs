@@ -1,10 +1,8 @@
 using UnityEngine;
 
 using UnityEngine.UI;
-using TMPro;
 using Newtonsoft.Json.Linq;
 
-using epicgameserver.epiccardsshared.Play;
 using com.belvaro;
 
 public class OnlineScreenNotificationsFilter : QualeniaNotificationHandler {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ANT;
 using com.belvaro;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using com.belvaro;
 using EpicCardsShared;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
 

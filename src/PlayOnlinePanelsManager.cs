@@ -1,4 +1,3 @@
-using epicgameserver.epiccardsshared.Play;
 
 using UnityEngine;
 using UnityEngine.UI;

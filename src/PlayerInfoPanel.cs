@@ -1,8 +1,6 @@
-using DG.Tweening;
 using TMPro;
 
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public class PlayerInfoPanel : PanelBase {

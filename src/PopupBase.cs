@@ -1,4 +1,3 @@
-using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using DG.Tweening;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using DG.Tweening;
 
 public class PopupDraggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler 
 {

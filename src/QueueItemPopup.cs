@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using TMPro;
 
 /// <summary>
 /// Popup for a queued entry; its only action is the decline callback given in Show.

@@ -1,11 +1,7 @@
-using ANT;
-using ANT_RichText;
 using com.belvaro;
-using DG.Tweening;
 using EpicServerCore;
 using Infrastructure;
 using TMPro;
-using Qualenia.Core;
 
 /// <summary>
 /// Shows the name of the encounter to resume. Callers must set encounter before InitPopup.

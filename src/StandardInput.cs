@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Picks which cards and players may be selected in normal play by mapping each object to a state

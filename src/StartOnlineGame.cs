@@ -3,9 +3,7 @@ using System.Linq;
 using Infrastructure;
 using com.belvaro;
 using EpicServerCore;
-using com.belvaro.StoreWrapper;
 using Newtonsoft.Json.Linq;
-using Rivals.GameLogic;
 using UnityEngine;
 
 

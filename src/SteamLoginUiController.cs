@@ -1,4 +1,3 @@
-using EpicServerCore.ServerModels.RequestResponse;
 using com.belvaro;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -7,8 +6,6 @@ using System;
 using System.Collections;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using qualenia.cardsystem;
 using qualenia.Functional;

@@ -1,11 +1,7 @@
 using EpicServerCore;
-using Qualenia;
 using UnityEngine;
 using UnityEngine.UI;
-using TMPro;
-using Qualenia.Object;
 
-using DG.Tweening;
 
 public class SunSkyPhaseManager : MonoBehaviour
 {

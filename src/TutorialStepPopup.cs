@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using DG.Tweening;
 using EpicTutorial;
 
 public class TutorialStepPopup : MonoBehaviour {

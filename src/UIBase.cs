@@ -1,9 +1,5 @@
 using System;
 using com.belvaro;
-using MainMenu.Api;
-using MainMenu.Popups;
-using MainMenuPopupsHolder;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;

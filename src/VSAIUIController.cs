@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Utilities;
 using TMPro;
 using UnityEngine;
-using qualenia.Functional;
 using System.Linq;
 using com.belvaro;
 

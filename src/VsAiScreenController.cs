@@ -10,7 +10,6 @@ using epic.darkdraft;
 using EpicServerCore;
 using Infrastructure;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using qualenia.cardsystem;
 using Object = UnityEngine.Object;

@@ -2,7 +2,6 @@ using System;
 using com.belvaro;
 using UnityEngine;
 using UnityEngine.UI;
-using TMPro;
 using Newtonsoft.Json.Linq;
 
 /// <summary>

@@ -5,10 +5,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using qualenia.cardsystem;
-using qualenia.cardsystem.input;
 using InputModes = qualenia.cardsystem.InputModes;
 
 /// <summary>

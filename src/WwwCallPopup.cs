@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using TMPro;
-using TMPro.Examples;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using com.belvaro;

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using qualenia.cardsystem.input;
 using qualenia.Functional;
 
 /// <summary>

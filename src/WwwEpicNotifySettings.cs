@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Qualenia.Object;
 
 [CreateAssetMenu]
 public class WwwEpicNotifySettings : WwwCallSettings

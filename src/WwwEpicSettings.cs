@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EpicServerCore;
 using UnityEngine;
-using Qualenia.Object;
 
 [CreateAssetMenu]
 public class WwwEpicSettings : WwwCallSettings

@@ -1,4 +1,3 @@
-using ServerCode.Server.Api;
 using TMPro;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using System.Collections.Generic;
 
-using Com.BelvaRo;
 
 /// <summary>
 /// Input mode that keeps one card zoomed and steps through a list of cards, or through a scroller's

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Com.BelvaRo;
 
 /// <summary>
 /// Has no members.

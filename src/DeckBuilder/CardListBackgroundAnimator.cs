@@ -1,6 +1,4 @@
 using DG.Tweening;
-using Epic.CardData;
-using Epic.CardDataAccess;
 using UnityEngine;
 
 namespace DeckBuilder {

@@ -1,7 +1,5 @@
 using com.belvaro;
-using DG.Tweening;
 using Epic.CardData;
-using Epic.CardDataAccess;
 using EpicCardsShared;
 using TMPro;
 using UnityEngine;

@@ -7,7 +7,6 @@ using DG.Tweening;
 using EpicCardsShared;
 using EpicServerCore;
 using com.belvaro;
-using TMPro;
 
 namespace DeckBuilder
 {

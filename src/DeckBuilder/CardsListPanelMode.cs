@@ -1,4 +1,3 @@
-using DeckBuilder.Legacy;
 
 namespace DeckBuilder
 {

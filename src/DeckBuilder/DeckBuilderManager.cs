@@ -7,8 +7,6 @@ using EpicCardsShared;
 using qualenia.cardsystem;
 using qualenia.Functional;
 using EpicServerCore;
-using MEC;
-using PathologicalGames;
 using UnityEngine;
 using qualenia;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.Immutable;
 
-using Qualenia.Xml;
 
 namespace EpicCampaignCore
 {

@@ -1,5 +1,4 @@
 using System;
-using Qualenia.Xml;
 using System.Reflection;
 
 namespace EpicCampaignCore

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
-using Qualenia.Log;
-using Qualenia.String;
-using Qualenia.Xml;
 
 namespace EpicServerCore
 {

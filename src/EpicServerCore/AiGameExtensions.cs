@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using com.belvaro;
-using Qualenia.Core;
 using qualenia.Functional;
 
 namespace EpicServerCore

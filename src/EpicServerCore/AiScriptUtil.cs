@@ -9,7 +9,7 @@ namespace EpicServerCore {
         /// <summary>
         /// Case-insensitive substring test using invariant rules. Null arguments throw.
         /// </summary>
-        public static bool ContainsLower(string s1, string s2) {
+        public static bool ContainsLower(this string s1, string s2) {
             return s1.ToLowerInvariant().Contains(s2.ToLowerInvariant());
         }
 
@@ -17,7 +17,7 @@ namespace EpicServerCore {
         /// Fails unless exactly one element matches. Zero or several matches raise, and the count
         /// goes into the message.
         /// </summary>
-        public static Exceptional<T> SelectSingle<T>(IEnumerable<T> elements, Func<T, bool> predicate) {
+        public static Exceptional<T> SelectSingle<T>(this IEnumerable<T> elements, Func<T, bool> predicate) {
             var list = elements.Where(predicate).ToList();
             return list.Count == 1 ? 
                 new Exceptional<T>(list[0]) : 
@@ -28,14 +28,14 @@ namespace EpicServerCore {
         /// A match equal to default(T) cannot be told apart from no match. For reference types a
         /// null element is reported as missing, and for value types m == null is never true.
         /// </summary>
-        public static Exceptional<T> SelectFirst<T>(IEnumerable<T> elements, Func<T, bool> predicate) {
+        public static Exceptional<T> SelectFirst<T>(this IEnumerable<T> elements, Func<T, bool> predicate) {
             var m = elements.FirstOrDefault(predicate);
             return m == null ? 
                 Exceptional<T>.Raise(new InvalidOperationException("Expected one result, got 0")) :  
                 new Exceptional<T>(m);
         }
 
-        public static Option<T> FindFirst<T>(IEnumerable<T> elements, Func<T, bool> predicate) {
+        public static Option<T> FindFirst<T>(this IEnumerable<T> elements, Func<T, bool> predicate) {
             // Wraps FirstOrDefault as it is, so no match still gives Some of default(T) rather
             // than None.
             return Option.Some(elements.FirstOrDefault(predicate));

@@ -6,7 +6,6 @@ using System.Linq;
 using CielaSpike;
 using com.belvaro;
 using UnityEngine;
-using Qualenia.Core;
 using Qualenia.Object;
 
 namespace EpicServerCore

@@ -1,8 +1,6 @@
 using System;
 using EpicServerCore;
 using Newtonsoft.Json;
-using qualenia_json;
-using Com.BelvaRo;
 
 namespace EpicServerCore
 {

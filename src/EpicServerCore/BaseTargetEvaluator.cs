@@ -16,7 +16,7 @@ namespace EpicServerCore
         /// <summary>
         /// Player targets go to EvaluatePlayer; a card id that resolves to null scores 0.
         /// </summary>
-        public int Evaluate(EffectTarget target, GameState state, bool valueExpended = false)
+        public int Evaluate(EffectTarget target, GameState state, bool winnersHp = false)
         {
             if (target.TargetType == TargetType.Player)
             {
@@ -30,7 +30,7 @@ namespace EpicServerCore
                 return 0;
             }
             
-            if (valueExpended)
+            if (winnersHp)
             {
                 // Scores the card as if expended; the cast assumes a Champion and throws on any
                 // other card.

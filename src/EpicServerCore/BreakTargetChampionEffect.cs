@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Qualenia.Xml;
 
 namespace EpicServerCore
 {

@@ -1,4 +1,3 @@
-using Com.BelvaRo;
 using System;
 
 using Newtonsoft.Json;
@@ -30,7 +29,8 @@ public enum DelayedEffectTime
 	Normal,
 	EndOfTurnTrigger,
 	EndOfTurnEffect,
-	EndCombat
+	EndCombat,
+	atEndOfCurrentEffect
 }
 
 [Serializable]

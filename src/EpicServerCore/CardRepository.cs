@@ -251,7 +251,7 @@ namespace EpicServerCore {
 			return newMod;
 		}
 		
-		public TargetSelector ParseTargetSelector(XmlElement e, bool defExcludeUntargetable){
+		public TargetSelector ParseTargetSelector(XmlElement e, bool defExcludeUntargetable = false){
 			// For a ref, the caller's exclude default is applied first and the element's own
 			// attributes second, so an explicit attribute wins over the default.
 			if(e.HasAttribute("ref")){				
@@ -326,7 +326,7 @@ namespace EpicServerCore {
 		/// orderby(Field:desc), take(N) or a '+' list of filters. The locations segment is
 		/// required; without it mainParts[1] throws.
 		/// </summary>
-		public static TargetSelector ParseCardsTargetSelector(string selectorString, bool defExcludeUntargetable){
+		public static TargetSelector ParseCardsTargetSelector(string selectorString, bool defExcludeUntargetable = false){
 			TargetSelector selector = new TargetSelector();
 			selector = selector.SetExcludeUntargetable( defExcludeUntargetable );
 			String[] mainParts = selectorString.Split('.');

@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using Qualenia.String;
 
 namespace EpicServerCore
 {

@@ -36,7 +36,7 @@ namespace EpicServerCore
         public GameContext Execute(GameContext gameContext, int choiceIdx)
         {
             // No bounds check; an index outside Choices throws.
-            return gameContext.PlayPower(Choices[choiceIdx].Id, triggerCallbacks: false);
+            return gameContext.PlayPower(Choices[choiceIdx].Id);
         }
 
         public override EffectContext WithQueue(EffectQueueEnum queue)

@@ -1,4 +1,3 @@
-using Qualenia.Xml;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Qualenia.Object;
-using Qualenia.String;
 
 namespace EpicServerCore
 {

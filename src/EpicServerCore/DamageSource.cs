@@ -28,7 +28,7 @@ namespace EpicServerCore
     /// </summary>
     [Flags]
     [XmlType]
-    public enum DamageType
+    public enum DamageSourceType
     {
         [XmlLiteral(StringLiteral = "Physical")]
         Physical = 1 << 0,

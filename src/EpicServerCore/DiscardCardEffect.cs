@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Qualenia.Core;
 using Qualenia.Object;
-using Qualenia.Xml;
 
 namespace EpicServerCore {
     [Serializable]

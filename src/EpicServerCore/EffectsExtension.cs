@@ -11,7 +11,7 @@ namespace EpicServerCore
         /// sees the right info type. Test order matters only if these effect types derive from one
         /// another; anything unmatched gets a plain context.
         /// </summary>
-        public static GameContext AddEffect(this GameContext gameContext, Effect effect, GameCard source, int playerId, EffectQueueEnum queue)
+        public static GameContext AddEffect(this GameContext gameContext, Effect effect, GameCard source, int playerId, EffectQueueEnum queue = EffectQueueEnum.Normal)
         {
             EffectContext context;
             if (effect is TargetedEffect)

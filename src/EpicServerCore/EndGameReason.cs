@@ -1,11 +1,9 @@
-using EC.Cards;
 using EpicServerCore;
 using UnityEngine;
 using System;
 
 using Newtonsoft.Json.Linq;
 
-using Com.BelvaRo;
 
 namespace EpicServerCore
 {

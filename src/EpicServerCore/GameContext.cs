@@ -3,8 +3,6 @@ using System.Collections.Immutable;
 using System.Collections.Generic;
 using System.Linq;
 using com.belvaro;
-using com.belvaro.QualeniaUtility;
-using EpicDataStructs;
 
 namespace EpicServerCore
 {

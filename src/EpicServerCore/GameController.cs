@@ -8,7 +8,6 @@ using UnityEngine;
 using Qualenia.Object;
 using com.belvaro;
 using epic.darkdraft;
-using EtAction;
 using Random = System.Random;
 
 namespace EpicServerCore

@@ -46,7 +46,14 @@ namespace EpicServerCore
 	
 	public enum TargetSelectorPlayerEnum {
 		Player,
-		Opponent
+		Opponent,
+		None,
+		Current,
+		Next,
+		Initiative,
+		Queue,
+		Owner,
+		Controller
 	}
 	
 	public enum DamageType {

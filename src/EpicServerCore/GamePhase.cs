@@ -194,7 +194,7 @@ namespace EpicServerCore
 					return champCard.Abilities.OfType<Power>().Any(p => p.Costs.Any(c => !(c is ExpendPowerCost)))
 						&& champCard.GetAvailablePowers(state).Any();
 				}
-				else if (champCard.Position == CardPosition.Ready || champCard.Position == CardPosition.Flipped)
+				else if (champCard.Position == CardPosition.Prepared || champCard.Position == CardPosition.Flipped)
 				{
 					return champCard.Abilities.OfType<Power>().Any() && champCard.GetAvailablePowers(state).Any();
 				}
@@ -221,7 +221,7 @@ namespace EpicServerCore
 				return false;
 
 			return champCard != null
-			    && champCard.Position == CardPosition.Ready
+			    && champCard.Position == CardPosition.Prepared
 			    && champCard.Location == CardLocation.InPlay
 			    && (!champCard.Is(state, "Deploying") || champCard.Is(state, "Blitz"));
 		}
@@ -236,7 +236,7 @@ namespace EpicServerCore
 				return false;
 
 			return champCard != null
-			    && champCard.Position == CardPosition.Ready
+			    && champCard.Position == CardPosition.Prepared
 			    && (champCard.Location == CardLocation.InPlay || ignoreLocation)
 			    && state.GetCombatants(state.OtherPlayer(card.ControllerId(state)).PlayerId).Any(c => c.CanBeBlockedBy(state, card));
 		}

@@ -1,6 +1,4 @@
 using System;
-using EC.Cards;
-using EpicClient.ServerCore.EC_Classes;
 
 namespace EpicServerCore
 {

@@ -1,12 +1,6 @@
 using EpicServerCore;
-using EpicClient.ServerCore.EC_Classes.Serialization;
 using System;
-using EC.Cards;
-using EC.Cards.Data;
-using EC.Cards.Testing;
-using EpicClient.Cards;
 using Newtonsoft.Json.Linq;
-using qualenia_json;
 
 namespace EpicServerCore
 {

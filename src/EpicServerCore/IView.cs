@@ -1,4 +1,3 @@
-using EC.Cards;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using EpicServerCore;

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Qualenia.Core;
-using Qualenia.Xml;
 
 namespace EpicServerCore {
     /// <summary>

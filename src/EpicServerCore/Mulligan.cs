@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Qualenia.Core;
-using Qualenia.Xml;
 
 namespace EpicServerCore {
     /// <summary>

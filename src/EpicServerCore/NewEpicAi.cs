@@ -120,7 +120,7 @@ namespace EpicServerCore
                     // Unbreakable.
                     var myChampions = mGameContext.State
                         .GetCards(CardLocation.InPlay, mGameContext.State.InitiativePlayer.PlayerId)
-                        .Cast<Champion>().Where(c => c.Position == CardPosition.Ready &&
+                        .Cast<Champion>().Where(c => c.Position == CardPosition.Prepared &&
                                                      !c.GetAvailablePowers(mGameContext.State).Any() &&
                                                      (!c.Abilities.Any(ab => ab is TriggeredAbility && !(new List<TriggerTime>
                                                      {

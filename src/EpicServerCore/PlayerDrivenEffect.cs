@@ -77,9 +77,9 @@ namespace EpicServerCore
 
             // Any delayed timing queues a copy; EndOfTurnTrigger gets its own queue and every
             // other delayed value uses EndOfTurn.
-            if (tgt.Effect.Time != DelayedEffectTime.None)
+            if (tgt.Effect.Time != DelayedEffectTime.Normal)
             {
-                EffectQueueEnum queue = tgt.Effect.Time == DelayedEffectTime.EndOfTurnTrigger ? EffectQueueEnum.EndOfTurnTrigger : EffectQueueEnum.EndOfTurn;
+                EffectQueueEnum queue = tgt.Effect.Time == DelayedEffectTime.EndOfTurnTrigger ? EffectQueueEnum.DelayedEndOfTurnTrigger : EffectQueueEnum.DelayedEndOfTurnEffect;
                 // With UseTargetForQueue the effect is queued for the targeted player rather than
                 // the source's owner.
                 int queuePlayerId = UseTargetForQueue ? playerTarget.First().Id : tgt.Source.OwnerId;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using Qualenia.Core;
 
 namespace EpicServerCore
 {
@@ -200,7 +199,7 @@ namespace EpicServerCore
             {
                 // A deploying unit can attack only with Blitz. A unit that is not active can never
                 // attack, even with Blitz.
-                return CardData.Position == UnitPosition.Active && (!CardData.Is("Deploying") || CardData.Is("Blitz"));
+                return CardData.Position == CardPosition.Prepared && (!CardData.Is("Deploying") || CardData.Is("Blitz"));
             }
         }
 

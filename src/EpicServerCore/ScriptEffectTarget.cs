@@ -1,7 +1,6 @@
 using MoonSharp.Interpreter;
 using System;
 using System.Reflection;
-using Qualenia.Core;
 
 
 namespace EpicServerCore

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using com.belvaro;
-using EpicServerCore.Exceptions;
 
 namespace EpicServerCore
 {

@@ -85,7 +85,7 @@ namespace EpicServerCore
         [FromXml(PropertyName = "OrderBy")]
         public string OrderBy { get; set; }
 
-        public IEnumerable<GameCard> GetCardTargets(GameState state, GameCard selfCard, int queuePlayerId = -1)
+        public IEnumerable<GameCard> GetCardTargets(GameState state, GameCard selfCard = null, int queuePlayerId = -1)
         {
             // A set, so a card reached through several locations or players is counted once.
             var targets = new HashSet<GameCard>();
@@ -151,7 +151,7 @@ namespace EpicServerCore
             return newset.Cast<GameCard>().ToList();
         }
 
-        public IEnumerable<GamePlayer> GetPlayerTargets(GameState state, GameCard card, int queuePlayerId = -1)
+        public IEnumerable<GamePlayer> GetPlayerTargets(GameState state, GameCard card = null, int queuePlayerId = -1)
         {
             // Unlike cards, players reached through several entries are not deduplicated and can
             // appear more than once.
@@ -223,7 +223,7 @@ namespace EpicServerCore
             };
         }
 
-        public TargetSelector SetLocations(TargetSelectorLoc[] locations)
+        public TargetSelector SetLocations(params TargetSelectorLoc[] locations)
         {
             return new TargetSelector
             {
@@ -240,7 +240,7 @@ namespace EpicServerCore
             };
         }
 
-        public TargetSelector SetPlayers(TargetSelectorPlayer[] players)
+        public TargetSelector SetPlayers(params TargetSelectorPlayer[] players)
         {
             return new TargetSelector
             {
@@ -314,7 +314,7 @@ namespace EpicServerCore
             };
         }
 
-        public TargetSelectorLoc SetCardFilters(TargetCardFilter[] filters)
+        public TargetSelectorLoc SetCardFilters(params TargetCardFilter[] filters)
         {
             return new TargetSelectorLoc
             {

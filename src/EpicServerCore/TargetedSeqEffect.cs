@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json;
-using Qualenia.Xml;
 
 namespace EpicServerCore
 {
@@ -33,7 +32,7 @@ namespace EpicServerCore
                 // normal successive queue.
                 if ( p.Effect.Time != DelayedEffectTime.atEndOfCurrentEffect)
                 {
-                    EffectQueueEnum effectQueueEnum = (p.Effect.Time == DelayedEffectTime.EndOfTurnTrigger) ? EffectQueueEnum.LowQueuePriority : EffectQueueEnum.NormalSuccessive;
+                    EffectQueueEnum effectQueueEnum = (p.Effect.Time == DelayedEffectTime.EndOfTurnTrigger) ? EffectQueueEnum.Low : EffectQueueEnum.Normal;
 
                     int effectId = 0;
                     gameContext = gameContext.WithState(s => s.NextEffectId(out effectId));

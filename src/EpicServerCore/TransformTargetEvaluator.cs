@@ -66,5 +66,9 @@ namespace EpicServerCore {
 
 			return score;
 		}
+
+		protected override int EvaluatePlayer(GamePlayer player, GameState state) {
+			throw new System.NotSupportedException();
+		}
 	}
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Qualenia.Log;
 using Qualenia.Xml;
 
 namespace EpicServerCore

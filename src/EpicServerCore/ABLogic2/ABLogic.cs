@@ -149,7 +149,7 @@ namespace EpicServerCore.ABLogic2 {
 
         public static ImmutableList<ChampionDef> GetValidAttackers(BoardState state) {
             // Deploying cards may attack only if they have Blitz.
-            var attackers = state.AttackerChampions.Where(c => c.Position == CardPosition.Position1 && (!c.Is("Deploying") || c.Is("Blitz"))).Select(c => c.Def).OrderByDescending(a => a.ChampionValue).ToImmutableList();
+            var attackers = state.AttackerChampions.Where(c => c.Position == CardPosition.Prepared && (!c.Is("Deploying") || c.Is("Blitz"))).Select(c => c.Def).OrderByDescending(a => a.ChampionValue).ToImmutableList();
             if (attackers.Count > 4) {
                 return attackers.TakeWhile((c, i) => i < 2 || i >= attackers.Count - 2).ToImmutableList();
             }
@@ -169,7 +169,7 @@ namespace EpicServerCore.ABLogic2 {
             // Unblockable, nobody can block.
             var allAirbone = attackers.All(c => c.Is("Airborne"));
             var allUnblockable = attackers.All(c => c.Is("Unblockable"));
-            return blocker.Position == CardPosition.Position1 && (!allAirbone || blocker.Is("Airborne")) && !allUnblockable;
+            return blocker.Position == CardPosition.Prepared && (!allAirbone || blocker.Is("Airborne")) && !allUnblockable;
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using UnityEngine;
-using qualenia.Functional;
 using qualenia.cardsystem;
 using epicgameserver.Models;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using qualenia.cardsystem;
-using qualenia.Functional;
 
 namespace epic.darkdraft
 {

@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using UniRx;
 using UnityEngine;
-using qualenia.Functional;
 using com.belvaro;
 using epicgameserver.Models;
 using qualenia.rtnet2;

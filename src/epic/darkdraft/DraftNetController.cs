@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UniRx;
 using Newtonsoft.Json;
 using epicgameserver.Models;
 using System.Linq;
 using qualenia.rtnet2;
-using qualenia.Functional;
 using qualenia.cardsystem;
 using System.Diagnostics;
 

@@ -1,0 +1,98 @@
+namespace EpicServerCore
+{
+    /// <summary>
+    /// Why a card moved between locations; the view picks its animation by it.
+    /// </summary>
+    public enum MoveCardReason
+    {
+        Move,
+        Play,
+        Cast,
+        Draw,
+        Discard,
+        Banish,
+        Break,
+        Attack,
+        Block,
+        Recall,
+        Reveal,
+        RevealDeck,
+        AddCard,
+        AddToken,
+        RemoveToken,
+        Mulligan
+    }
+
+    /// <summary>
+    /// How a player passed: not at all, a plain pass, the rest of the turn or combat, automatically,
+    /// or after using a power.
+    /// </summary>
+    public enum PassEnum
+    {
+        None,
+        Normal,
+        Turn,
+        Combat,
+        Auto,
+        PassedAfterUsingPower
+    }
+
+    public enum TargetType
+    {
+        Card,
+        Player
+    }
+
+    /// <summary>
+    /// When a triggered ability or an ally evaluation fires.
+    /// </summary>
+    public enum TriggerTime
+    {
+        EntersPlay,
+        StartOfYourTurn,
+        EndOfTurn,
+        EndOfCombat,
+        ThisCardAttacks,
+        ThisCardBlocks,
+        ThisCardDiscarded,
+        ThisChampionBroken,
+        ChampionIsBroken,
+        ZombieIsBroken,
+        NonZombieIsBroken,
+        DealsDamage,
+        DamagesAnOpponent,
+        EntersDiscardPile,
+        CardLeavesDiscardPile,
+        CardRecalled,
+        Loyalty,
+        Tribute,
+        AllyPlayedGood,
+        AllyPlayedEvil,
+        AllyPlayedSage,
+        AllyPlayedWild
+    }
+
+    public enum PowerCostEnum
+    {
+        Coin,
+        Expend,
+        Break,
+        Health
+    }
+
+    /// <summary>
+    /// How long a card property lasts: while the card stays in play, or wherever it goes.
+    /// </summary>
+    public enum PropertyLifeTime
+    {
+        Everywhere,
+        InPlay
+    }
+
+    public enum PileCompareType
+    {
+        More,
+        EqualOrMore,
+        Less
+    }
+}
