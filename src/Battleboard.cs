@@ -1076,12 +1076,12 @@ public class Battleboard : MonoBehaviour
         if (!needDiscard)
         {
             cardSystem.PushInputMode(() => { return inputModes.selectTargetForEffectInput.Initialize(cardSystem,
-                effect, new GameObject[0], applyAction: applyAction, skipAction: skipAction, cancelAction: cancelAction); }, "SelectTargetForEffectInput");
+                effect, new GameObject[0], onApply: applyAction, onSkip: skipAction, onCancel: cancelAction); }, "SelectTargetForEffectInput");
         }
         else
         {
             cardSystem.PushInputMode(() => { return inputModes.selectTargetForDiscardInput.Initialize(cardSystem,
-                effect, new GameObject[0], applyAction: applyAction, skipAction: skipAction, cancelAction: cancelAction); }, "SelectTargetForDiscardInput");
+                effect, new GameObject[0], onApply: applyAction, onSkip: skipAction, onCancel: cancelAction); }, "SelectTargetForDiscardInput");
         }
     }
 
@@ -1133,7 +1133,7 @@ public class Battleboard : MonoBehaviour
                 Instance.cardSystem.GetScroller("Opp.InPlay")}, false);
 
             cardSystem.PushInputMode(() => { return inputModes.assignDamageEventInput.Initialize(cardSystem,
-                effect, new AssignDamageState(), applyAction: applyAction, cancelAction: cancelAction); }, "AssignDamageEventInput");
+                effect, new AssignDamageState(), onApply: applyAction, onCancel: cancelAction); }, "AssignDamageEventInput");
         }
         else
         {
@@ -1142,7 +1142,7 @@ public class Battleboard : MonoBehaviour
                 Instance.cardSystem.GetScroller("Opp.Combat")}, false);
 
             cardSystem.PushInputMode(() => { return inputModes.assignDamageInput.Initialize(cardSystem,
-                effect, new AssignDamageState(), applyAction: applyAction, cancelAction: cancelAction); }, "AssignDamageInput");
+                effect, new AssignDamageState(), onApply: applyAction, onCancel: cancelAction); }, "AssignDamageInput");
         }
     }
 
@@ -1483,7 +1483,7 @@ public class Battleboard : MonoBehaviour
                 cardSystem.animController.Add(NetworkBattleBoard.Instance.networkManager, NetworkBattleBoard.Instance.networkManager.WaitForAllSent());
             }
         }
-        TransitionPlayer player = cards[0].ControllerId == view.Me.Id ? TransitionPlayer.Player : TransitionPlayer.Opponent;
+        TransitionPlayer player = cards[0].ControllerId == view.Me.Id ? TransitionPlayer.Me : TransitionPlayer.Opponent;
 
         MoveCardAnim anim = new MoveCardAnim();
         anim.timeMultiplier = EpicGameController.Instance.AnimationsSpeed;

@@ -4,6 +4,22 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using UnityEngine;
 
+/// <summary>
+/// A provider of a bug report's data: each adds what it knows to the report and names itself in
+/// the report's "providers" list.
+/// </summary>
+public abstract class BugReporterData : MonoBehaviour
+{
+    public abstract Dictionary<string, object> AddData(Dictionary<string, object> data);
+
+    protected void AddProviderName(Dictionary<string, object> data, string name)
+    {
+        if (!data.ContainsKey("providers"))
+            data.Add("providers", new List<string>());
+        (data["providers"] as List<string>).Add(name);
+    }
+}
+
 public class EpicBugReporterBattleboard : BugReporterData
 {
     public override Dictionary<string, object> AddData(Dictionary<string, object> data)

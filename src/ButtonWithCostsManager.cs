@@ -26,7 +26,7 @@ public class ButtonWithCostsManager : MonoBehaviour
     /// Hides every cost icon, then shows one icon per cost listed; a null list leaves all icons
     /// hidden.
     /// </summary>
-    public void InitStatus(List<PowerCostEnum> costs, bool available = true)
+    public void InitStatus(List<PowerCostEnum> costs = null, bool available = true)
     {
         button.interactable = available;
 

@@ -132,13 +132,13 @@ public class CardActionsPanel : PanelBase {
 
     private void AddProperty(PropertyData property) {
         // Hidden character properties are not listed.
-        if (property.Type == PropertyType.Character &&
-            !CardProperties.Get(PropertyType.Character, property.Name).Visible) {
+        if (property.Type == CardDataType.Property &&
+            !CardProperties.Get(0, property.Name).Visible) {
             return;
         }
 
-        string text = property.Type == PropertyType.Character
-            ? CardProperties.Get(PropertyType.Character, property.Name).Description
+        string text = property.Type == CardDataType.Property
+            ? CardProperties.Get(0, property.Name).Description
             : $"Buff from <b><#f3d85a><nobr>{property.SourceName}</nobr></color></b>";
 
 

@@ -422,11 +422,11 @@ public class DarkDraftBoard : MonoBehaviour {
         anim.delay = 0.05f;
         anim.timeMultiplier = EpicGameController.Instance.AnimationsSpeed;
 
-        TransitionPlayer trPlayer = (cards[0].ControllerId == _myIdx ? TransitionPlayer.My : TransitionPlayer.Opp);
+        TransitionPlayer trPlayer = (cards[0].ControllerId == _myIdx ? TransitionPlayer.Me : TransitionPlayer.Opponent);
 
         // Hand moves count as Play unless more than 4 cards move at once; any other reason is then
         // recomputed, so InPlay gives Play and everything else gives Draw.
-        MoveCardReason moveReason = (cards[0].Location == CardLocation.In_Hand ? MoveCardReason.Play : MoveCardReason.Draw);
+        MoveCardReason moveReason = (cards[0].Location == CardLocation.Hand ? MoveCardReason.Play : MoveCardReason.Draw);
         if (moveReason == MoveCardReason.Play && cards.Length > 4) {
             moveReason = MoveCardReason.Discard;
         }
@@ -438,7 +438,7 @@ public class DarkDraftBoard : MonoBehaviour {
 
         // The opponent's cards are shuffled when moved into hand, so the animation order does not
         // reveal which card is which.
-        if (cards[0].Location == CardLocation.In_Hand && cards[0].ControllerId != _myIdx) {
+        if (cards[0].Location == CardLocation.Hand && cards[0].ControllerId != _myIdx) {
             System.Random rnd = new System.Random();
             CardData[] shuffledCards = cards.OrderBy(x => rnd.Next()).ToArray();
             cards = shuffledCards;

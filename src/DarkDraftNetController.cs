@@ -73,7 +73,7 @@ public class DarkDraftNetController : MonoBehaviour {
 			net = new RTNet2<DarkDraftMoveData, DarkDraftMoveData, float>(NetSend, NetPoll, NetReceive());
 			net.StartReceive(
 				_nextMoveTurn, 
-				viewController.gameTiming == GameTiming.Fast ? 5 : 160000
+				viewController.gameTiming == GameTiming.RealTime ? 5 : 160000
 			);
 		}
 	}

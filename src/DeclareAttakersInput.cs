@@ -241,7 +241,7 @@ public class DeclareAttakersInput : MonoBehaviour
         // cannot see enemy cards in hand
         if (viewcard.Card.OwnerId == Battleboard.Instance.oppPlayer.Player.Id)
         {
-            if (viewcard.Card.Location == CardLocationType.Hand)
+            if (viewcard.Card.Location == CardLocation.Hand)
                 return "NotViewable";
         }
         

@@ -8,7 +8,7 @@ public class EpicGameController : SingletonAsComponent<EpicGameController>
 
     public static EpicGameController Instance
     {
-        get { return SingletonAsComponent<EpicGameController>._Instance; }
+        get { return (EpicGameController)SingletonAsComponent<EpicGameController>._Instance; }
         set { SingletonAsComponent<EpicGameController>._Instance = value; }
     }
 

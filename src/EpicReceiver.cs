@@ -1,9 +1,6 @@
 using EpicServerCore;
-using EpicServerCore.Models;
 using Newtonsoft.Json;
-using Stores.Core;
 using Qualenia.Object;
-using Qualenia.Serializable;
 using com.belvaro;
 using com.belvaro.rtnetwork;
 using qualenia.Functional;

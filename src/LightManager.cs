@@ -1,5 +1,7 @@
 using UnityEngine;
+using com.belvaro;
 using EpicServerCore;
+using com.belvaro;
 
 public class LightManager : MonoBehaviour
 {

@@ -79,7 +79,7 @@ public class LoginManager : MonoBehaviour
         };
 
         var wwwCallPopup = LoginUIController.Instance.popups.GetPopup("WwwCallPopup") as WwwCallPopup;
-        wwwCallPopup.Setup(LoginUIController.Instance, wwwCreateCall, wwwRun, LoggedIn, failAction);
+        wwwCallPopup.Setup(LoginUIController.Instance, wwwLoginCall, wwwRun, LoggedIn, failAction);
 		LoginUIController.Instance.popups.Show(wwwCallPopup);
 	}
 

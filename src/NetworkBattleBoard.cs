@@ -8,6 +8,7 @@ using CielaSpike;
 using Qualenia.Object;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using com.belvaro;
 using com.belvaro.rtnetwork;
 
 /// <summary>
@@ -62,7 +63,7 @@ public class NetworkBattleBoard : MonoBehaviour
 
         // Only realtime games show timers; in other games the timer objects are destroyed, so
         // later code checks them for null.
-        if (gameItem.Timing == GameTiming.Realtime)
+        if (gameItem.Timing == GameTiming.RealTime)
         {
             board.myTimer.gameObject.SetActive(true);
             board.oppTimer.gameObject.SetActive(true);

@@ -18,7 +18,8 @@ public enum NetworkGameStatus
 	Challenger,
 	Won,
 	Lost,
-	Rejected
+	Rejected,
+	None
 }
 
 public enum OnlineGameType

@@ -28,7 +28,7 @@ public class ScrollerElementPositionManager : MonoBehaviour {
             gameObject.SetActive(true);
         }
 
-        GameObject used = elementToUse == ScrollerElementSelection.First ?
+        GameObject used = elementToUse == ScrollerElementSelection.first ?
                                                 scroller.elements[0] :
                                                 scroller.elements[scroller.elements.Count - 1];
 

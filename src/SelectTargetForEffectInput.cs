@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using com.belvaro;
-using FDTUtils;
 using System.Collections.Generic;
 using EpicServerCore;
 using UnityEngine;
@@ -128,7 +127,7 @@ public class SelectTargetForEffectInput : MonoBehaviour
             {
                 return;
             }
-            CardsStacker.Instance.UnStackIfPossible(o, forceFullUnStack: true);
+            CardsStacker.Instance.UnStackIfPossible(o, withRefresh: true);
             if (selectedObjects.Contains(o))
             {
                 cardSystem.RefreshInputMode(() => Refresh(cardSystem, effect, selectedObjects.Without(o), onApply, onSkip, onCancel, inputFilter, customEvaluator));

@@ -16,6 +16,20 @@ public class StartOnlineGame : StartGameBase {
 	private int _restoredMovesCount;
 
 	/// <summary>
+	/// Both clients build the same game from the server's: its players, decks and seed.
+	/// </summary>
+	public StartOnlineGame(OnlineGameItem game, JToken moves) : base(game.Timing == GameTiming.RealTime ? GameType.Realtime : GameType.Asynchronous) {
+		_gameItem = game;
+		_initialMoves = moves;
+		random = new QualeniaRandom(game.Seed);
+		uiRandom = new QualeniaRandom(game.Seed);
+		players = new List<GamePlayer> {
+			new GamePlayer(0, game.P1, game.P1Avatar, game.P1Playmat, new DeckOptions(game.P1Deck), 30, int.Parse(game.P1Id)),
+			new GamePlayer(1, game.P2, game.P2Avatar, game.P2Playmat, new DeckOptions(game.P2Deck), 30, int.Parse(game.P2Id))
+		};
+	}
+
+	/// <summary>
 	/// Sets up the controller, starts networking and wires move sending; stored moves are replayed
 	/// once the game has started.
 	/// </summary>

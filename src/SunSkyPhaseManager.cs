@@ -16,7 +16,7 @@ public class SunSkyPhaseManager : MonoBehaviour
 	/// </summary>
 	public void Apply(PhaseInfo phaseInfo)
 	{
-		PlayerTurnEnum turnStatus = (phaseInfo.CurrentPlayerId == battleBoard.myPlayer.Player.Id) ? PlayerTurnEnum.OurTurn : PlayerTurnEnum.OpponentTurn;
+		PlayerTurnEnum turnStatus = (phaseInfo.CurrentPlayerId == battleBoard.myPlayer.Player.Id) ? PlayerTurnEnum.MyTurn : PlayerTurnEnum.OppTurn;
 
 		foreach (SunSkyPhaseInfo info in this.phaseInfo)
 		{

@@ -52,7 +52,7 @@ public class TutorialInput : MonoBehaviour
         }
         // Opponent hand cards are hidden only after the filter, so an allowed card with an
         // assignment still gets that assignment.
-        if(viewcard.Card.OwnerId == Battleboard.Instance.oppPlayer.Player.Id && viewcard.Card.Location == EpicServerCore.ZoneType.Hand)
+        if(viewcard.Card.OwnerId == Battleboard.Instance.oppPlayer.Player.Id && viewcard.Card.Location == EpicServerCore.CardLocation.Hand)
         {
             return "NotViewable";
         }

@@ -249,7 +249,7 @@ public class ViewCard : MonoBehaviour
         {
             isInController = true;
         }
-        if (Card.ControllerId == Battleboard.Instance.myPlayer.Player.Id && (Card.Location == CardLocation.InHand))
+        if (Card.ControllerId == Battleboard.Instance.myPlayer.Player.Id && (Card.Location == CardLocation.Hand))
         {
             isInController = true;
         }

@@ -242,11 +242,11 @@ namespace DeckBuilder {
                 return;
             }
 
-            // In the trash panel a drag card starts when the gesture is over 100 pixels and moves
+            // In the pool panel a drag card starts when the gesture is over 100 pixels and moves
             // right by more than its vertical travel plus 50. For example, a move of 160 right and
             // 60 down passes, since 160 is more than 110.
             if (Mathf.Abs(_dragStartPosition.magnitude - eventData.position.magnitude) > 100
-                && _panelManager.panelType == PanelType.trash) {
+                && _panelManager.panelType == PanelType.pool) {
                 // This is a difference of distances from the screen origin, not the length of the
                 // move itself.
                 if (eventData.position.x - _dragStartPosition.x > Mathf.Abs(_dragStartPosition.y - eventData.position.y) + 50) {

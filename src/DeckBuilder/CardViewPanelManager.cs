@@ -139,14 +139,14 @@ namespace DeckBuilder
         
         private void AddProperty(CardPropertyInfoPopup popup, PropertyData property)
         {
-            // Explanation entries marked not visible are skipped. Other types show the name of the
+            // Property entries marked not visible are skipped. Other types show the name of the
             // buff's source in gold.
-            if (property.Type == BuffType.Explanation && !CardProperties.Get(BuffType.Explanation, property.Name).Visible)
+            if (property.Type == CardDataType.Property && !CardProperties.Get(0, property.Name).Visible)
             {
                 return;
             }
 
-            var text = property.Type == BuffType.Explanation ? CardProperties.Get(BuffType.Explanation, property.Name).Description : "Buff from <b><#f3d85a><nobr>" + property.SourceName + "</nobr></color></b>";
+            var text = property.Type == CardDataType.Property ? CardProperties.Get(0, property.Name).Description : "Buff from <b><#f3d85a><nobr>" + property.SourceName + "</nobr></color></b>";
             AddProperty(popup, property.Name, text, property.Timing);
         }
         

@@ -89,10 +89,10 @@ namespace DeckBuilder
         public void SetMode(CardsListPanelMode mode)
         {
             Vector2 viewminpos = scrollViewRect.offsetMin;
-            // Card view leaves the wider left inset and two columns. Otherwise the grid gets three
+            // With the filter panel shown, the view leaves the wider left inset and two columns. Otherwise the grid gets three
             // columns.
-            viewminpos.x = mode == CardsListPanelMode.Cardview ? 632 : 172;
-            _gridLayoutGroup.constraintCount = mode == CardsListPanelMode.Cardview ? 2 : 3;
+            viewminpos.x = mode == CardsListPanelMode.WithFilterPanel ? 632 : 172;
+            _gridLayoutGroup.constraintCount = mode == CardsListPanelMode.WithFilterPanel ? 2 : 3;
             scrollViewRect.offsetMin = viewminpos;
         }
         

@@ -25,7 +25,7 @@ namespace DeckBuilder {
 
             // Only a pool-panel drag landing on "DeckDragPanel" adds; the match is by exact
             // GameObject name, so renaming that object in the scene disables adding.
-            if (panelType == PanelType.cardslist &&
+            if (panelType == PanelType.pool &&
                 eventData.pointerCurrentRaycast.gameObject.name == "DeckDragPanel") {
                 // If the card is already at its pool quantity, AddCardToDeck calls the fail
                 // callback and the drag is cancelled instead of animated into the deck.

@@ -43,6 +43,7 @@ public enum EffectQueueEnum
 	Trigger1,
 	Trigger2,
 	DelayedEndOfTurnTrigger,
-	DelayedEndOfTurnEffect
+	DelayedEndOfTurnEffect,
+	Unknown
 }
 }

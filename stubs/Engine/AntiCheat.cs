@@ -31,13 +31,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
     {
         public static void SetBool(string key, bool value) => PlayerPrefs.SetInt(key, value ? 1 : 0);
 
-        public static bool GetBool(string key, bool defaultValue = false) =>
-            PlayerPrefs.HasKey(key) ? PlayerPrefs.GetInt(key, defaultValue ? 1 : 0) != 0 : defaultValue;
-
-        public static bool HasKey(string key) => PlayerPrefs.HasKey(key);
-
-        public static void DeleteKey(string key) => PlayerPrefs.DeleteKey(key);
-
         public static void Save() => PlayerPrefs.Save();
     }
 }

@@ -3,11 +3,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer { get; internal set; }
-    }
-
     public class AudioMixer : Object
     {
         readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
@@ -19,7 +14,5 @@ namespace UnityEngine.Audio
         }
 
         public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
-
-        public AudioMixerGroup[] FindMatchingGroups(string subPath) => new AudioMixerGroup[0];
     }
 }

@@ -35,10 +35,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -79,14 +75,13 @@ namespace UnityEngine
     // Counted on the frame clock without time scale (Time.unscaledTime), so that runs are repeatable.
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
+        readonly float waitTime;
         float until = -1f;
 
         public WaitForSecondsRealtime(float time)
         {
             waitTime = time;
         }
-
-        public float waitTime { get; set; }
 
         public override bool keepWaiting
         {
@@ -109,31 +104,12 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         bool done;
-        Action<AsyncOperation> completedHandlers;
 
         public bool isDone => done;
 
         public float progress { get; internal set; }
 
         public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (done)
-                {
-                    value?.Invoke(this);
-                }
-                else
-                {
-                    completedHandlers += value;
-                }
-            }
-            remove => completedHandlers -= value;
-        }
 
         internal void Complete()
         {
@@ -143,9 +119,6 @@ namespace UnityEngine
             }
             progress = 1f;
             done = true;
-            Action<AsyncOperation> handlers = completedHandlers;
-            completedHandlers = null;
-            handlers?.Invoke(this);
         }
     }
 

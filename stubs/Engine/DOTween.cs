@@ -71,18 +71,9 @@ namespace DG.Tweening
         LocalAxisAdd
     }
 
-    public enum UpdateType
-    {
-        Normal,
-        Late,
-        Fixed,
-        Manual
-    }
-
     public abstract class Tween
     {
         internal object target;
-        internal object id;
         internal bool active = true;
         internal bool playing = true;
         internal bool completed;
@@ -98,7 +89,6 @@ namespace DG.Tweening
         internal TweenCallback onComplete;
         internal TweenCallback onKill;
         internal TweenCallback onUpdate;
-        internal TweenCallback onStart;
 
         internal Tween()
         {
@@ -116,8 +106,6 @@ namespace DG.Tweening
             {
                 return;
             }
-            onStart?.Invoke();
-            onStart = null;
             if (loops < 0)
             {
                 if (!endApplied)
@@ -157,13 +145,12 @@ namespace DG.Tweening
 
     internal sealed class ValueTweener<T> : Tweener
     {
-        readonly DOGetter<T> getter;
         readonly DOSetter<T> setter;
         readonly T endValue;
 
+        // The start value is not needed: no value between start and end is ever set.
         internal ValueTweener(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration)
         {
-            this.getter = getter;
             this.setter = setter;
             this.endValue = endValue;
             this.duration = duration;
@@ -307,7 +294,7 @@ namespace DG.Tweening
         public static int CompleteAll(bool withCallbacks = false) => Complete(null, withCallbacks);
 
         static List<Tween> Matching(object targetOrId) =>
-            tweens.FindAll(t => t.active && (targetOrId == null || Equals(t.target, targetOrId) || Equals(t.id, targetOrId)));
+            tweens.FindAll(t => t.active && (targetOrId == null || Equals(t.target, targetOrId)));
 
         // Called by the EngineLoop each frame: finishes the playing tweens made in an earlier frame.
         internal static void Step()
@@ -343,12 +330,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetLoops<T>(this T t, int loops) where T : Tween
-        {
-            t.loops = loops == 0 ? 1 : loops;
-            return t;
-        }
-
         public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween
         {
             t.loops = loops == 0 ? 1 : loops;
@@ -362,12 +343,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetId<T>(this T t, object id) where T : Tween
-        {
-            t.id = id;
-            return t;
-        }
-
         public static T SetTarget<T>(this T t, object target) where T : Tween
         {
             t.target = target;
@@ -375,8 +350,6 @@ namespace DG.Tweening
         }
 
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween => t;
-
-        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween => t;
 
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
@@ -393,12 +366,6 @@ namespace DG.Tweening
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
         {
             t.onUpdate = action;
-            return t;
-        }
-
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onStart = action;
             return t;
         }
 
@@ -423,12 +390,6 @@ namespace DG.Tweening
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback)
         {
             s.Add(s.Length, null, callback);
-            return s;
-        }
-
-        public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback)
-        {
-            s.Add(atPosition, null, callback);
             return s;
         }
 
@@ -477,10 +438,6 @@ namespace DG.Tweening
         public static bool IsActive(this Tween t) => t != null && t.active;
 
         public static bool IsPlaying(this Tween t) => t != null && t.active && t.playing && !t.completed;
-
-        public static bool IsComplete(this Tween t) => t != null && t.completed;
-
-        public static float Duration(this Tween t, bool includeLoops = true) => t.duration * (includeLoops && t.loops > 0 ? t.loops : 1);
 
         public static YieldInstruction WaitForCompletion(this Tween t) => new TweenWaitInstruction(t);
     }
@@ -537,9 +494,6 @@ namespace DG.Tweening
 
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration) =>
             Targeted(DOTween.To(() => target.localScale, v => target.localScale = v, endValue, duration), target);
-
-        public static Tweener DOScale(this Transform target, float endValue, float duration) =>
-            DOScale(target, new Vector3(endValue, endValue, endValue), duration);
 
         public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
             Targeted(new ActionTweener(() =>

@@ -7,9 +7,6 @@ namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
-        public virtual bool IsActive() => isActiveAndEnabled;
-
-        public bool IsDestroyed() => isDestroyed;
     }
 
     public interface IEventSystemHandler
@@ -56,69 +53,16 @@ namespace UnityEngine.EventSystems
         void OnEndDrag(PointerEventData eventData);
     }
 
-    public interface IDropHandler : IEventSystemHandler
+    public class BaseEventData
     {
-        void OnDrop(PointerEventData eventData);
-    }
-
-    public interface IScrollHandler : IEventSystemHandler
-    {
-        void OnScroll(PointerEventData eventData);
-    }
-
-    public interface ISelectHandler : IEventSystemHandler
-    {
-        void OnSelect(BaseEventData eventData);
-    }
-
-    public interface IDeselectHandler : IEventSystemHandler
-    {
-        void OnDeselect(BaseEventData eventData);
-    }
-
-    public abstract class AbstractEventData
-    {
-        protected bool m_Used;
-
-        public virtual bool used => m_Used;
-
-        public virtual void Use() => m_Used = true;
-
-        public virtual void Reset() => m_Used = false;
-    }
-
-    public class BaseEventData : AbstractEventData
-    {
-        readonly EventSystem eventSystem;
-
         public BaseEventData(EventSystem eventSystem)
         {
-            this.eventSystem = eventSystem;
-        }
-
-        public GameObject selectedObject
-        {
-            get => eventSystem?.currentSelectedGameObject;
-            set => eventSystem?.SetSelectedGameObject(value, this);
         }
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject { get; set; }
-
-        public float distance;
-        public float index;
-        public int depth;
-        public int sortingLayer;
-        public int sortingOrder;
-        public Vector3 worldPosition;
-        public Vector3 worldNormal;
-        public Vector2 screenPosition;
-
-        public bool isValid => gameObject != null;
-
-        public void Clear() => this = default;
     }
 
     public class PointerEventData : BaseEventData
@@ -130,63 +74,25 @@ namespace UnityEngine.EventSystems
             Middle
         }
 
-        public enum FramePressState
-        {
-            Pressed,
-            Released,
-            PressedAndReleased,
-            NotChanged
-        }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
         }
-
-        public int pointerId { get; set; } = -1;
 
         public Vector2 position { get; set; }
 
         public Vector2 delta { get; set; }
 
-        public Vector2 pressPosition { get; set; }
-
-        public Vector2 scrollDelta { get; set; }
-
         public InputButton button { get; set; }
 
         public int clickCount { get; set; }
 
-        public float clickTime { get; set; }
-
-        public bool eligibleForClick { get; set; }
-
-        public bool dragging { get; set; }
-
-        public bool useDragThreshold { get; set; } = true;
-
         public RaycastResult pointerCurrentRaycast { get; set; }
-
-        public RaycastResult pointerPressRaycast { get; set; }
-
-        public GameObject pointerEnter { get; set; }
 
         public GameObject pointerPress { get; set; }
 
-        public GameObject rawPointerPress { get; set; }
-
-        public GameObject lastPress { get; set; }
-
         public GameObject pointerDrag { get; set; }
 
-        public List<GameObject> hovered { get; } = new List<GameObject>();
-
-        public Camera enterEventCamera => null;
-
         public Camera pressEventCamera => null;
-
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
-
-        public bool IsScrolling() => scrollDelta.sqrMagnitude > 0f;
     }
 
     // The current one is the one enabled last.
@@ -195,73 +101,20 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> systems = new List<EventSystem>();
         GameObject selected;
 
-        public static EventSystem current
-        {
-            get => systems.Count > 0 ? systems[systems.Count - 1] : null;
-            set
-            {
-                if (value != null)
-                {
-                    systems.Remove(value);
-                    systems.Add(value);
-                }
-            }
-        }
+        public static EventSystem current => systems.Count > 0 ? systems[systems.Count - 1] : null;
 
         public GameObject currentSelectedGameObject => selected;
 
-        public GameObject firstSelectedGameObject { get; set; }
-
-        public bool sendNavigationEvents { get; set; } = true;
-
-        public int pixelDragThreshold { get; set; } = 10;
-
-        public bool alreadySelecting { get; private set; }
-
-        public bool isFocused => true;
-
-        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
-
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
-        {
-            if (alreadySelecting || this.selected == selected)
-            {
-                return;
-            }
-            alreadySelecting = true;
-            try
-            {
-                GameObject old = this.selected;
-                if (old != null)
-                {
-                    foreach (IDeselectHandler h in old.GetComponents<IDeselectHandler>())
-                    {
-                        h.OnDeselect(pointer);
-                    }
-                }
-                this.selected = selected;
-                if (selected != null)
-                {
-                    foreach (ISelectHandler h in selected.GetComponents<ISelectHandler>())
-                    {
-                        h.OnSelect(pointer);
-                    }
-                }
-            }
-            finally
-            {
-                alreadySelecting = false;
-            }
-        }
+        public void SetSelectedGameObject(GameObject selected) => this.selected = selected;
 
         // Nothing is drawn, so the pointer is over nothing.
         public bool IsPointerOverGameObject() => false;
 
-        public bool IsPointerOverGameObject(int pointerId) => false;
-
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
-
-        internal override void EngineOnEnable() => current = this;
+        internal override void EngineOnEnable()
+        {
+            systems.Remove(this);
+            systems.Add(this);
+        }
 
         internal override void EngineOnDisable() => systems.Remove(this);
     }

@@ -12,8 +12,6 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-
     public enum UnityEventCallState
     {
         Off,
@@ -27,12 +25,6 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> persistent = new List<Delegate>();
         internal readonly List<UnityEventCallState> persistentStates = new List<UnityEventCallState>();
         readonly List<Delegate> runtime = new List<Delegate>();
-
-        public int GetPersistentEventCount() => persistent.Count;
-
-        public string GetPersistentMethodName(int index) => persistent[index].Method.Name;
-
-        public Object GetPersistentTarget(int index) => persistent[index].Target as Object;
 
         public void SetPersistentListenerState(int index, UnityEventCallState state)
         {
@@ -110,24 +102,6 @@ namespace UnityEngine.Events
             foreach (Delegate d in Calls())
             {
                 ((UnityAction<T0>)d)(arg0);
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => AddRuntime(call);
-
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveRuntime(call);
-
-        public void AddPersistentListener(UnityAction<T0, T1> call) => AddPersistent(call);
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (Delegate d in Calls())
-            {
-                ((UnityAction<T0, T1>)d)(arg0, arg1);
             }
         }
     }

@@ -63,8 +63,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool isStatic { get; set; }
-
         public string tag
         {
             get => tagName;
@@ -178,12 +176,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -260,13 +252,11 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-
-        public T GetComponentInParent<T>(bool includeInactive)
+        public T GetComponentInParent<T>()
         {
             for (Transform t = transform; t != null; t = t.parent)
             {
-                if (includeInactive || t.gameObject.activeInHierarchy)
+                if (t.gameObject.activeInHierarchy)
                 {
                     T found = t.gameObject.GetComponent<T>();
                     if (found != null)

@@ -101,13 +101,9 @@ namespace UnityEngine
             }
         }
 
-        public static Vector3 mousePosition { get; set; }
-
-        public static Vector2 mouseScrollDelta => Vector2.zero;
+        public static Vector3 mousePosition => Vector3.zero;
 
         public static int touchCount => 0;
-
-        public static bool anyKey => held.Count > 0;
 
         public static bool anyKeyDown => down.Count > 0;
 
@@ -126,12 +122,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => false;
 
         public static float GetAxis(string axisName) => 0f;
-
-        public static float GetAxisRaw(string axisName) => 0f;
-
-        public static bool GetButton(string buttonName) => false;
-
-        public static bool GetButtonDown(string buttonName) => false;
 
         internal static void BeginFrame()
         {
@@ -178,7 +168,6 @@ namespace UnityEngine
             down.Clear();
             up.Clear();
             inputString = "";
-            mousePosition = Vector3.zero;
         }
     }
 }

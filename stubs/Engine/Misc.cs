@@ -54,13 +54,9 @@ namespace UnityEngine
 
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
 
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
-
         public static void LogError(object message) => Write(LogType.Error, message);
 
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
-
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
 
         public static void LogException(Exception exception) => LogException(exception, null);
 
@@ -89,14 +85,6 @@ namespace UnityEngine
         {
         }
 
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f)
-        {
-        }
-
-        public static void Break()
-        {
-        }
-
         static void Write(LogType type, object message, string stackTrace = "")
         {
             string text = message == null ? "Null" : message.ToString();
@@ -119,7 +107,6 @@ namespace UnityEngine
                     }
                 }
             }
-            Application.RaiseThreaded(text, stackTrace, type);
             if (EngineLoop.IsMainThread)
             {
                 Application.Raise(text, stackTrace, type);
@@ -153,13 +140,6 @@ namespace UnityEngine
         WebGLPlayer = 17
     }
 
-    public enum NetworkReachability
-    {
-        NotReachable,
-        ReachableViaCarrierDataNetwork,
-        ReachableViaLocalAreaNetwork
-    }
-
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -167,8 +147,6 @@ namespace UnityEngine
         static string persistentPath = Path.Combine(Path.GetTempPath(), "unity-standin", "persistent");
 
         public static event LogCallback logMessageReceived;
-
-        public static event LogCallback logMessageReceivedThreaded;
 
         // Settable in the stand-in (the host and the tests choose the folder); setting it makes PlayerPrefs re-read.
         public static string persistentDataPath
@@ -183,57 +161,25 @@ namespace UnityEngine
 
         public static string dataPath => AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-
-        public static string temporaryCachePath => Path.Combine(Path.GetTempPath(), "unity-standin", "cache");
-
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 
         public static bool isEditor => false;
 
         public static bool isMobilePlatform => false;
 
-        public static bool isPlaying => true;
-
-        public static bool isFocused => true;
-
         // Settable in the stand-in (the player settings' version).
         public static string version { get; set; } = "1.0";
-
-        public static string unityVersion => "2019.4.0f1";
-
-        public static string productName { get; set; } = "Game";
-
-        public static string companyName { get; set; } = "Company";
-
-        public static string identifier { get; set; } = "com.company.game";
 
         public static int targetFrameRate { get; set; } = -1;
 
         public static bool runInBackground { get; set; }
 
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
-
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
-
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
 
         public static void Quit() => EngineLoop.RequestQuit();
 
-        public static void Quit(int exitCode) => EngineLoop.RequestQuit();
-
         internal static void Raise(string text, string stack, LogType type) => logMessageReceived?.Invoke(text, stack, type);
 
-        internal static void RaiseThreaded(string text, string stack, LogType type) => logMessageReceivedThreaded?.Invoke(text, stack, type);
-    }
-
-    public enum SystemLanguage
-    {
-        English = 10,
-        French = 14,
-        German = 15,
-        Spanish = 34,
-        Unknown = 42
     }
 
     public static class Random
@@ -291,22 +237,6 @@ namespace UnityEngine
                 return new Vector2(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r);
             }
         }
-
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                Vector3 p;
-                do
-                {
-                    p = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                }
-                while (p.sqrMagnitude > 1f);
-                return p;
-            }
-        }
-
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 
     // The engine's JSON rules: public fields and [SerializeField] private fields, no properties.
@@ -558,11 +488,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteInEditMode : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteAlways : Attribute
     {
     }
 }

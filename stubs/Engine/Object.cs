@@ -10,19 +10,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
-    }
-
     public enum SendMessageOptions
     {
         RequireReceiver,
@@ -32,7 +19,7 @@ namespace UnityEngine
     public class Object
     {
         static int lastInstanceId;
-        readonly int instanceId = Interlocked.Increment(ref lastInstanceId);
+        int instanceId = Interlocked.Increment(ref lastInstanceId);
         string objectName = "";
         internal bool isDestroyed;
 
@@ -41,8 +28,6 @@ namespace UnityEngine
             get => GetName();
             set => SetName(value);
         }
-
-        public HideFlags hideFlags { get; set; }
 
         internal virtual string GetName() => objectName;
 
@@ -84,7 +69,8 @@ namespace UnityEngine
         internal virtual Object CloneAsset()
         {
             var copy = (Object)MemberwiseClone();
-            Cloner.GiveNewIdentity(copy);
+            copy.instanceId = Interlocked.Increment(ref lastInstanceId);
+            copy.isDestroyed = false;
             return copy;
         }
 
@@ -201,8 +187,6 @@ namespace UnityEngine
 
         public Component GetComponent(string type) => owner.GetComponent(type);
 
-        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
-
         public T[] GetComponents<T>() => owner.GetComponents<T>();
 
         public Component[] GetComponents(Type type) => owner.GetComponents(type);
@@ -274,24 +258,19 @@ namespace UnityEngine
     {
         internal bool started;
 
-        public bool useGUILayout { get; set; } = true;
-
         public static void print(object message) => Debug.Log(message);
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, null);
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-        public Coroutine StartCoroutine(string methodName, object value)
+        public Coroutine StartCoroutine(string methodName)
         {
-            MethodInfo method = EngineLoop.FindMethod(GetType(), methodName, value == null ? 0 : 1);
+            MethodInfo method = EngineLoop.FindMethod(GetType(), methodName, 0);
             if (method == null || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType))
             {
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
                 return null;
             }
-            var routine = (IEnumerator)method.Invoke(this, value == null ? null : new[] { value });
-            return Coroutines.Start(this, routine, methodName);
+            return Coroutines.Start(this, (IEnumerator)method.Invoke(this, null), methodName);
         }
 
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
@@ -326,12 +305,6 @@ namespace UnityEngine
             EngineLoop.ScriptableObjectCreated(so);
             return so;
         }
-
-        public static ScriptableObject CreateInstance(string className)
-        {
-            Type type = EngineLoop.FindType(className);
-            return type == null ? null : CreateInstance(type);
-        }
     }
 
     // Instantiate: copies a GameObject tree with its components, the way the engine's serializer does:
@@ -340,15 +313,6 @@ namespace UnityEngine
     // pointed at their copies; the stand-in's own components copy all their state.
     internal static class Cloner
     {
-        static readonly FieldInfo idField = typeof(Object).GetField("instanceId", BindingFlags.Instance | BindingFlags.NonPublic);
-        static int lastCloneId = 1 << 30;
-
-        internal static void GiveNewIdentity(Object copy)
-        {
-            idField.SetValue(copy, Interlocked.Increment(ref lastCloneId));
-            copy.isDestroyed = false;
-        }
-
         internal static Object Instantiate(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
         {
             if (Object.IsNull(original))
@@ -411,6 +375,11 @@ namespace UnityEngine
                 rt.localPosition = position.Value;
                 rt.localRotation = rotation.Value;
             }
+            else if (st.parent != null)
+            {
+                rt.localPosition = st.position;
+                rt.localRotation = st.rotation;
+            }
 
             SceneData scene = parent != null ? parent.gameObject.sceneData : SceneManager.SceneForNewObjects;
             foreach ((GameObject from, GameObject to) in pairs)
@@ -467,6 +436,10 @@ namespace UnityEngine
                 var list = new List<FieldInfo>();
                 for (Type t = type; t != null && t != stopAt && t != typeof(Object); t = t.BaseType)
                 {
+                    if (t == typeof(MonoBehaviour))
+                    {
+                        continue;
+                    }
                     bool engineType = t.Assembly == typeof(Object).Assembly;
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
@@ -527,8 +500,12 @@ namespace UnityEngine
             foreach (FieldInfo f in CopiedFields(from.GetType(), stopAt))
             {
                 object value = f.GetValue(from);
-                if (f.DeclaringType.Assembly == typeof(Object).Assembly && typeof(Delegate).IsAssignableFrom(f.FieldType))
+                Type ft = f.FieldType;
+                bool plainLibraryObject = !ft.IsValueType && ft != typeof(string) && !ft.IsArray && ft.Assembly == typeof(object).Assembly &&
+                                          !(ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>));
+                if (f.DeclaringType.Assembly == typeof(Object).Assembly && (typeof(Delegate).IsAssignableFrom(ft) || plainLibraryObject))
                 {
+                    // The copy keeps what its constructor made (its own dictionaries, no run-time delegates).
                     continue;
                 }
                 f.SetValue(to, CopyValue(value, map, 0));

@@ -245,38 +245,6 @@ namespace UnityEngine
             return null;
         }
 
-        internal static Type FindType(string name)
-        {
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t = a.GetType(name, false);
-                if (t != null)
-                {
-                    return t;
-                }
-            }
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try
-                {
-                    types = a.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types;
-                }
-                foreach (Type t in types)
-                {
-                    if (t != null && t.Name == name)
-                    {
-                        return t;
-                    }
-                }
-            }
-            return null;
-        }
-
         static object Call(Component c, MethodInfo m, object[] args = null)
         {
             if (m == null)
@@ -707,18 +675,13 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float timeSinceLevelLoad => time - levelLoadTime;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
 
         // Wall-clock seconds since the program started; safe on any thread.
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
-
-        public static double realtimeSinceStartupAsDouble => clock.Elapsed.TotalSeconds;
 
         internal static void Advance(float frameDelta)
         {

@@ -7,31 +7,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum FilterMode
-    {
-        Point,
-        Bilinear,
-        Trilinear
-    }
-
-    public enum TextureWrapMode
-    {
-        Repeat,
-        Clamp,
-        Mirror,
-        MirrorOnce
-    }
-
-    public enum TextureFormat
-    {
-        Alpha8 = 1,
-        RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5,
-        DXT1 = 10,
-        DXT5 = 12
-    }
-
     public class Texture : Object
     {
         internal int widthValue = 1;
@@ -48,36 +23,20 @@ namespace UnityEngine
             get => heightValue;
             set => heightValue = value;
         }
-
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-
-        public TextureWrapMode wrapMode { get; set; }
-
-        public int anisoLevel { get; set; } = 1;
     }
 
     public sealed class Texture2D : Texture
     {
         static Texture2D white;
-        static Texture2D black;
         Color[] pixels;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
-        {
-        }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        public Texture2D(int width, int height)
         {
             widthValue = Math.Max(1, width);
             heightValue = Math.Max(1, height);
-            format = textureFormat;
         }
 
-        public TextureFormat format { get; private set; }
-
         public static Texture2D whiteTexture => white ??= Filled(Color.white, "UnityWhite");
-
-        public static Texture2D blackTexture => black ??= Filled(Color.black, "UnityBlack");
 
         static Texture2D Filled(Color c, string name)
         {
@@ -100,30 +59,8 @@ namespace UnityEngine
             }
         }
 
-        public Color GetPixel(int x, int y) =>
-            Pixels[Mathf.Clamp(y, 0, heightValue - 1) * widthValue + Mathf.Clamp(x, 0, widthValue - 1)];
-
-        public void SetPixels(Color[] colors)
-        {
-            Array.Copy(colors, Pixels, Math.Min(colors.Length, Pixels.Length));
-        }
-
-        public Color[] GetPixels() => (Color[])Pixels.Clone();
-
         public void Apply()
         {
-        }
-
-        public void Apply(bool updateMipmaps)
-        {
-        }
-
-        public bool Resize(int width, int height)
-        {
-            widthValue = Math.Max(1, width);
-            heightValue = Math.Max(1, height);
-            pixels = null;
-            return true;
         }
 
         // The image is not decoded: the size is read from a PNG or JPEG header when there is one.
@@ -139,8 +76,6 @@ namespace UnityEngine
             pixels = null;
             return true;
         }
-
-        public byte[] EncodeToPNG() => new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
 
         internal static (int, int) ImageSize(byte[] d)
         {
@@ -193,15 +128,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth)
-        {
-            widthValue = width;
-            heightValue = height;
-        }
-    }
-
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
@@ -210,55 +136,23 @@ namespace UnityEngine
 
         public Vector2 pivot { get; private set; }
 
-        public float pixelsPerUnit { get; private set; } = 100f;
-
-        public Vector4 border { get; private set; }
-
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
-        {
-            Sprite s = Create(texture, rect, pivot, pixelsPerUnit);
-            s.border = border;
-            return s;
-        }
-    }
-
-    public enum SpriteMeshType
-    {
-        FullRect,
-        Tight
-    }
-
-    public class Shader : Object
-    {
-        public static Shader Find(string name) => new Shader { name = name };
-
-        public static int PropertyToID(string name) => name.GetHashCode();
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
+            new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture != null ? texture.name : "" };
     }
 
     public class Material : Object
     {
         readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
-        public Material(Shader shader)
+        internal Material()
         {
-            this.shader = shader;
         }
 
         public Material(Material source)
         {
-            shader = source.shader;
             name = source.name;
             properties = new Dictionary<string, object>(source.properties);
         }
-
-        public Shader shader { get; set; }
 
         public Color color
         {
@@ -272,45 +166,19 @@ namespace UnityEngine
             set => SetTexture("_MainTex", value);
         }
 
-        public Vector2 mainTextureOffset { get; set; }
-
-        public Vector2 mainTextureScale { get; set; } = Vector2.one;
-
-        public int renderQueue { get; set; } = 2000;
-
         public void SetColor(string name, Color value) => properties[name] = value;
 
         public Color GetColor(string name) => properties.TryGetValue(name, out object v) && v is Color c ? c : Color.white;
-
-        public void SetFloat(string name, float value) => properties[name] = value;
-
-        public float GetFloat(string name) => properties.TryGetValue(name, out object v) && v is float f ? f : 0f;
-
-        public void SetInt(string name, int value) => properties[name] = value;
-
-        public int GetInt(string name) => properties.TryGetValue(name, out object v) && v is int i ? i : 0;
-
-        public void SetVector(string name, Vector4 value) => properties[name] = value;
-
-        public Vector4 GetVector(string name) => properties.TryGetValue(name, out object v) && v is Vector4 f ? f : Vector4.zero;
 
         public void SetTexture(string name, Texture value) => properties[name] = value;
 
         public Texture GetTexture(string name) => properties.TryGetValue(name, out object v) ? v as Texture : null;
 
+        public void EnableKeyword(string keyword) => properties["keyword:" + keyword] = true;
+
         public void SetTextureOffset(string name, Vector2 value) => properties[name + "_ST_offset"] = value;
 
         public void SetTextureScale(string name, Vector2 value) => properties[name + "_ST_scale"] = value;
-
-        public bool HasProperty(string name) => true;
-
-        public void EnableKeyword(string keyword)
-        {
-        }
-
-        public void DisableKeyword(string keyword)
-        {
-        }
 
         internal override Object CloneAsset()
         {
@@ -326,15 +194,14 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
 
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
-
         // Reading material gives this renderer its own copy, as the engine does.
         public Material material
         {
             get
             {
-                if (instanceMaterial == null && sharedMaterialValue != null)
+                if (instanceMaterial == null)
                 {
+                    sharedMaterialValue ??= new Material { name = "Default-Material" };
                     instanceMaterial = new Material(sharedMaterialValue) { name = sharedMaterialValue.name + " (Instance)" };
                 }
                 return instanceMaterial;
@@ -346,6 +213,15 @@ namespace UnityEngine
             }
         }
 
+        public Material[] materials
+        {
+            get => new[] { material };
+            set => material = value.Length > 0 ? value[0] : null;
+        }
+
+        // Nothing has a mesh here: the bounds are a point at the object's position.
+        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
+
         public Material sharedMaterial
         {
             get => sharedMaterialValue;
@@ -355,68 +231,13 @@ namespace UnityEngine
                 instanceMaterial = null;
             }
         }
-
-        public Material[] materials
-        {
-            get => material == null ? new Material[0] : new[] { material };
-            set => material = value.Length > 0 ? value[0] : null;
-        }
-
-        public int sortingOrder { get; set; }
-
-        public string sortingLayerName { get; set; } = "Default";
-
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
-    }
-
-    public class MeshRenderer : Renderer
-    {
-    }
-
-    public sealed class SpriteRenderer : Renderer
-    {
-        public Sprite sprite { get; set; }
-
-        public Color color { get; set; } = Color.white;
-
-        public bool flipX { get; set; }
-
-        public bool flipY { get; set; }
     }
 
     public sealed class LineRenderer : Renderer
     {
-        Vector3[] points = new Vector3[0];
-
         public Color startColor { get; set; } = Color.white;
 
         public Color endColor { get; set; } = Color.white;
-
-        public float startWidth { get; set; } = 1f;
-
-        public float endWidth { get; set; } = 1f;
-
-        public bool useWorldSpace { get; set; } = true;
-
-        public int positionCount
-        {
-            get => points.Length;
-            set => Array.Resize(ref points, value);
-        }
-
-        public void SetPosition(int index, Vector3 position) => points[index] = position;
-
-        public Vector3 GetPosition(int index) => points[index];
-
-        public void SetPositions(Vector3[] positions) => points = (Vector3[])positions.Clone();
-    }
-
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
     }
 
     public sealed class Camera : Behaviour
@@ -439,44 +260,7 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
 
-        public float orthographicSize { get; set; } = 5f;
-
-        public bool orthographic { get; set; }
-
-        public float nearClipPlane { get; set; } = 0.3f;
-
-        public float farClipPlane { get; set; } = 1000f;
-
-        public float depth { get; set; }
-
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-
-        public int cullingMask { get; set; } = -1;
-
-        public RenderTexture targetTexture { get; set; }
-
         public float aspect { get; set; } = 16f / 9f;
-
-        public int pixelWidth => Screen.width;
-
-        public int pixelHeight => Screen.height;
-
-        public Vector3 WorldToScreenPoint(Vector3 position) => position;
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) => position;
-
-        public Vector3 WorldToViewportPoint(Vector3 position) => new Vector3(position.x / Screen.width, position.y / Screen.height, position.z);
-
-        public Vector3 ViewportToWorldPoint(Vector3 position) => new Vector3(position.x * Screen.width, position.y * Screen.height, position.z);
-    }
-
-    public enum LightType
-    {
-        Spot,
-        Directional,
-        Point
     }
 
     public sealed class Light : Behaviour
@@ -484,10 +268,6 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
 
         public float intensity { get; set; } = 1f;
-
-        public float range { get; set; } = 10f;
-
-        public LightType type { get; set; } = LightType.Point;
     }
 
     public static class RenderSettings
@@ -495,23 +275,11 @@ namespace UnityEngine
         public static float ambientIntensity { get; set; } = 1f;
 
         public static Color ambientSkyColor { get; set; } = new Color(0.212f, 0.227f, 0.259f, 1f);
-
-        public static Color ambientLight { get; set; } = new Color(0.212f, 0.227f, 0.259f, 1f);
-
-        public static bool fog { get; set; }
     }
 
     public static class QualitySettings
     {
         public static int vSyncCount { get; set; } = 1;
-
-        public static int antiAliasing { get; set; }
-
-        public static void SetQualityLevel(int index)
-        {
-        }
-
-        public static int GetQualityLevel() => 0;
     }
 
     public static class SleepTimeout
@@ -520,111 +288,29 @@ namespace UnityEngine
         public const int SystemSetting = -2;
     }
 
-    public enum FullScreenMode
-    {
-        ExclusiveFullScreen,
-        FullScreenWindow,
-        MaximizedWindow,
-        Windowed
-    }
-
-    public enum ScreenOrientation
-    {
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5
-    }
-
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
+        public static int width => 1920;
 
-        public static int height { get; private set; } = 1080;
-
-        public static float dpi => 96f;
-
-        public static bool fullScreen { get; set; }
-
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
+        public static int height => 1080;
 
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-
-        public static Rect safeArea => new Rect(0f, 0f, width, height);
-
-        public static void SetResolution(int w, int h, bool fullscreen)
-        {
-            width = w;
-            height = h;
-            fullScreen = fullscreen;
-        }
-    }
-
-    public static class Cursor
-    {
-        public static bool visible { get; set; } = true;
-
-        public static CursorLockMode lockState { get; set; }
-    }
-
-    public enum CursorLockMode
-    {
-        None,
-        Locked,
-        Confined
     }
 
     public sealed class Font : Object
     {
-        public Font()
-        {
-        }
-
-        public Font(string name)
-        {
-            this.name = name;
-        }
-
-        public int fontSize { get; set; } = 16;
     }
 
     public sealed class ParticleSystem : Component
     {
-        public struct MinMaxCurve
-        {
-            public float constant { get; set; }
-
-            public float constantMin { get; set; }
-
-            public float constantMax { get; set; }
-
-            public MinMaxCurve(float constant)
-            {
-                this.constant = constant;
-                constantMin = constant;
-                constantMax = constant;
-            }
-
-            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
-        }
-
         public struct MinMaxGradient
         {
-            public Color color { get; set; }
-
-            public Color colorMin { get; set; }
-
-            public Color colorMax { get; set; }
-
             public MinMaxGradient(Color color)
             {
                 this.color = color;
-                colorMin = color;
-                colorMax = color;
             }
+
+            public Color color { get; set; }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
@@ -640,58 +326,20 @@ namespace UnityEngine
 
             public MinMaxGradient startColor
             {
-                get => system.startColorValue;
-                set => system.startColorValue = value;
-            }
-
-            public MinMaxCurve startSize
-            {
-                get => system.startSizeValue;
-                set => system.startSizeValue = value.constant;
+                get => system.startColor;
+                set => system.startColor = value.color;
             }
 
             public float startSizeMultiplier
             {
-                get => system.startSizeValue;
-                set => system.startSizeValue = value;
-            }
-
-            public MinMaxCurve startSpeed
-            {
-                get => system.startSpeedValue;
-                set => system.startSpeedValue = value.constant;
+                get => system.startSize;
+                set => system.startSize = value;
             }
 
             public float startSpeedMultiplier
             {
-                get => system.startSpeedValue;
-                set => system.startSpeedValue = value;
-            }
-
-            public MinMaxCurve startLifetime
-            {
-                get => system.startLifetimeValue;
-                set => system.startLifetimeValue = value.constant;
-            }
-
-            public int maxParticles
-            {
-                get => system.maxParticles;
-                set => system.maxParticles = value;
-            }
-
-            public bool loop
-            {
-                get => system.loopValue;
-                set => system.loopValue = value;
-            }
-
-            public float duration => system.durationValue;
-
-            public float simulationSpeed
-            {
-                get => system.simulationSpeedValue;
-                set => system.simulationSpeedValue = value;
+                get => system.startSpeed;
+                set => system.startSpeed = value;
             }
         }
 
@@ -709,34 +357,6 @@ namespace UnityEngine
                 get => system.shapeRadius;
                 set => system.shapeRadius = value;
             }
-
-            public bool enabled
-            {
-                get => system.shapeEnabled;
-                set => system.shapeEnabled = value;
-            }
-        }
-
-        public struct EmissionModule
-        {
-            readonly ParticleSystem system;
-
-            internal EmissionModule(ParticleSystem system)
-            {
-                this.system = system;
-            }
-
-            public bool enabled
-            {
-                get => system.emissionEnabled;
-                set => system.emissionEnabled = value;
-            }
-
-            public MinMaxCurve rateOverTime
-            {
-                get => system.emissionRateValue;
-                set => system.emissionRateValue = value.constant;
-            }
         }
 
         public struct VelocityOverLifetimeModule
@@ -746,12 +366,6 @@ namespace UnityEngine
             internal VelocityOverLifetimeModule(ParticleSystem system)
             {
                 this.system = system;
-            }
-
-            public bool enabled
-            {
-                get => system.velocityEnabled;
-                set => system.velocityEnabled = value;
             }
 
             public float xMultiplier
@@ -773,108 +387,31 @@ namespace UnityEngine
             }
         }
 
-        MinMaxGradient startColorValue = Color.white;
-        float startSizeValue = 1f;
-        float startSpeedValue = 5f;
-        float startLifetimeValue = 5f;
-        float emissionRateValue = 10f;
-        bool emissionEnabled = true;
-        bool loopValue = true;
-        float durationValue = 5f;
-        float simulationSpeedValue = 1f;
         float shapeRadius = 1f;
-        bool shapeEnabled = true;
-        bool velocityEnabled;
         Vector3 velocityMultiplier = Vector3.one;
-        bool playing = true;
 
         public MainModule main => new MainModule(this);
 
         public ShapeModule shape => new ShapeModule(this);
 
-        public EmissionModule emission => new EmissionModule(this);
-
         public VelocityOverLifetimeModule velocityOverLifetime => new VelocityOverLifetimeModule(this);
 
-        public Color startColor
-        {
-            get => startColorValue.color;
-            set => startColorValue = value;
-        }
+        public Color startColor { get; set; } = Color.white;
 
-        public float startSize
-        {
-            get => startSizeValue;
-            set => startSizeValue = value;
-        }
+        public float startSize { get; set; } = 1f;
 
-        public float startSpeed
-        {
-            get => startSpeedValue;
-            set => startSpeedValue = value;
-        }
+        public float startSpeed { get; set; } = 5f;
 
-        public float startLifetime
-        {
-            get => startLifetimeValue;
-            set => startLifetimeValue = value;
-        }
+        public float emissionRate { get; set; } = 10f;
 
-        public float emissionRate
-        {
-            get => emissionRateValue;
-            set => emissionRateValue = value;
-        }
-
-        public bool enableEmission
-        {
-            get => emissionEnabled;
-            set => emissionEnabled = value;
-        }
+        public bool enableEmission { get; set; } = true;
 
         public int maxParticles { get; set; } = 1000;
-
-        public bool isPlaying => playing;
-
-        public bool isStopped => !playing;
-
-        public int particleCount => 0;
-
-        public void Play() => playing = true;
-
-        public void Play(bool withChildren) => playing = true;
-
-        public void Stop() => playing = false;
-
-        public void Stop(bool withChildren) => playing = false;
-
-        public void Pause() => playing = false;
-
-        public void Clear()
-        {
-        }
-
-        public void Emit(int count)
-        {
-        }
-
-        public void Simulate(float t)
-        {
-        }
     }
 
     public sealed class AudioClip : Object
     {
         public float length { get; internal set; }
-
-        public int samples { get; internal set; }
-
-        public int frequency { get; internal set; } = 44100;
-
-        public int channels { get; internal set; } = 2;
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
     }
 
     public sealed class AudioSource : Behaviour
@@ -886,18 +423,6 @@ namespace UnityEngine
 
         public float volume { get; set; } = 1f;
 
-        public float pitch { get; set; } = 1f;
-
-        public bool loop { get; set; }
-
-        public bool mute { get; set; }
-
-        public bool playOnAwake { get; set; } = true;
-
-        public float time { get; set; }
-
-        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-
         // Nothing is heard: a clip "plays" until stopped.
         public bool isPlaying => playing && !paused;
 
@@ -905,18 +430,6 @@ namespace UnityEngine
         {
             playing = true;
             paused = false;
-        }
-
-        public void Play(ulong delay) => Play();
-
-        public void PlayDelayed(float delay) => Play();
-
-        public void PlayOneShot(AudioClip clip)
-        {
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
         }
 
         public void Stop()
@@ -932,108 +445,33 @@ namespace UnityEngine
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
         {
         }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
-        {
-        }
-    }
-
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-
-        public static bool pause { get; set; }
     }
 
     public struct AnimatorStateInfo
     {
-        internal int nameHash;
+        internal string name;
 
-        public bool IsName(string name) => Animator.StringToHash(name) == nameHash && nameHash != 0;
-
-        public int shortNameHash => nameHash;
-
-        public int fullPathHash => nameHash;
-
-        public float normalizedTime { get; internal set; }
-
-        public float length => 1f;
-
-        public float speed => 1f;
-
-        public bool loop => false;
+        public bool IsName(string name) => name != null && name == this.name;
     }
 
-    public class RuntimeAnimatorController : Object
-    {
-    }
-
+    // Holds what it is told; no state machine runs, so the current state is the one last given to Play.
     public sealed class Animator : Behaviour
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        readonly HashSet<string> triggers = new HashSet<string>();
         string state;
 
         public float speed { get; set; } = 1f;
 
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-
-        public bool applyRootMotion { get; set; }
-
-        public static int StringToHash(string name) => name == null ? 0 : StableHash(name);
-
-        static int StableHash(string s)
-        {
-            unchecked
-            {
-                int h = (int)2166136261;
-                foreach (char c in s)
-                {
-                    h = (h ^ c) * 16777619;
-                }
-                return h;
-            }
-        }
-
-        public void SetTrigger(string name) => triggers.Add(name);
-
-        public void ResetTrigger(string name) => triggers.Remove(name);
+        public void SetTrigger(string name) => parameters[name] = true;
 
         public void SetBool(string name, bool value) => parameters[name] = value;
 
-        public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
-
         public void SetInteger(string name, int value) => parameters[name] = value;
-
-        public int GetInteger(string name) => parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
 
         public void SetFloat(string name, float value) => parameters[name] = value;
 
-        public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
-
         public void Play(string stateName) => state = stateName;
 
-        public void Play(string stateName, int layer) => state = stateName;
-
-        public void Play(string stateName, int layer, float normalizedTime) => state = stateName;
-
-        public void Rebind()
-        {
-        }
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { nameHash = StringToHash(state) };
-    }
-
-    public sealed class Animation : Behaviour
-    {
-        public bool isPlaying => false;
-
-        public bool Play() => false;
-
-        public bool Play(string animation) => false;
-
-        public void Stop()
-        {
-        }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { name = state };
     }
 }

@@ -215,17 +215,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public static void UnloadAsset(Object assetToUnload)
-        {
-        }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            var op = new AsyncOperation();
-            op.Complete();
-            return op;
-        }
-
         static string Normalize(string path) => path.Replace('\\', '/').Trim('/');
 
         // The engine's asset paths do not depend on letter case; the file system here does.

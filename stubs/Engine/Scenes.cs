@@ -38,13 +38,9 @@ namespace UnityEngine.SceneManagement
 
         public string name => data?.name;
 
-        public string path => data == null ? "" : "Assets/Scenes/" + data.name + ".unity";
-
         public int buildIndex => data?.buildIndex ?? -1;
 
         public bool isLoaded => data != null && data.loaded;
-
-        public int rootCount => GetRootGameObjects().Length;
 
         public bool IsValid() => data != null;
 
@@ -108,8 +104,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => loadedScenes.Count;
 
-        public static int sceneCountInBuildSettings => registered.Count;
-
         // Stand-in only: what a scene holds. On load, build() runs and the GameObjects it creates belong to
         // that scene; their Awake/OnEnable run when build() has returned (fields set by build() are in place,
         // as a scene asset's serialized fields are), Start on the next frame. Build index = order of registration.
@@ -157,7 +151,7 @@ namespace UnityEngine.SceneManagement
             return new Scene(null);
         }
 
-        public static Scene GetSceneByBuildIndex(int buildIndex)
+        static Scene GetSceneByBuildIndex(int buildIndex)
         {
             foreach (SceneData s in loadedScenes)
             {
@@ -207,14 +201,6 @@ namespace UnityEngine.SceneManagement
             var op = new AsyncOperation();
             pending.Add(new Pending { unload = scene.data, operation = op });
             return op;
-        }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go.transform.parent == null && scene.data != null)
-            {
-                EngineLoop.MoveTreeToScene(go, scene.data);
-            }
         }
 
         static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < registered.Count ? registered[buildIndex].name : "#" + buildIndex;

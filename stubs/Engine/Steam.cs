@@ -1,7 +1,5 @@
 // Stand-in for Steamworks.NET, written from the project's calls. No Steam client runs here:
 // SteamManager.Initialized is false, tickets are invalid and callbacks never fire.
-using System;
-
 namespace Steamworks
 {
     public enum EResult
@@ -19,34 +17,15 @@ namespace Steamworks
         k_EResultTimeout = 16
     }
 
-    public struct HAuthTicket : IEquatable<HAuthTicket>
+    public struct HAuthTicket
     {
-        public static readonly HAuthTicket Invalid = new HAuthTicket(0);
+        public static readonly HAuthTicket Invalid = new HAuthTicket { m_HAuthTicket = 0 };
 
         public uint m_HAuthTicket;
-
-        public HAuthTicket(uint value)
-        {
-            m_HAuthTicket = value;
-        }
-
-        public static bool operator ==(HAuthTicket a, HAuthTicket b) => a.m_HAuthTicket == b.m_HAuthTicket;
-
-        public static bool operator !=(HAuthTicket a, HAuthTicket b) => a.m_HAuthTicket != b.m_HAuthTicket;
-
-        public bool Equals(HAuthTicket other) => m_HAuthTicket == other.m_HAuthTicket;
-
-        public override bool Equals(object other) => other is HAuthTicket t && Equals(t);
-
-        public override int GetHashCode() => m_HAuthTicket.GetHashCode();
-
-        public override string ToString() => m_HAuthTicket.ToString();
     }
 
     public struct GetAuthSessionTicketResponse_t
     {
-        public const int k_iCallback = 163;
-        public HAuthTicket m_hAuthTicket;
         public EResult m_eResult;
     }
 
@@ -60,7 +39,7 @@ namespace Steamworks
         }
     }
 
-    public sealed class Callback<T> : IDisposable
+    public sealed class Callback<T>
     {
         public delegate void DispatchDelegate(T param);
 
@@ -73,14 +52,6 @@ namespace Steamworks
 
         // Kept, never called: no Steam client sends anything.
         public static Callback<T> Create(DispatchDelegate func) => new Callback<T>(func);
-
-        public void Unregister()
-        {
-        }
-
-        public void Dispose()
-        {
-        }
     }
 }
 

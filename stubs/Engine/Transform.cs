@@ -6,12 +6,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space
-    {
-        World,
-        Self
-    }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform parentTransform;
@@ -24,8 +18,6 @@ namespace UnityEngine
         {
         }
 
-        public bool hasChanged { get; set; }
-
         public Vector3 localPosition
         {
             get => GetLocalPosition();
@@ -37,27 +29,18 @@ namespace UnityEngine
         internal virtual void SetLocalPosition(Vector3 value)
         {
             localPositionValue = value;
-            hasChanged = true;
         }
 
         public Quaternion localRotation
         {
             get => localRotationValue;
-            set
-            {
-                localRotationValue = value;
-                hasChanged = true;
-            }
+            set => localRotationValue = value;
         }
 
         public Vector3 localScale
         {
             get => localScaleValue;
-            set
-            {
-                localScaleValue = value;
-                hasChanged = true;
-            }
+            set => localScaleValue = value;
         }
 
         public Vector3 position
@@ -86,31 +69,11 @@ namespace UnityEngine
 
         public Vector3 lossyScale => parentTransform == null ? localScaleValue : Vector3.Scale(parentTransform.lossyScale, localScaleValue);
 
-        public Vector3 right
-        {
-            get => rotation * Vector3.right;
-            set => rotation = Quaternion.FromToRotation(Vector3.right, value);
-        }
-
-        public Vector3 up
-        {
-            get => rotation * Vector3.up;
-            set => rotation = Quaternion.FromToRotation(Vector3.up, value);
-        }
-
-        public Vector3 forward
-        {
-            get => rotation * Vector3.forward;
-            set => rotation = Quaternion.LookRotation(value);
-        }
-
         public Vector3 TransformPoint(Vector3 point)
         {
             Vector3 p = localPosition + localRotationValue * Vector3.Scale(localScaleValue, point);
             return parentTransform == null ? p : parentTransform.TransformPoint(p);
         }
-
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 
         public Vector3 InverseTransformPoint(Vector3 point)
         {
@@ -119,83 +82,8 @@ namespace UnityEngine
             return DivideScale(p, localScaleValue);
         }
 
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            Vector3 v = localRotationValue * Vector3.Scale(localScaleValue, vector);
-            return parentTransform == null ? v : parentTransform.TransformVector(v);
-        }
-
-        public Vector3 InverseTransformVector(Vector3 vector)
-        {
-            Vector3 v = parentTransform == null ? vector : parentTransform.InverseTransformVector(vector);
-            return DivideScale(Quaternion.Inverse(localRotationValue) * v, localScaleValue);
-        }
-
         static Vector3 DivideScale(Vector3 v, Vector3 s) =>
             new Vector3(s.x == 0f ? 0f : v.x / s.x, s.y == 0f ? 0f : v.y / s.y, s.z == 0f ? 0f : v.z / s.z);
-
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
-
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
-
-        public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
-
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                localRotation = localRotationValue * q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) => Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
-
-        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            if (relativeTo == Space.Self)
-            {
-                localRotation = localRotationValue * Quaternion.AngleAxis(angle, axis);
-            }
-            else
-            {
-                rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-            }
-        }
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 dir = worldPosition - position;
-            if (dir != Vector3.zero)
-            {
-                rotation = Quaternion.LookRotation(dir, worldUp);
-            }
-        }
 
         public Transform parent
         {
@@ -254,7 +142,6 @@ namespace UnityEngine
             parentTransform?.children.Remove(this);
             parentTransform = p;
             p?.children.Add(this);
-            hasChanged = true;
         }
 
         public Transform GetChild(int index)
@@ -303,8 +190,6 @@ namespace UnityEngine
             }
             return current;
         }
-
-        public Transform FindChild(string n) => Find(n);
 
         public int GetSiblingIndex() => parentTransform == null ? RootIndex() : parentTransform.children.IndexOf(this);
 
@@ -401,20 +286,6 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public enum Axis
-        {
-            Horizontal,
-            Vertical
-        }
-
-        public enum Edge
-        {
-            Left,
-            Right,
-            Top,
-            Bottom
-        }
-
         Vector2 anchorMinValue = new Vector2(0.5f, 0.5f);
         Vector2 anchorMaxValue = new Vector2(0.5f, 0.5f);
         Vector2 pivotValue = new Vector2(0.5f, 0.5f);
@@ -443,31 +314,13 @@ namespace UnityEngine
         public Vector2 anchoredPosition
         {
             get => anchoredPositionValue;
-            set
-            {
-                anchoredPositionValue = value;
-                hasChanged = true;
-            }
-        }
-
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(anchoredPositionValue.x, anchoredPositionValue.y, z);
-            set
-            {
-                anchoredPosition = new Vector2(value.x, value.y);
-                z = value.z;
-            }
+            set => anchoredPositionValue = value;
         }
 
         public Vector2 sizeDelta
         {
             get => sizeDeltaValue;
-            set
-            {
-                sizeDeltaValue = value;
-                hasChanged = true;
-            }
+            set => sizeDeltaValue = value;
         }
 
         public Vector2 offsetMin
@@ -530,51 +383,6 @@ namespace UnityEngine
         {
             anchoredPosition = new Vector2(value.x, value.y) - AnchorReference;
             z = value.z;
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Vector2 s = sizeDeltaValue;
-            s[i] = size - ParentSize[i] * (anchorMaxValue[i] - anchorMinValue[i]);
-            sizeDelta = s;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            Vector2 min = anchorMinValue, max = anchorMaxValue, pos = anchoredPositionValue, sd = sizeDeltaValue;
-            min[axis] = end ? 1f : 0f;
-            max[axis] = min[axis];
-            sd[axis] = size;
-            pos[axis] = end ? -inset - size * (1f - pivotValue[axis]) : inset + size * pivotValue[axis];
-            anchorMin = min;
-            anchorMax = max;
-            sizeDelta = sd;
-            anchoredPosition = pos;
-        }
-
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++)
-            {
-                fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-            }
-        }
-
-        public void ForceUpdateRectTransforms()
-        {
         }
 
         internal override void CopyLocalValues(Transform from)

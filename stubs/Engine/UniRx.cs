@@ -14,8 +14,6 @@ namespace UniRx
     {
         readonly System.Reactive.Subjects.Subject<T> inner = new System.Reactive.Subjects.Subject<T>();
 
-        public bool HasObservers => inner.HasObservers;
-
         public void OnNext(T value) => inner.OnNext(value);
 
         public void OnError(Exception error) => inner.OnError(error);
@@ -34,8 +32,6 @@ namespace UniRx
         public int Count => inner.Count;
 
         public bool IsReadOnly => false;
-
-        public bool IsDisposed => inner.IsDisposed;
 
         public void Add(IDisposable item) => inner.Add(item);
 
@@ -85,19 +81,12 @@ namespace UniRx
 
     public static class ObservableExtensions
     {
-        public static IDisposable Subscribe<T>(this IObservable<T> source) => System.ObservableExtensions.Subscribe(source);
-
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) =>
             System.ObservableExtensions.Subscribe(source, onNext);
 
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) =>
             System.ObservableExtensions.Subscribe(source, onNext, onError);
 
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted) =>
-            System.ObservableExtensions.Subscribe(source, onNext, onCompleted);
-
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted) =>
-            System.ObservableExtensions.Subscribe(source, onNext, onError, onCompleted);
     }
 
     public static class Observable

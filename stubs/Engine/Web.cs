@@ -12,64 +12,29 @@ namespace UnityEngine
 {
     public class WWWForm
     {
-        readonly List<(string name, byte[] data, string fileName, string mimeType)> fields = new List<(string, byte[], string, string)>();
-        readonly string boundary = "----UnityFormBoundary" + Guid.NewGuid().ToString("N");
-        bool multipart;
+        readonly List<(string name, string value)> fields = new List<(string, string)>();
 
-        public void AddField(string fieldName, string value) => AddField(fieldName, value, Encoding.UTF8);
+        public void AddField(string fieldName, string value) => fields.Add((fieldName, value ?? ""));
 
-        public void AddField(string fieldName, string value, Encoding e) => fields.Add((fieldName, e.GetBytes(value ?? ""), null, null));
+        public void AddField(string fieldName, int i) => fields.Add((fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture)));
 
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        public Dictionary<string, string> headers => new Dictionary<string, string> { ["Content-Type"] = "application/x-www-form-urlencoded" };
 
-        public void AddBinaryData(string fieldName, byte[] contents) => AddBinaryData(fieldName, contents, null, null);
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType = null)
-        {
-            multipart = true;
-            fields.Add((fieldName, contents ?? new byte[0], fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
-        }
-
-        public Dictionary<string, string> headers => new Dictionary<string, string>
-        {
-            ["Content-Type"] = multipart ? "multipart/form-data; boundary=\"" + boundary + "\"" : "application/x-www-form-urlencoded"
-        };
-
-        // URL-encoded fields, or a multipart body once binary data has been added.
+        // The fields, URL-encoded as UTF-8.
         public byte[] data
         {
             get
             {
-                if (!multipart)
+                var sb = new StringBuilder();
+                foreach ((string name, string value) in fields)
                 {
-                    var sb = new StringBuilder();
-                    foreach ((string name, byte[] value, string _, string _) in fields)
+                    if (sb.Length > 0)
                     {
-                        if (sb.Length > 0)
-                        {
-                            sb.Append('&');
-                        }
-                        sb.Append(Uri.EscapeDataString(name)).Append('=').Append(Uri.EscapeDataString(Encoding.UTF8.GetString(value)));
+                        sb.Append('&');
                     }
-                    return Encoding.UTF8.GetBytes(sb.ToString());
+                    sb.Append(Uri.EscapeDataString(name)).Append('=').Append(Uri.EscapeDataString(value));
                 }
-                var ms = new MemoryStream();
-                void Write(string s)
-                {
-                    byte[] b = Encoding.UTF8.GetBytes(s);
-                    ms.Write(b, 0, b.Length);
-                }
-                foreach ((string name, byte[] value, string fileName, string mimeType) in fields)
-                {
-                    Write("--" + boundary + "\r\n");
-                    Write(fileName == null
-                        ? "Content-Disposition: form-data; name=\"" + name + "\"\r\nContent-Type: text/plain; charset=\"utf-8\"\r\n\r\n"
-                        : "Content-Disposition: form-data; name=\"" + name + "\"; filename=\"" + fileName + "\"\r\nContent-Type: " + mimeType + "\r\n\r\n");
-                    ms.Write(value, 0, value.Length);
-                    Write("\r\n");
-                }
-                Write("--" + boundary + "--\r\n");
-                return ms.ToArray();
+                return Encoding.UTF8.GetBytes(sb.ToString());
             }
         }
     }
@@ -88,10 +53,6 @@ namespace UnityEngine
         }
 
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers)
-        {
-        }
-
-        public WWW(string url, byte[] postData) : this(url, postData, null)
         {
         }
 
@@ -136,8 +97,6 @@ namespace UnityEngine
 
         public bool isDone => done;
 
-        public float progress => done ? 1f : 0f;
-
         public string error => done ? errorText : null;
 
         public byte[] bytes => done ? body : new byte[0];
@@ -158,21 +117,7 @@ namespace UnityEngine
         // Keys are upper case, as the engine gives them; STATUS holds the status line.
         public Dictionary<string, string> responseHeaders => done ? headersReceived : new Dictionary<string, string>();
 
-        public Texture2D texture
-        {
-            get
-            {
-                var t = new Texture2D(2, 2);
-                t.LoadImage(bytes);
-                return t;
-            }
-        }
-
         public override bool keepWaiting => !done;
-
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString((s ?? "").Replace('+', ' '));
 
         public void Dispose()
         {

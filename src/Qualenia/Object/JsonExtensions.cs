@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json;
+using qualenia.Functional;
 
 namespace Qualenia.Object
 {
@@ -31,9 +32,12 @@ namespace Qualenia.Object
             return JsonConvert.DeserializeObject<T>(json);
         }
 
-        public static T ParseJson<T>(this string json, JsonSerializerSettings settings)
+        /// <summary>
+        /// The object read from the JSON, or why it can't be read.
+        /// </summary>
+        public static Exceptional<T> ParseJson<T>(this string json, JsonSerializerSettings settings)
         {
-            return JsonConvert.DeserializeObject<T>(json, settings);
+            return Exceptional.From(() => JsonConvert.DeserializeObject<T>(json, settings));
         }
     }
 }

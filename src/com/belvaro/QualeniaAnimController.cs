@@ -56,21 +56,30 @@ namespace com.belvaro
             {
                 while (true)
                 {
-                    if (_current == null)
+                    try
                     {
-                        if (_queue.Count == 0) break;
-                        _current = _queue.Dequeue();
-                        _current.Start();
-                    }
-                    else
-                    {
-                        _current.Tick();
-                    }
+                        if (_current == null)
+                        {
+                            if (_queue.Count == 0) break;
+                            _current = _queue.Dequeue();
+                            _current.Start();
+                        }
+                        else
+                        {
+                            _current.Tick();
+                        }
 
-                    if (!_current.IsEnded) break;
-                    var ended = _current;
-                    _current = null;
-                    ended.End();
+                        if (!_current.IsEnded) break;
+                        var ended = _current;
+                        _current = null;
+                        ended.End();
+                    }
+                    catch (Exception e)
+                    {
+                        // A failing step is dropped so the steps behind it still play.
+                        Debug.LogException(e);
+                        _current = null;
+                    }
                 }
             }
             finally

@@ -7,6 +7,7 @@ using System.Linq;
 using qualenia.rtnet2;
 using qualenia.cardsystem;
 using System.Diagnostics;
+using UniRx;
 
 namespace epic.darkdraft
 {

@@ -312,7 +312,7 @@ namespace epic.darkdraft {
             // A null input is pushed while the animation is queued so player input is blocked,
             // then it is popped.
             inputModes.Push(
-                cardController.NullInput(baseUiElements));
+                cardController.NullInput(new[] { baseUiElements }));
             inputModes.AnimController.Add(anim);
             inputModes.Pop();
         }
@@ -339,7 +339,7 @@ namespace epic.darkdraft {
                 // individaully.
                     mNextButtonInput,
                     InputModes.Create("ShowUi", () => { }, new[] { standardUiInputs }),
-                    cardController.NullInput(baseUiElements)
+                    cardController.NullInput(new[] { baseUiElements })
                 );
             }
             // Reset replaces the whole stack, which drops any zoom or popup that was open.

@@ -68,7 +68,7 @@ public class BattleboardUIController : MonoBehaviour {
     string _lastPhase;
 
 
-    public static void StartBoard(Nav2Screen screen, Infrastructure.StartGameBase start, bool allowLeaving, int screensToPop = 0) {
+    public static void StartBoard(Nav2Screen screen, Infrastructure.StartGameBase start, bool allowLeaving = true, int screensToPop = 0) {
         screen.NavManager.PopAndPushLevel("PlayScreen", screensToPop, s => {
             Battleboard.Instance.StartBoard(start, allowLeaving);
             BattleboardUIController.Instance.UpdateDebugObjectsState();
@@ -160,8 +160,8 @@ public class BattleboardUIController : MonoBehaviour {
 
     public void StartGameId(int id) {
         
-        Hashtable hash = new Hashtable();
-        hash["StartGameId"] = id;
+        PlayOnlineManager.LoadGameId = id;
+        PlayOnlineManager.OpenPlayOnline(screen, this.gameObject.scene, 2);
     }
 
     public void NextGameClick()

@@ -442,7 +442,7 @@ namespace qualenia.rtnet2
 
                 // Close on dispose
                 Disposable.Create(() => {
-                    ws.CloseAsync();
+                    System.Threading.Tasks.Task.Run(() => ws.Close());
                 }).AddTo(completeDispose);
 
                 ws.OnMessage += (sender, e) =>
@@ -451,7 +451,7 @@ namespace qualenia.rtnet2
                 };
 
                 log.Log("Connecting...");
-                ws.ConnectAsync();
+                System.Threading.Tasks.Task.Run(() => ws.Connect());
 
                 return completeDispose;
 
@@ -469,7 +469,7 @@ namespace qualenia.rtnet2
                 if (!ws.Ping())
                 {
                     log.Log("Ping failed");
-                    ws.CloseAsync();
+                    System.Threading.Tasks.Task.Run(() => ws.Close());
                 }
             });
         }
@@ -492,7 +492,7 @@ namespace qualenia.rtnet2
             return closeObservable.Delay(pingTime).Subscribe((e) =>
             {
                 log.Log("Reconnecting...");
-                ws.ConnectAsync();
+                System.Threading.Tasks.Task.Run(() => ws.Connect());
             });
         }
 

@@ -1,0 +1,10 @@
+namespace Epic.CardData
+{
+    /// <summary>
+    /// The card types as CardsDB spells them.
+    /// </summary>
+    public static class CardTypes
+    {
+        public const string EVENT = "event";
+    }
+}

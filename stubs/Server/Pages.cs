@@ -1,0 +1,91 @@
+// Stand-in for the game's server: the UXML pages of the store, avatar, playmat, gems and Steam
+// account screens.
+using System.Linq;
+using System.Security;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    /// <summary>
+    /// Pages in the client's UXML (qualenia.uxml.Uxml): an element per UI object, named after a
+    /// prefab of the screen or text, button, input, image, panel; links in click attributes.
+    /// </summary>
+    public partial class World
+    {
+        // The expansions on sale; the Steam ids are not known to this server.
+        private static readonly string[] Expansions = { "CoreSet", "Tyrants", "Uprising" };
+
+        private static string X(string s) => SecurityElement.Escape(s ?? string.Empty);
+
+        private static string Page(params string[] elements) => "<uxml>\n" + string.Join("\n", elements) + "\n</uxml>";
+
+        /// <summary>
+        /// One storeitem element per expansion (the store screen's prefab of that name). No billing
+        /// runs here, so nothing is ever bought: isowned is true only for what the account holds.
+        /// </summary>
+        public string StorePage(Request r)
+        {
+            var a = Need(r);
+            var items = Expansions.Select(e =>
+                $"  <storeitem name=\"{X(e)}\" enumid=\"{X(e)}\" titlename=\"{X(e)}\" description=\"The {X(e)} expansion\" steamprice=\"\" googleid=\"{X(e.ToLowerInvariant())}\" appleid=\"{X(e.ToLowerInvariant())}\" steamappid=\"0\" purchaseid=\"{X(e.ToLowerInvariant())}\" isowned=\"{(a.Purchases.Contains(e) ? "true" : "false")}\" steamsyncurl=\"{X(r.BaseUrl)}store/steamtxn\" />");
+            return Page(new[] { "  <text>Expansions</text>" }.Concat(items).Concat(new[] { "  <button click=\"popscreen2\">Back</button>" }).ToArray());
+        }
+
+        public JObject SteamTxn(Request r)
+        {
+            Need(r);
+            throw new ServerError("No billing here: nothing was bought");
+        }
+
+        public string GemsPage(Request r)
+        {
+            var a = Need(r);
+            return Page($"  <text>You have {a.Gems} gems</text>", "  <text>Gems can't be bought here</text>", "  <button click=\"popscreen2\">Back</button>");
+        }
+
+        public string AvatarsPage(Request r) => ChoicePage(r, "Avatars", "avatars", Need(r).Avatar, "MurderousNecromancer");
+
+        public string PlaymatsPage(Request r) => ChoicePage(r, "Playmats", "playmats", Need(r).Playmat, "good1");
+
+        /// <summary>
+        /// A button per avatar or playmat; clicking one posts the choice and shows the page again.
+        /// </summary>
+        private string ChoicePage(Request r, string folder, string path, string current, string fallback)
+        {
+            var buttons = ResourceNames(folder, fallback).Select(n =>
+                $"  <button name=\"{X(n)}\" image=\"{X(folder + "/" + n)}\" click=\"postempty:{X(r.BaseUrl + path + "/set?name=" + n)}\">{X(n == current ? n + " (chosen)" : n)}</button>");
+            return Page(new[] { $"  <text>{folder}</text>" }.Concat(buttons).Concat(new[] { "  <button click=\"popscreen2\">Back</button>" }).ToArray());
+        }
+
+        public string SetAvatar(Request r)
+        {
+            Need(r).Avatar = r.Field("name") ?? r.User.Avatar;
+            return AvatarsPage(r);
+        }
+
+        public string SetPlaymat(Request r)
+        {
+            Need(r).Playmat = r.Field("name") ?? r.User.Playmat;
+            return PlaymatsPage(r);
+        }
+
+        /// <summary>
+        /// The Steam account form; the screen puts the player's ticket into steamauthticket.
+        /// </summary>
+        public string SteamCreatePage(Request r)
+        {
+            return Page(
+                "  <text>Create an account</text>",
+                "  <input name=\"username\" />",
+                "  <input name=\"password\" />",
+                "  <input name=\"email\" />",
+                "  <input name=\"steamauthticket\" />",
+                $"  <button name=\"okbutton\" click=\"post:{X(r.BaseUrl)}account/steamcreate\">OK</button>");
+        }
+
+        public string SteamCreate(Request r)
+        {
+            return Page("  <text>Steam tickets can't be checked by this server: use a plain account.</text>", "  <button click=\"popscreen2\">Back</button>");
+        }
+    }
+}
