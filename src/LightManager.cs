@@ -1,5 +1,4 @@
 using UnityEngine;
-using com.belvaro;
 using EpicServerCore;
 using com.belvaro;
 

@@ -1,0 +1,41 @@
+using qualenia.cardsystem;
+using UnityEngine;
+
+namespace Host
+{
+    /// <summary>
+    /// The assets that scenes share: the screen stack, the server-call settings and one call
+    /// asset per server path.
+    /// </summary>
+    public static class Assets
+    {
+        private static Nav2Manager _nav;
+        private static WwwEpicSettings _settings;
+
+        public static Nav2Manager Nav
+        {
+            get
+            {
+                if (_nav == null)
+                {
+                    _nav = ScriptableObject.CreateInstance<Nav2Manager>();
+                    _nav.Globals = new GameObject[0];
+                }
+                return _nav;
+            }
+        }
+
+        public static WwwEpicSettings Settings => _settings ?? (_settings = ScriptableObject.CreateInstance<WwwEpicSettings>());
+
+        /// <summary>
+        /// A server call to a path of the game server (see stubs/Server/Routes.cs).
+        /// </summary>
+        public static WwwCall Call(string path)
+        {
+            var call = ScriptableObject.CreateInstance<WwwCall>();
+            call.url = path;
+            call.settings = Settings;
+            return call;
+        }
+    }
+}

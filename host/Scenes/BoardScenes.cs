@@ -1,0 +1,9 @@
+namespace Host
+{
+    public static class BoardScenes
+    {
+        public static void Register()
+        {
+        }
+    }
+}
