@@ -36,8 +36,7 @@ namespace EpicServerCore {
         }
 
         public static Option<T> FindFirst<T>(this IEnumerable<T> elements, Func<T, bool> predicate) {
-            // Wraps FirstOrDefault as it is, so no match still gives Some of default(T) rather
-            // than None.
+            // Wraps FirstOrDefault, so no match (a null default) gives None.
             return Option.Some(elements.FirstOrDefault(predicate));
         }
 

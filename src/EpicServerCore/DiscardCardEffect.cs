@@ -13,8 +13,7 @@ namespace EpicServerCore {
         }
 
         /// <summary>
-        /// The selector starts with empty locations and players, so the locations have to be set
-        /// elsewhere.
+        /// The cards to discard are chosen from the current player's hand.
         /// </summary>
         public DiscardCardEffect(int minTargets, int maxTargets, bool endOfTurn = false) {
             EndOfTurn = endOfTurn;
@@ -23,8 +22,8 @@ namespace EpicServerCore {
             MaxTargets = maxTargets;
             MinTargets = minTargets;
             TargetSelector = new TargetSelector().SetLocations(new TargetSelectorLoc {
-                Loc = new CardLocation[] { },
-                Player = new TargetSelectorPlayerEnum[] { }
+                Loc = new CardLocation[] { CardLocation.Hand },
+                Player = new TargetSelectorPlayerEnum[] { TargetSelectorPlayerEnum.Current }
             }.SetCardFilters());
         }
 

@@ -51,7 +51,7 @@ namespace EpicServerCore {
     Option<GameContextCardInput> GetCardInput()
     {
       // mInput as GameContextCardInput gives null for other input types, so this Option is
-      // Some(null) and not None. Later steps run on null as a result.
+      // None.
       return Option.Some(mInput as GameContextCardInput);
     }
     Option<GameContextEffectInput> GetEffectInput()
@@ -250,8 +250,8 @@ namespace EpicServerCore {
                         {
                           if (a.Actions.FindFirst(c => c.CanAttack).IsSome)
                             return new DeclareAttackersMove(new List<int>() { a.Actions.Where(c => c.CanAttack).First().Id }, false) as GameMove;
-                          // Returning null inside Select yields Some(null) rather than None, and
-                          // TryMove keeps any Some, so no later TryMove can fill this slot.
+                          // Returning null inside Select yields None, so a later TryMove can
+                          // fill this slot.
                           return null;
                         }
 

@@ -3,23 +3,18 @@ using System;
 namespace qualenia.Functional
 {
     /// <summary>
-    /// A value that may be missing. The default value is None, so unset fields are empty.
-    /// Option.Some always holds its value, null included; the constructor and Option.Return treat
-    /// null as None.
+    /// A value that may be missing. The default value is None, so unset fields are empty, and a
+    /// null value, however it is wrapped or mapped, is None.
     /// </summary>
     public struct Option<T>
     {
         private readonly bool _isSome;
         private readonly T _value;
 
-        public Option(T value) : this(value, value != null)
-        {
-        }
-
-        internal Option(T value, bool isSome)
+        public Option(T value)
         {
             _value = value;
-            _isSome = isSome;
+            _isSome = value != null;
         }
 
         public static Option<T> None => default(Option<T>);
@@ -88,7 +83,7 @@ namespace qualenia.Functional
     {
         public static Option<T> Some<T>(T value)
         {
-            return new Option<T>(value, true);
+            return new Option<T>(value);
         }
 
         public static Option<T> None<T>()
