@@ -233,7 +233,7 @@ namespace EpicServerCore
                 int deckCount = gameContext.State.CountCards(CardLocation.Deck, player.PlayerId);
 
                 //if there are no cards the player loses
-                if (deckCount == 0) return WithState(State.EndGame(playerId, EndGameReason.DeckEmpty));
+                if (deckCount == 0) return WithState(State.EndGame(State.OtherPlayer(playerId).PlayerId, EndGameReason.DeckEmpty));
 
                 // The top of the deck is the last card in the list. A banished card goes in with
                 // bottom true, so it is drawn last.

@@ -24,13 +24,15 @@ namespace EpicServerCore
     }
 
     /// <summary>
-    /// How a player passed: not at all, a plain pass, the rest of the turn or combat, automatically,
-    /// or after using a power.
+    /// How a player passed: a plain pass of this step only (Normal, which the phases also reset to
+    /// and also call None), the rest of the turn or combat, automatically, or after using a power.
+    /// The phases read "no standing pass" both as PassType != None and as PassType > Normal, so
+    /// None and Normal are one value; apart, every reset to Normal skipped the defender's block.
     /// </summary>
     public enum PassEnum
     {
-        None,
         Normal,
+        None = Normal,
         Turn,
         Combat,
         Auto,
