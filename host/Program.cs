@@ -71,7 +71,7 @@ namespace Host
             var stableFrames = 0;
             var stableSince = DateTime.UtcNow;
             var last = ScreenPrinter.Snapshot();
-            for (var frame = 0; frame < 3600 && (stableFrames < 60 || DateTime.UtcNow - stableSince < TimeSpan.FromSeconds(0.3)) && !EngineLoop.QuitRequested; frame++)
+            for (var frame = 0; frame < 3600 && (stableFrames < 60 || DateTime.UtcNow - stableSince < TimeSpan.FromSeconds(0.3) || UnityEngine.Object.FindObjectsOfType<WwwCallPopupV2>().Length > 0) && !EngineLoop.QuitRequested; frame++)
             {
                 EngineLoop.Tick();
                 var now = ScreenPrinter.Snapshot();

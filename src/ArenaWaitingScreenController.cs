@@ -59,7 +59,7 @@ public class ArenaWaitingScreenController : MonoBehaviour {
         // Stops the timer and the poller so no further checks start.
         StopAllCoroutines();
         // The token is reserialized to text because JsonUtility only reads JSON strings.
-        var startOnlineGame = JsonUtility.FromJson<StartOnlineGame>(game.ToString());
-        BattleboardUIController.StartBoard(screen, startOnlineGame);
+        PlayOnlineManager.LoadGameId = game["gameid"].ToObject<int>();
+        PlayOnlineManager.OpenPlayOnline(screen, gameObject.scene);
     }
 }

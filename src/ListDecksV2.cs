@@ -58,7 +58,7 @@ public class ListDecksV2 : MonoBehaviour
                 var instance = FindObjectOfType<ListDecksV2>();
                 instance._allowEdit = allowEdit;
                 instance.GetDecks(deckAction);
-            });
+            }, true);
         };
 
         if (LoginInfo.Instance.IsLoggedIn)

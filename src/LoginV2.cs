@@ -144,9 +144,14 @@ public class LoginV2 : MonoBehaviour
     _wwwCallPopup.Show(_wwwLoginCall, run, LoggedIn, null, true, null);
   }
 
+  [SerializeField] WwwCall _wwwCreateCall;
+
   public void CreateAccountClick()
   {
-    
+    WWWForm form = new WWWForm();
+    form.AddField("username", _loginInput.text);
+    form.AddField("password", _passwordInput.text);
+    _wwwCallPopup.Show(_wwwCreateCall, new WwwRun(_wwwCreateCall.Generate(form.data)), created => LoginClick(), null, true, null);
   }
   
   #endregion

@@ -25,7 +25,7 @@ namespace Host
             }
         }
 
-        public static WwwEpicSettings Settings => _settings ?? (_settings = ScriptableObject.CreateInstance<WwwEpicSettings>());
+        public static WwwEpicSettings Settings => _settings != null ? _settings : (_settings = ScriptableObject.CreateInstance<WwwEpicSettings>());
 
         /// <summary>
         /// A server call to a path of the game server (see stubs/Server/Routes.cs).

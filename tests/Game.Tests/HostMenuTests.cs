@@ -1,0 +1,329 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Threading;
+using com.belvaro;
+using com.belvaro.notifications;
+using EpicCardsShared;
+using Host;
+using Newtonsoft.Json;
+using qualenia.cardsystem;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The menu jobs through the host's scenes, typed as a player types them; the server stand-in
+    /// answers the calls.
+    /// </summary>
+    public class HostMenuTests : IClassFixture<ServerFixture>, IDisposable
+    {
+        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "hostmenus-" + Guid.NewGuid().ToString("N"));
+        private readonly ServerFixture _server;
+
+        public HostMenuTests(ServerFixture server)
+        {
+            _server = server;
+            EngineLoop.Reset();
+            Directory.CreateDirectory(_dataPath);
+            Application.persistentDataPath = _dataPath;
+            PlayerPrefs.DeleteAll();
+            Resources.RootPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+            Resources.RegisterAsset("ServerUrl", new TextAsset(server.BaseUrl));
+            foreach (var name in new[] { "GlobalInitialized", "TransitionLock" })
+            {
+                typeof(Nav2Manager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            }
+            PlayOnlineManager.LoadGameId = -1;
+            SceneCatalog.RegisterAll();
+            SceneManager.LoadScene(SceneCatalog.FirstScene);
+            Program.Settle();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Directory.Delete(_dataPath, true);
+        }
+
+        private static string Screen => ScreenPrinter.Snapshot();
+
+        private static string Active => SceneManager.GetActiveScene().name;
+
+        private static void Run(params string[] lines)
+        {
+            foreach (var line in lines)
+            {
+                Commands.Run(line);
+                Settle();
+            }
+        }
+
+        /// <summary>
+        /// As a player waits: until no server call's wait popup or page loading shows.
+        /// </summary>
+        private static void Settle()
+        {
+            Program.Settle();
+            for (var i = 0; i < 50 && (UnityEngine.Object.FindObjectsOfType<WwwCallPopupV2>().Any()
+                || UnityEngine.Object.FindObjectsOfType<qualenia.uxml.UxmlBrowser>().Any(b => b._loadIndicator.activeSelf)); i++)
+            {
+                Program.Settle();
+            }
+        }
+
+        private static string NewName() => "p" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        private static void CreateAccount(string name) => Run("click OnlinePlay", "type Username " + name, "type Password pw", "click CreateAccount");
+
+        private static void LogIn(string name) => Run("click OnlinePlay", "type Username " + name, "type Password pw", "click Login");
+
+        private static void LogOut() => Run("click Profile", "click Logout");
+
+        private static string BeginnerDeck => Resources.Load<TextAsset>("Decks/beginner_good").text;
+
+        // J1
+        [Fact]
+        public void LobbyOpensWithItsGlobalsBackdropAndCards()
+        {
+            Assert.StartsWith("== LobbyScreen ==", Screen);
+            Assert.Contains("[button] VsAi \"Play vs AI\"", Screen);
+            Assert.NotNull(LoginInfo.Instance);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<MusicMan>());
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<EpicNotificationsManager>());
+            Assert.NotNull(BackdropScreen.FindBackdrop());
+            Assert.NotEmpty(CardDatabase.Cards);
+        }
+
+        // J2
+        [Fact]
+        public void LobbyButtonsOpenTheirScreensAndQuitAsks()
+        {
+            Run("click VsAi");
+            Assert.StartsWith("== VSAITest ==", Screen);
+            Run("click Back", "click Tutorial");
+            Assert.Contains("[button] Chapter1", Screen);
+            Run("click Back", "click Quit");
+            Assert.Contains("Are you sure you want to quit the game?", Screen);
+            Run("click Button2");
+            Assert.True(EngineLoop.QuitRequested);
+        }
+
+        // J3
+        [Fact]
+        public void NewAccountIsLoggedInAndLogsOut()
+        {
+            var name = NewName();
+            CreateAccount(name);
+            Assert.StartsWith("== PlayOnlineTest ==", Screen);
+            Assert.Equal(name, LoginInfo.Instance.Username);
+
+            LogOut();
+            Assert.StartsWith("== LobbyScreen ==", Screen);
+            Assert.False(LoginInfo.Instance.IsLoggedIn);
+
+            LogIn(name);
+            Assert.True(LoginInfo.Instance.IsLoggedIn);
+        }
+
+        // J5
+        [Theory]
+        [InlineData("BeginnerGood")]
+        [InlineData("Random")]
+        public void StarterAndRandomDecksStartAGameAgainstTheAi(string button)
+        {
+            Run("click VsAi", "click " + button);
+            var save = SaveGameRepository.LoadGame("lastvsaigame");
+            Assert.NotNull(save);
+            Assert.NotEmpty(DeckValidator.DeckFromString(save.P1Deck).Items);
+            Assert.Equal("PlayScreen", Active);
+        }
+
+        // J8
+        [Fact]
+        public void SavedGameIsOfferedAndEitherDroppedOrResumed()
+        {
+            SaveGameRepository.SaveGame("lastvsaigame", new AiSaveGame { Seed = 5, P1Deck = BeginnerDeck, P2Deck = BeginnerDeck });
+            Run("click VsAi");
+            Assert.Contains("Do you wish to resume it?", Screen);
+            Run("click Button2");
+            Assert.StartsWith("== VSAITest ==", Screen);
+            Assert.Null(SaveGameRepository.LoadGame("lastvsaigame"));
+
+            SaveGameRepository.SaveGame("lastvsaigame", new AiSaveGame { Seed = 5, P1Deck = BeginnerDeck, P2Deck = BeginnerDeck });
+            Run("click BeginnerGood");
+            Assert.Contains("[button] Button1 \"Yes, resume\"", Screen);
+            Run("click Button1");
+            Assert.Equal("PlayScreen", Active);
+            Assert.Equal(5, SaveGameRepository.LoadGame("lastvsaigame").Seed);
+        }
+
+        // J10, J10b
+        [Fact]
+        public void QueueIsJoinedListedAndLeft()
+        {
+            CreateAccount(NewName());
+            Run("click NewGame", "click Random30");
+            Assert.StartsWith("== PlayOnlineTest ==", Screen);
+            Assert.Contains("[button] Game(Clone) \"In Queue | Random 30\"", Screen);
+
+            Run("click Game(Clone)", "click Leave");
+            Assert.DoesNotContain("In Queue", Screen);
+        }
+
+        // J11, and J9's side of the menus: the accepted game opens on the board
+        [Fact]
+        public void ChallengeIsSentAcceptedAndItsGameOpens()
+        {
+            var alice = NewName();
+            var bob = NewName();
+            CreateAccount(bob);
+            LogOut();
+            CreateAccount(alice);
+            Run("click Challenge", "type Opponent " + bob, "click Random30");
+            Assert.Contains("Your request is sent!", Screen);
+            Run("click Button1");
+            Assert.Contains("[button disabled] Game(Clone) \"" + bob.ToUpperInvariant() + " | Random 30 Challenge\"", Screen);
+
+            LogOut();
+            LogIn(bob);
+            Run("click Game(Clone)");
+            Assert.Contains("From: From " + alice, Screen);
+            Run("click Accept", "click Button1");
+            Assert.Contains("their turn | " + alice.ToUpperInvariant() + " | Random 30", Screen);
+
+            Run("click Game(Clone)");
+            Assert.Equal("PlayScreen", Active);
+        }
+
+        // J16, and J5 with constructed decks
+        [Fact]
+        public void DeckListResetsADeckAndHandsDecksToTheAiGame()
+        {
+            CreateAccount(NewName());
+            Run("click Back");
+            var cards = JsonConvert.SerializeObject(new Deck { Items = CardDatabase.Cards.Where(c => c.cost >= 1).Take(30).Select(c => new DeckItem { Name = c.stringId, Count = 2 }).ToList() });
+            SaveDeck(0, cards);
+            SaveDeck(1, cards);
+
+            Run("click DeckBuilder");
+            Assert.Contains("Deck 0 | 60 cards", Screen);
+            Run("click Row2/Deck(Clone)/Reset", "click Button1");
+            Assert.Contains("Deck #2 | 0 cards", Screen);
+
+            Run("click Back", "click VsAi", "click MyDeck", "click Row1/Deck(Clone)/Select", "click AiDeck", "click Row1/Deck(Clone)/Select");
+            Assert.Contains("[button] AiDeck \"Pick AI's deck / Deck 0\"", Screen);
+            Run("click PlayConstructed");
+            Assert.Equal("PlayScreen", Active);
+            Assert.Equal(60, DeckValidator.DeckFromString(SaveGameRepository.LoadGame("lastvsaigame").P2Deck).Items.Sum(i => i.Count));
+        }
+
+        private void SaveDeck(int slot, string cards)
+        {
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.Add("Auth", LoginInfo.Instance.UserToken);
+            var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["deckslotid"] = slot.ToString(), ["deckname"] = "Deck " + slot, ["deckcards"] = cards });
+            Assert.Contains("\"ok\"", http.PostAsync(_server.BaseUrl + "decks/save/constructed", form).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        // J18, J19, J20, J24
+        [Fact]
+        public void ProfilePagesTournamentsAndTheStoreThatAnswersUnpaid()
+        {
+            CreateAccount(NewName());
+            Run("click Profile");
+            Assert.Contains("RandomLevel: Random 30 level 0", Screen);
+            Run("click Avatar", "click Kong");
+            Assert.Contains("[button] Kong \"Kong (chosen)\"", Screen);
+            Run("click button");
+            Assert.Equal("Kong", LoginInfo.Instance.Profile.UserAvatar);
+
+            Run("click Back", "click Tournaments");
+            Assert.Contains("No tournament is running now.", Screen);
+            Run("click button", "click NewGame", "click Store");
+            Assert.Contains("Description: The Uprising expansion", Screen);
+            Run("click Tyrants/Buy");
+            Assert.Contains("The purchase was not completed.", Screen);
+        }
+
+        // J21
+        [Fact]
+        public void SettingsKeepTheInformerAndMusicChoices()
+        {
+            Run("click Settings", "click HideInformerInGames", "click MusicOff");
+            Assert.False(OnlineInformerSettings.EnableInBattleboard);
+            Assert.True(new PrefBool("sound.musicPaused", false, false).Value);
+            Run("click HideInformerInGames", "click MusicOn");
+            Assert.True(OnlineInformerSettings.EnableInBattleboard);
+        }
+
+        // J22
+        [Fact]
+        public void NotificationAlertOpensItsGameOnline()
+        {
+            UnityEngine.Object.FindObjectOfType<QualeniaNotificationManager>().Notify(new QualeniaNotification
+            {
+                message = "Your move against bob", ShowAlert = true, userData = new Hashtable { ["GameId"] = 7 }
+            });
+            Settle();
+            Assert.Contains("[button] Alert(Clone) \"Your move against bob\"", Screen);
+
+            Run("click Alert(Clone)");
+            Assert.StartsWith("== LoginTest ==", Screen);
+            Assert.Equal(7, PlayOnlineManager.LoadGameId);
+        }
+
+        // J23
+        [Fact]
+        public void TournamentAdAsksToLogInFirst()
+        {
+            var ad = UnityEngine.Object.FindObjectOfType<AdScriptHandler>();
+            var data = new AdData { title = "Spring cup", description = "Join now", url = "#tournaments" };
+            ad.ShowAd(data);
+            Program.Settle();
+            Assert.Contains("Spring cup", Screen);
+
+            ad.HandleCustomAd(data);
+            Program.Settle();
+            Assert.StartsWith("== LoginTest ==", Screen);
+        }
+
+        // J25
+        [Fact]
+        public void ConsoleRunsLobbyCommandsForDevelopersOnly()
+        {
+            Assert.False(qualenia.cardsystem.Console.Run("DebugSwitcher on"));
+            new PrefBool("login_info.isdev", true, false).Value = true;
+            Run("click Settings", "click Back");
+            Run("DebugSwitcher on");
+            Assert.Equal("on", PlayerPrefs.GetString("DebugInfo"));
+        }
+
+        // J26
+        [Fact]
+        public void TelemetryNamesTheUserAndJsonReachesTheServer()
+        {
+            var name = NewName();
+            CreateAccount(name);
+            Assert.Equal(name, Telemetry.Instance.GetProps()["userid"]);
+
+            var log = new List<string>();
+            Action<string, string, LogType> keep = (message, stack, type) => log.Add(message);
+            QualeniaLogger.LogEntryAdded += keep;
+            WwwJsonSaver.SaveJsonOnServer("{\"encounter\":1}", "CampaignEncounter");
+            for (var i = 0; i < 500 && !log.Any(m => m.Contains("Result is ok")); i++)
+            {
+                EngineLoop.Tick();
+                Thread.Sleep(10);
+            }
+            QualeniaLogger.LogEntryAdded -= keep;
+            Assert.Contains(log, m => m.Contains("Result is ok"));
+        }
+    }
+}
