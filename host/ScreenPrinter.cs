@@ -48,7 +48,7 @@ namespace Host
                 if (lines.Length > 0)
                 {
                     output.AppendLine("== " + group.Key + " ==");
-                    output.Append(lines);
+                    output.Append(Collapse(lines.ToString()));
                 }
             }
             return output.ToString().TrimEnd();
@@ -78,7 +78,7 @@ namespace Host
             if (line != null)
             {
                 output.AppendLine(line);
-                if (go.GetComponent<Selectable>() != null)
+                if (go.GetComponent<Selectable>() != null || go.GetComponent<IPointerClickHandler>() != null)
                 {
                     return;
                 }
@@ -87,6 +87,23 @@ namespace Host
             {
                 Describe(child, output);
             }
+        }
+
+        /// <summary>
+        /// A run of identical lines (a pile of face-down cards) is shown once, with its count.
+        /// </summary>
+        private static string Collapse(string lines)
+        {
+            var output = new StringBuilder();
+            foreach (var run in lines.Split(Environment.NewLine).Where(l => l.Length > 0).Aggregate(new List<(string line, int count)>(), (runs, line) =>
+            {
+                if (runs.Count > 0 && runs[runs.Count - 1].line == line) runs[runs.Count - 1] = (line, runs[runs.Count - 1].count + 1); else runs.Add((line, 1));
+                return runs;
+            }))
+            {
+                output.AppendLine(run.count > 1 ? run.line + " x" + run.count : run.line);
+            }
+            return output.ToString();
         }
 
         private static string Line(GameObject go)

@@ -58,7 +58,7 @@ public class ArenaWaitingScreenController : MonoBehaviour {
     void OnGameFound(Newtonsoft.Json.Linq.JToken game) {
         // Stops the timer and the poller so no further checks start.
         StopAllCoroutines();
-        // The token is reserialized to text because JsonUtility only reads JSON strings.
+        // The found game opens by its id on the online screen, which loads its moves.
         PlayOnlineManager.LoadGameId = game["gameid"].ToObject<int>();
         PlayOnlineManager.OpenPlayOnline(screen, gameObject.scene);
     }

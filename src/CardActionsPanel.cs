@@ -94,7 +94,7 @@ public class CardActionsPanel : PanelBase {
     public void SetPropertiesCard(CardData cardData) {
         buttonsHolder.SetActive(false);
 
-        CardPropertyElementManager[] oldProperties = propertiesListHolder.transform.GetComponentsInChildren<CardPropertyElementManager>();
+        CardPropertyElementManager[] oldProperties = propertiesListHolder.transform.GetComponentsInChildren<CardPropertyElementManager>(true);
         for (var i = 0; i < oldProperties.Length; i++)
             Destroy(oldProperties[i].gameObject);
 

@@ -1,9 +1,14 @@
 namespace Host
 {
+    /// <summary>
+    /// The board scenes: the battleboard level, the draft board, the deck builder, the campaign
+    /// and the tutorial start.
+    /// </summary>
     public static class BoardScenes
     {
         public static void Register()
         {
+            BoardPlayScreen.Register();
         }
     }
 }
