@@ -224,7 +224,7 @@ namespace Host
             Page("AvatarsScreen", "avatars/page");
             Page("PlaymatsScreen", "playmats/page");
             Page("BuyGemsScreen", "gems/page");
-            Page("Tournaments", null, "<uxml><text>Tournaments</text><text>No tournament is running now.</text><button click=\"popscreen2\">Back</button></uxml>");
+            Page("Tournaments", null, "<uxml><text>Tournaments</text><text>No tournament is running now.</text><button name=\"Back\" click=\"popscreen2\">Back</button></uxml>");
             SceneManager.RegisterScene("ExpansionStoreScreen", () => Store(Screen("Store")));
             SceneManager.RegisterScene("PurchaseScreen", () =>
             {

@@ -28,7 +28,7 @@ namespace GameServer
             var a = Need(r);
             var items = Expansions.Select(e =>
                 $"  <storeitem name=\"{X(e)}\" enumid=\"{X(e)}\" titlename=\"{X(e)}\" description=\"The {X(e)} expansion\" steamprice=\"\" googleid=\"{X(e.ToLowerInvariant())}\" appleid=\"{X(e.ToLowerInvariant())}\" steamappid=\"0\" purchaseid=\"{X(e.ToLowerInvariant())}\" isowned=\"{(a.Purchases.Contains(e) ? "true" : "false")}\" steamsyncurl=\"{X(r.BaseUrl)}store/steamtxn\" />");
-            return Page(new[] { "  <text>Expansions</text>" }.Concat(items).Concat(new[] { "  <button click=\"popscreen2\">Back</button>" }).ToArray());
+            return Page(new[] { "  <text>Expansions</text>" }.Concat(items).Concat(new[] { "  <button name=\"Back\" click=\"popscreen2\">Back</button>" }).ToArray());
         }
 
         public JObject SteamTxn(Request r)
@@ -40,7 +40,7 @@ namespace GameServer
         public string GemsPage(Request r)
         {
             var a = Need(r);
-            return Page($"  <text>You have {a.Gems} gems</text>", "  <text>Gems can't be bought here</text>", "  <button click=\"popscreen2\">Back</button>");
+            return Page($"  <text>You have {a.Gems} gems</text>", "  <text>Gems can't be bought here</text>", "  <button name=\"Back\" click=\"popscreen2\">Back</button>");
         }
 
         public string AvatarsPage(Request r) => ChoicePage(r, "Avatars", "avatars", Need(r).Avatar, "MurderousNecromancer");
@@ -54,7 +54,7 @@ namespace GameServer
         {
             var buttons = ResourceNames(folder, fallback).Select(n =>
                 $"  <button name=\"{X(n)}\" image=\"{X(folder + "/" + n)}\" click=\"postempty:{X(r.BaseUrl + path + "/set?name=" + n)}\">{X(n == current ? n + " (chosen)" : n)}</button>");
-            return Page(new[] { $"  <text>{folder}</text>" }.Concat(buttons).Concat(new[] { "  <button click=\"popscreen2\">Back</button>" }).ToArray());
+            return Page(new[] { $"  <text>{folder}</text>" }.Concat(buttons).Concat(new[] { "  <button name=\"Back\" click=\"popscreen2\">Back</button>" }).ToArray());
         }
 
         public string SetAvatar(Request r)
@@ -85,7 +85,7 @@ namespace GameServer
 
         public string SteamCreate(Request r)
         {
-            return Page("  <text>Steam tickets can't be checked by this server: use a plain account.</text>", "  <button click=\"popscreen2\">Back</button>");
+            return Page("  <text>Steam tickets can't be checked by this server: use a plain account.</text>", "  <button name=\"Back\" click=\"popscreen2\">Back</button>");
         }
     }
 }

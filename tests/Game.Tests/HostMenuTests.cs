@@ -241,12 +241,12 @@ namespace Game.Tests
             Assert.Contains("RandomLevel: Random 30 level 0", Screen);
             Run("click Avatar", "click Kong");
             Assert.Contains("[button] Kong \"Kong (chosen)\"", Screen);
-            Run("click button");
+            Run("click Back");
             Assert.Equal("Kong", LoginInfo.Instance.Profile.UserAvatar);
 
             Run("click Back", "click Tournaments");
             Assert.Contains("No tournament is running now.", Screen);
-            Run("click button", "click NewGame", "click Store");
+            Run("click Back", "click NewGame", "click Store");
             Assert.Contains("Description: The Uprising expansion", Screen);
             Run("click Tyrants/Buy");
             Assert.Contains("The purchase was not completed.", Screen);
