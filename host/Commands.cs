@@ -56,10 +56,14 @@ namespace Host
                     }
                     return true;
                 default:
+                    // What the command logs is shown, as the console window shows the log.
+                    Application.LogCallback show = (text, stack, type) => Console.WriteLine("  [" + type + "] " + text);
+                    Application.logMessageReceived += show;
                     if (!qualenia.cardsystem.Console.Run(line))
                     {
                         Console.WriteLine("Unknown command (click, type, key, wait, look, quit; other lines need the debug console)");
                     }
+                    Application.logMessageReceived -= show;
                     return true;
             }
         }
