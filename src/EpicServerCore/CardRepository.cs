@@ -18,9 +18,7 @@ namespace EpicServerCore {
 		
 		/// <summary>
 		/// Each trigger time's list is built on first request by scanning every Eval in the refs
-		/// document, but only evals whose AllyTrigger equals the requested time are kept. The
-		/// indexer on mAllyEvals[eval.AllyTrigger] needs that key to exist already, so an Eval for
-		/// a different trigger not yet cached would throw KeyNotFoundException here.
+		/// document, but only evals whose AllyTrigger equals the requested time are kept.
 		/// </summary>
 		private List<CardEval> GetAllyEvals(TriggerTime time) {
 			if (!mAllyEvals.ContainsKey(time)) {
@@ -37,7 +35,7 @@ namespace EpicServerCore {
 						foreach (XmlElement me in el.ChildNodes.OfType<XmlElement>()) {
 							eval.Modifiers.Add( GetMod(me) );
 						}
-						mAllyEvals[ eval.AllyTrigger ].Add( eval );
+						if (eval.AllyTrigger == time) mAllyEvals[ time ].Add( eval );
 					}
 				}
 			}
