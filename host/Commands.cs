@@ -98,7 +98,7 @@ namespace Host
                 Console.WriteLine("Nothing visible is called " + path);
                 return;
             }
-            action(found);
+            try { action(found); } catch (Exception e) { Debug.LogException(e); }
         }
 
         private static bool Matches(Transform t, string[] names)

@@ -158,7 +158,7 @@ namespace Host
 
         private static string Flatten(string text)
         {
-            return text?.Replace("\r", "").Replace("\n", " / ").Trim();
+            return text == null ? null : System.Text.RegularExpressions.Regex.Replace(text, "<[^<>]*>", "").Replace("\r", "").Replace("\n", " / ").Trim();
         }
     }
 }

@@ -9,6 +9,9 @@ namespace Host
         public static void Register()
         {
             BoardPlayScreen.Register();
+            BoardDraftScreen.Register();
+            BoardDeckBuilderScreen.Register();
+            BoardCampaignScreen.Register();
         }
     }
 }

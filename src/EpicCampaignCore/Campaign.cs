@@ -65,7 +65,7 @@ namespace EpicCampaignCore {
         }
 
         public string SaveCampaign() {
-            IFormatter formatter = new BinaryFormatter();
+            IFormatter formatter = new BinaryFormatter { SurrogateSelector = new CampaignSaveSurrogate() };
 
             var stream = new MemoryStream();
             using (stream) {
@@ -76,7 +76,7 @@ namespace EpicCampaignCore {
         }
 
         public static Campaign LoadCampaign(string v) {
-            IFormatter formatter = new BinaryFormatter();
+            IFormatter formatter = new BinaryFormatter { SurrogateSelector = new CampaignSaveSurrogate() };
 
             var stream = new MemoryStream(System.Convert.FromBase64String(v));
             Campaign state = null;

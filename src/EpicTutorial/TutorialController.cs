@@ -103,13 +103,13 @@ namespace EpicTutorial {
         /// </summary>
         public bool NextStepStartInput(GameContext gameContext, StepStartType checkStartType) {
             Logger.Log("[NextStepStartInput] (GameContext) this._currentStepIdx = {0}", _currentStepIdx);
-            if (_steps == null || _steps.Length == 0) {
+            if (_steps == null || _currentStepIdx + 1 >= _steps.Length) {
                 return false;
             }
             if (gameContext != null) {
                 _currentGameContext = gameContext;
             }
-            // Indexes one past the current step, so calling this after the last step throws.
+            // Indexes one past the current step; after the last step there is none to start.
             var nextStep = _steps[_currentStepIdx + 1];
             // The && binds tighter than ||: a step with start type none always starts here,
             // whatever checkStartType is.

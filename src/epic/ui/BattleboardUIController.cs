@@ -65,6 +65,8 @@ public class BattleboardUIController : MonoBehaviour {
 
     GameObject _eventSystem;
 
+    void Awake() { _eventSystem = GameObject.Find("EventSystem"); }
+
     string _lastPhase;
 
 

@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using EpicCardsShared;
+using Host;
+using Infrastructure;
+using qualenia.cardsystem;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The board jobs through the host's scenes, typed as a player types them: the battleboard
+    /// against the AI, its game log, leaving and resuming, the draft, the campaign, the tutorial
+    /// and the deck builder (against the server stand-in).
+    /// </summary>
+    public class HostBoardTests : IClassFixture<ServerFixture>, IDisposable
+    {
+        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "hostboards-" + Guid.NewGuid().ToString("N"));
+
+        public HostBoardTests(ServerFixture server)
+        {
+            EngineLoop.Reset();
+            Directory.CreateDirectory(_dataPath);
+            Application.persistentDataPath = _dataPath;
+            PlayerPrefs.DeleteAll();
+            Resources.RootPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+            Resources.RegisterAsset("ServerUrl", new TextAsset(server.BaseUrl));
+            foreach (var name in new[] { "GlobalInitialized", "TransitionLock" })
+            {
+                typeof(Nav2Manager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            }
+            SceneCatalog.RegisterAll();
+            SceneManager.LoadScene(SceneCatalog.FirstScene);
+            Program.Settle();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Directory.Delete(_dataPath, true);
+        }
+
+        private static string Screen => ScreenPrinter.Snapshot();
+
+        private static string Run(params string[] lines)
+        {
+            foreach (var line in lines)
+            {
+                Commands.Run(line);
+                Program.Settle();
+            }
+            return Screen;
+        }
+
+        /// <summary>
+        /// The cards printed in a pile ("Player.Hand"), by object name, with their labels.
+        /// </summary>
+        private static List<(string name, string label)> Pile(string pile)
+        {
+            var section = Regex.Match(Screen, "  " + Regex.Escape(pile) + ": [^\n]*\n((?:  \\[clickable\\][^\n]*\n?)*)").Groups[1].Value;
+            return Regex.Matches(section, "\\[clickable\\] (.+?\\(\\d+\\))(?: +\"([^\"]*)\")?").Cast<Match>()
+                .Select(m => (m.Groups[1].Value, m.Groups[2].Value)).ToList();
+        }
+
+        /// <summary>
+        /// Passes (or keeps the mulligan's hand) until a champion of the hand can be played, then
+        /// plays it; the card's name.
+        /// </summary>
+        private static string PlayACard()
+        {
+            for (var i = 0; i < 40; i++)
+            {
+                foreach (var card in Pile("Player.Hand").Where(c => c.label.Contains("can act") && c.label.Contains("atk")))
+                {
+                    if (Run("click " + card.name).Contains("[button] Action1 \"Play\""))
+                    {
+                        Run("click Action1");
+                        return card.name;
+                    }
+                    Run("click CloseCard");
+                }
+                Run(Screen.Contains("[button] Done") ? "click Done" : "click Pass");
+            }
+            throw new Exception("no card could be played:\n" + Screen);
+        }
+
+        // J6, J7
+        [Fact]
+        public void BeginnerGameIsPlayedWithTypedInputAndEndsWithItsLog()
+        {
+            Run("click VsAi", "click BeginnerGood");
+            Assert.StartsWith("== PlayScreen ==", Screen);
+            Assert.Contains("Effect: Mulligan", Screen);
+
+            var played = PlayACard();
+            Assert.DoesNotContain(played, string.Join(" ", Pile("Player.Hand").Select(c => c.name)));
+
+            var log = Run("click Menu", "click GameLog");
+            Assert.Contains("Text: Game started", log);
+            Assert.Contains("Ai: ", log);
+            Assert.Contains("Player: Plays ", log);
+
+            var end = Run("click CloseLog", "click Menu", "click Concede", "click Yes");
+            Assert.Contains("Result: You have lost...", end);
+            Assert.StartsWith("== VSAITest ==", Run("click Continue"));
+        }
+
+        // J8
+        [Fact]
+        public void LeftGameIsResumedFromTheLobby()
+        {
+            Run("click VsAi", "click BeginnerEvil");
+            var played = PlayACard();
+            var before = Pile("Player.InPlay").Concat(Pile("Player.Discard")).Select(c => c.name).ToList();
+            Assert.Contains(played, before);
+
+            Run("click Menu", "click Exit", "click Back");
+            Assert.Contains("Do you wish to resume it?", Run("click VsAi"));
+            Run("click Button1");
+
+            Assert.StartsWith("== PlayScreen ==", Screen);
+            var after = Pile("Player.InPlay").Concat(Pile("Player.Discard")).Select(c => c.name).ToList();
+            Assert.Contains(played, after);
+        }
+
+        // J12
+        [Fact]
+        public void DraftAgainstTheAiEndsInABattleWithTheDraftedDecks()
+        {
+            Run("click VsAi", "click Draft");
+            Assert.StartsWith("== DraftBoard2 ==", Screen);
+            for (var i = 0; i < 200 && Screen.StartsWith("== DraftBoard2 =="); i++)
+            {
+                var pack = Regex.Match(Screen, "Hand: Your pack[^\n]*\n((?:  \\[clickable\\][^\n]*\n?)*)").Groups[1].Value;
+                var unpicked = Regex.Matches(pack, "\\[clickable\\] (\\S+) \"\\?\"$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value).FirstOrDefault();
+                Run(Screen.Contains("[button] Submit") ? "click Submit" : unpicked != null ? "click Hand/" + unpicked : "wait 1");
+            }
+
+            Assert.StartsWith("== PlayScreen ==", Screen);
+            Assert.Contains("Effect: Mulligan", Screen);
+            Assert.Contains("deck | 25", Screen);
+        }
+
+        // J14
+        [Fact]
+        public void CampaignEncounterIsFoughtAndItsResultShownOnTheMap()
+        {
+            Assert.Contains("WORK IN PROGRESS!", Run("click Campaign"));
+            var story = Run("click Button1", "click POI_2");
+            Assert.Contains("Name: Grave Robbers", story);
+
+            Run("click Fight");
+            Assert.StartsWith("== PlayScreen ==", Screen);
+            Assert.Contains("OppPlayer \"Ai", Screen);
+            Run("click Done", "click Menu", "click Concede", "click Yes");
+
+            var map = Run("click Continue");
+            Assert.StartsWith("== CampaignScreen ==", map);
+            Assert.Contains("Result: BATTLE LOST", map);
+            Assert.Contains("[button] Continue \"Restart\"", map);
+        }
+
+        // J15
+        [Fact]
+        public void FirstTutorialChapterLeadsThroughItsFirstSteps()
+        {
+            Assert.Contains("Welcome to the battle!", Run("click Tutorial", "click Chapter1"));
+            Assert.Contains("This hand is a good one: keep it.", Run("click Next"));
+            var play = Run("click Next");
+            Assert.Contains("Drag the", play);
+            Assert.Contains("dawnfield_squire (62)", play);
+
+            Run("click dawnfield_squire (62)", "click Action1");
+            Assert.Contains("dawnfield_squire (62)", string.Join(" ", Pile("Player.InPlay").Select(c => c.name)));
+            Assert.Contains("Well done!", Screen);
+        }
+
+        // J17
+        [Fact]
+        public void DeckIsBuiltValidatedAndSavedToItsSlot()
+        {
+            Run("click DeckBuilder", "type Username " + "b" + Guid.NewGuid().ToString("N").Substring(0, 8), "type Password pw", "click CreateAccount", "click NewDeck");
+            Assert.StartsWith("== DeckBuilderTest ==", Screen);
+
+            var deck = Run("click Menu", "click Autosave", "click CloseMenu",
+                "type Search gravepit", "click PoolCards/Card(Clone)", "click Add", "click Add", "click CloseCard");
+            Assert.Contains("CardsInDeck: 2", deck);
+            Assert.Contains("Group: 2 Free Champions", deck);
+            Assert.Contains("You need (at least) 60 cards", Run("click NotValid"));
+
+            Run("click Button1", "click Menu", "click SaveDeck");
+            Assert.Contains("Are you sure you want to save this deck?", Screen);
+            Run("click Button1", "wait 1", "click Back", "click DeckBuilder");
+            Assert.Contains("Deck #1 | 2 cards", Screen);
+        }
+
+        // The board with the AI on both sides, started as the vs-AI screen starts it.
+        [Fact]
+        public void AiAgainstAiGameRunsToItsEnd()
+        {
+            PlayerPrefs.SetFloat("Settings.AnimationsSpeed", 0.05f);
+            AiGamePlayer Ai(string name, string deck) =>
+                new AiGamePlayer(name, "Succubus", "good1", 30, new DeckOptions(Resources.Load<TextAsset>("Decks/" + deck).text), true);
+            var start = new StartAiApi(4242, Ai("North", "beginner_good"), Ai("South", "beginner_evil"), m => { }, (w, r) => { });
+            BattleboardUIController.StartBoard(UnityEngine.Object.FindObjectOfType<Nav2Screen>(), start);
+
+            var ended = EngineLoop.RunUntil(() => Screen.Contains("Result: "), 200000);
+            Assert.True(ended, Screen);
+        }
+    }
+}
