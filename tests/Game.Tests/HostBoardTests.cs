@@ -19,43 +19,10 @@ namespace Game.Tests
     /// against the AI, its game log, leaving and resuming, the draft, the campaign, the tutorial
     /// and the deck builder (against the server stand-in).
     /// </summary>
-    public class HostBoardTests : IClassFixture<ServerFixture>, IDisposable
+    public class HostBoardTests : HostSession
     {
-        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "hostboards-" + Guid.NewGuid().ToString("N"));
-
-        public HostBoardTests(ServerFixture server)
+        public HostBoardTests(ServerFixture server) : base(server)
         {
-            EngineLoop.Reset();
-            Directory.CreateDirectory(_dataPath);
-            Application.persistentDataPath = _dataPath;
-            PlayerPrefs.DeleteAll();
-            Resources.RootPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-            Resources.RegisterAsset("ServerUrl", new TextAsset(server.BaseUrl));
-            foreach (var name in new[] { "GlobalInitialized", "TransitionLock" })
-            {
-                typeof(Nav2Manager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            }
-            SceneCatalog.RegisterAll();
-            SceneManager.LoadScene(SceneCatalog.FirstScene);
-            Program.Settle();
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Directory.Delete(_dataPath, true);
-        }
-
-        private static string Screen => ScreenPrinter.Snapshot();
-
-        private static string Run(params string[] lines)
-        {
-            foreach (var line in lines)
-            {
-                Commands.Run(line);
-                Program.Settle();
-            }
-            return Screen;
         }
 
         /// <summary>

@@ -22,61 +22,16 @@ namespace Game.Tests
     /// The menu jobs through the host's scenes, typed as a player types them; the server stand-in
     /// answers the calls.
     /// </summary>
-    public class HostMenuTests : IClassFixture<ServerFixture>, IDisposable
+    public class HostMenuTests : HostSession
     {
-        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "hostmenus-" + Guid.NewGuid().ToString("N"));
         private readonly ServerFixture _server;
 
-        public HostMenuTests(ServerFixture server)
+        public HostMenuTests(ServerFixture server) : base(server)
         {
             _server = server;
-            EngineLoop.Reset();
-            Directory.CreateDirectory(_dataPath);
-            Application.persistentDataPath = _dataPath;
-            PlayerPrefs.DeleteAll();
-            Resources.RootPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-            Resources.RegisterAsset("ServerUrl", new TextAsset(server.BaseUrl));
-            foreach (var name in new[] { "GlobalInitialized", "TransitionLock" })
-            {
-                typeof(Nav2Manager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            }
-            PlayOnlineManager.LoadGameId = -1;
-            SceneCatalog.RegisterAll();
-            SceneManager.LoadScene(SceneCatalog.FirstScene);
-            Program.Settle();
         }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Directory.Delete(_dataPath, true);
-        }
-
-        private static string Screen => ScreenPrinter.Snapshot();
 
         private static string Active => SceneManager.GetActiveScene().name;
-
-        private static void Run(params string[] lines)
-        {
-            foreach (var line in lines)
-            {
-                Commands.Run(line);
-                Settle();
-            }
-        }
-
-        /// <summary>
-        /// As a player waits: until no server call's wait popup or page loading shows.
-        /// </summary>
-        private static void Settle()
-        {
-            Program.Settle();
-            for (var i = 0; i < 50 && (UnityEngine.Object.FindObjectsOfType<WwwCallPopupV2>().Any()
-                || UnityEngine.Object.FindObjectsOfType<qualenia.uxml.UxmlBrowser>().Any(b => b._loadIndicator.activeSelf)); i++)
-            {
-                Program.Settle();
-            }
-        }
 
         private static string NewName() => "p" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
