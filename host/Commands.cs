@@ -56,8 +56,15 @@ namespace Host
                     }
                     return true;
                 default:
-                    // What the command logs is shown, as the console window shows the log.
-                    Application.LogCallback show = (text, stack, type) => Console.WriteLine("  [" + type + "] " + text);
+                    // The command's own messages and any warning are shown, as the console window
+                    // shows them; the running game's traces ("[log name] ...") stay in the log.
+                    Application.LogCallback show = (text, stack, type) =>
+                    {
+                        if (type != LogType.Log || !(text.StartsWith("[") || text.StartsWith("> ")))
+                        {
+                            Console.WriteLine("  [" + type + "] " + text);
+                        }
+                    };
                     Application.logMessageReceived += show;
                     if (!qualenia.cardsystem.Console.Run(line))
                     {

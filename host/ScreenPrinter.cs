@@ -128,6 +128,13 @@ namespace Host
             {
                 return string.Format("  [button{0}] {1} {2}", button.interactable ? "" : " disabled", go.name, Label(go));
             }
+            var card = go.GetComponent<ViewCard>();
+            if (card != null && card.Card != null && (card.Card.Location == EpicServerCore.CardLocation.Deck
+                || (card.Card.Location == EpicServerCore.CardLocation.Hand && card.Card.ControllerId != Battleboard.Instance.myPlayer.Player.Id)))
+            {
+                // A face-down card shows its back only.
+                return "  [card face down]";
+            }
             if (go.GetComponent<IPointerClickHandler>() != null)
             {
                 return string.Format("  [clickable] {0} {1}", go.name, Label(go));
