@@ -159,12 +159,13 @@ namespace Game.Tests
                 "type Search gravepit", "click PoolCards/Card(Clone)", "click Add", "click Add", "click CloseCard");
             Assert.Contains("CardsInDeck: 2", deck);
             Assert.Contains("Group: 2 Free Champions", deck);
+            Assert.Contains("Group: 1 Free Champion", Run("click Card(Clone)", "click Remove", "click CloseCard"));
             Assert.Contains("You need (at least) 60 cards", Run("click NotValid"));
 
             Run("click Button1", "click Menu", "click SaveDeck");
             Assert.Contains("Are you sure you want to save this deck?", Screen);
             Run("click Button1", "wait 1", "click Back", "click DeckBuilder");
-            Assert.Contains("Deck #1 | 2 cards", Screen);
+            Assert.Contains("Deck #1 | 1 cards", Screen);
         }
 
         // The board with the AI on both sides, started as the vs-AI screen starts it.
@@ -177,7 +178,7 @@ namespace Game.Tests
             var start = new StartAiApi(4242, Ai("North", "beginner_good"), Ai("South", "beginner_evil"), m => { }, (w, r) => { });
             BattleboardUIController.StartBoard(UnityEngine.Object.FindObjectOfType<Nav2Screen>(), start);
 
-            var ended = EngineLoop.RunUntil(() => Screen.Contains("Result: "), 200000);
+            var ended = EngineTests.RunUntil(() => Screen.Contains("Result: "), 180);
             Assert.True(ended, Screen);
         }
     }
