@@ -3,7 +3,6 @@ using System.Linq;
 using qualenia.cardsystem;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static Host.SceneKit;
@@ -47,10 +46,7 @@ namespace Host
         public static void Build()
         {
             var kit = new BoardKit();
-            Add<EventSystem>("EventSystem");
-            Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
-            var screen = kit.Shared(Add<Nav2Screen>("Campaign"));
-            screen.NavManager = Assets.Nav;
+            var screen = kit.Screen("Campaign", Nav2ScreenType.Screen);
             var root = screen.transform;
             screen.gameObject.AddComponent<CampaignStartPoint>();
             var ui = kit.Shared(screen.gameObject.AddComponent<CampaignUIController>());

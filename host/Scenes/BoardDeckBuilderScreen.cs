@@ -2,7 +2,6 @@ using DeckBuilder;
 using qualenia.cardsystem;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static Host.SceneKit;
@@ -28,11 +27,7 @@ namespace Host
         public static void Build()
         {
             var kit = new BoardKit();
-            Add<EventSystem>("EventSystem");
-            Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
-            var screen = kit.Shared(Add<Nav2Screen>("DeckBuilder"));
-            screen.NavManager = Assets.Nav;
-            screen.ScreenType = Nav2ScreenType.Level;
+            var screen = kit.Screen("DeckBuilder", Nav2ScreenType.Level);
             var root = screen.transform;
             var manager = kit.Shared(screen.gameObject.AddComponent<DeckBuilderManager>());
             var ui = kit.Shared(screen.gameObject.AddComponent<DeckBuilderUIController>());

@@ -2,7 +2,6 @@ using epic.darkdraft;
 using qualenia.cardsystem;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static Host.SceneKit;
@@ -24,11 +23,7 @@ namespace Host
         public static void Build()
         {
             var kit = new BoardKit();
-            Add<EventSystem>("EventSystem");
-            Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
-            var screen = kit.Shared(Add<Nav2Screen>("DraftBoard"));
-            screen.NavManager = Assets.Nav;
-            screen.ScreenType = Nav2ScreenType.Level;
+            var screen = kit.Screen("DraftBoard", Nav2ScreenType.Level);
             var draft = kit.Shared(screen.gameObject.AddComponent<DraftViewController>());
             kit.LeaveUnset(draft, "aiDebuggerPrefab");
 

@@ -5,6 +5,8 @@ using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using qualenia.cardsystem;
 using UnityEngine.UI;
 
 namespace Host
@@ -38,6 +40,19 @@ namespace Host
         public T Shared<T>(string name, Transform parent = null) where T : Component
         {
             return Shared(SceneKit.Add<T>(name, parent));
+        }
+
+        /// <summary>
+        /// A board scene's event system, main camera and root object with its (shared) Nav2Screen.
+        /// </summary>
+        public Nav2Screen Screen(string name, Nav2ScreenType type)
+        {
+            SceneKit.Add<EventSystem>("EventSystem");
+            SceneKit.Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
+            var screen = Shared<Nav2Screen>(name);
+            screen.NavManager = Assets.Nav;
+            screen.ScreenType = type;
+            return screen;
         }
 
         /// <summary>
@@ -96,25 +111,17 @@ namespace Host
         /// </summary>
         public T Fill<T>(T component, int depth = 4, params string[] skip) where T : Component
         {
-            for (var type = component.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(Component); type = type.BaseType)
+            foreach (var field in SceneKit.SerializedFields(component.GetType()).Where(f => !skip.Contains(f.Name)))
             {
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                var value = field.GetValue(component);
+                if (value is UnityEngine.Object o ? o != null : value != null)
                 {
-                    if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute)) || (!field.IsPublic && !field.IsDefined(typeof(SerializeField)))
-                        || skip.Contains(field.Name))
-                    {
-                        continue;
-                    }
-                    var value = field.GetValue(component);
-                    if (value is UnityEngine.Object o ? o != null : value != null)
-                    {
-                        continue;
-                    }
-                    var made = Make(component, field, depth);
-                    if (made != null)
-                    {
-                        field.SetValue(component, made);
-                    }
+                    continue;
+                }
+                var made = Make(component, field, depth);
+                if (made != null)
+                {
+                    field.SetValue(component, made);
                 }
             }
             return component;
@@ -130,25 +137,17 @@ namespace Host
             {
                 foreach (var component in root.GetComponentsInChildren<MonoBehaviour>(true))
                 {
-                    for (var type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+                    foreach (var field in SceneKit.SerializedFields(component.GetType()).Where(f => f.GetValue(component) == null))
                     {
-                        foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        var fieldType = field.FieldType;
+                        if (fieldType.IsArray)
                         {
-                            var fieldType = field.FieldType;
-                            if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute)) || (!field.IsPublic && !field.IsDefined(typeof(SerializeField)))
-                                || field.GetValue(component) != null)
-                            {
-                                continue;
-                            }
-                            if (fieldType.IsArray)
-                            {
-                                field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
-                            }
-                            else if ((fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
-                                || (typeof(UnityEventBase).IsAssignableFrom(fieldType) && !fieldType.IsAbstract))
-                            {
-                                field.SetValue(component, Activator.CreateInstance(fieldType));
-                            }
+                            field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
+                        }
+                        else if ((fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+                            || (typeof(UnityEventBase).IsAssignableFrom(fieldType) && !fieldType.IsAbstract))
+                        {
+                            field.SetValue(component, Activator.CreateInstance(fieldType));
                         }
                     }
                 }
@@ -220,13 +219,7 @@ namespace Host
 
         private static Transform Child(Component owner, FieldInfo field)
         {
-            var name = field.Name.TrimStart('_');
-            if (name.Length > 1 && name[0] == 'm' && char.IsUpper(name[1]))
-            {
-                name = name.Substring(1);
-            }
-            name = char.ToUpperInvariant(name[0]) + name.Substring(1);
-            var go = SceneKit.Obj(name, owner.transform);
+            var go = SceneKit.Obj(SceneKit.ChildName(field), owner.transform);
             go.AddComponent<RectTransform>();
             return go.transform;
         }

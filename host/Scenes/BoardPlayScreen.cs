@@ -7,7 +7,6 @@ using qualenia.cardsystem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static Host.SceneKit;
@@ -35,11 +34,7 @@ namespace Host
         public static void Build()
         {
             var kit = new BoardKit();
-            Add<EventSystem>("EventSystem");
-            Add<Camera>("Main Camera").gameObject.tag = "MainCamera";
-            var screen = kit.Shared(Add<Nav2Screen>("PlayScreen"));
-            screen.NavManager = Assets.Nav;
-            screen.ScreenType = Nav2ScreenType.Level;
+            var screen = kit.Screen("PlayScreen", Nav2ScreenType.Level);
 
             // The board, its game controllers and its console commands.
             var board = kit.Shared<Battleboard>("Battleboard");
