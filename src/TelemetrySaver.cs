@@ -10,7 +10,7 @@ public static class TelemetrySaver
 {
     public static void SaveTraceOnServer(string message, string stackTrace, string source, bool networkError = false)
     {
-        var serverUrl = Resources.Load<TextAsset>("ServerUrl");
+        var serverUrl = WwwCallSettings.ServerUrl;
         if (serverUrl == null)
         {
             QualeniaLogger.LogWarning("[TelemetrySaver] No ServerUrl resource, trace from {0} not sent", source);
@@ -27,6 +27,6 @@ public static class TelemetrySaver
         {
             form.AddField("prop." + prop.Key, prop.Value ?? string.Empty);
         }
-        new WWW(serverUrl.text.Trim().TrimEnd('/') + "/telemetry/trace", form);
+        new WWW(serverUrl + "telemetry/trace", form);
     }
 }

@@ -17,10 +17,20 @@ public class WwwCallSettings : ScriptableObject
     }
 
     /// <summary>
-    /// The server's base address, ending with '/', so a relative path can be appended to it.
+    /// The server's base address from the ServerUrl resource, ending with '/', so a relative path
+    /// can be appended to it; null when there is no such resource.
     /// </summary>
+    public static string ServerUrl
+    {
+        get
+        {
+            var setting = Resources.Load<TextAsset>("ServerUrl");
+            return setting == null ? null : setting.text.Trim().TrimEnd('/') + "/";
+        }
+    }
+
     public string GetServerUrl()
     {
-        return Resources.Load<TextAsset>("ServerUrl").text.Trim().TrimEnd('/') + "/";
+        return ServerUrl ?? throw new System.InvalidOperationException("No ServerUrl resource");
     }
 }

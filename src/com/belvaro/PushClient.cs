@@ -27,7 +27,7 @@ namespace com.belvaro
 
         private void Submit(string endpoint)
         {
-            var serverUrl = Resources.Load<TextAsset>("ServerUrl");
+            var serverUrl = WwwCallSettings.ServerUrl;
             if (string.IsNullOrEmpty(DeviceToken) || serverUrl == null || !LoginInfo.Instance.IsLoggedIn)
             {
                 QualeniaLogger.Log("[PushClient] {0}: no device token for {1}", endpoint, submitPlatform);
@@ -36,7 +36,7 @@ namespace com.belvaro
             var form = new WWWForm();
             form.AddField("platform", submitPlatform);
             form.AddField("token", DeviceToken);
-            new WWW(serverUrl.text.Trim().TrimEnd('/') + "/" + endpoint, form.data,
+            new WWW(serverUrl + endpoint, form.data,
                 new System.Collections.Generic.Dictionary<string, string> { { "Auth", LoginInfo.Instance.UserToken } });
         }
     }
