@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -64,14 +65,15 @@ namespace Host
 
         /// <summary>
         /// Runs frames until what the screens show has stayed the same for a second of game time
-        /// and a moment of real time (at most a minute of game time), so the next line meets a settled screen, as a player would.
+        /// and a moment of real time, and no server call or page load is waited for (at most a minute of
+        /// game time), so the next line meets a settled screen, as a player would.
         /// </summary>
         public static void Settle()
         {
             var stableFrames = 0;
             var stableSince = DateTime.UtcNow;
             var last = ScreenPrinter.Snapshot();
-            for (var frame = 0; frame < 3600 && (stableFrames < 60 || DateTime.UtcNow - stableSince < TimeSpan.FromSeconds(0.3) || UnityEngine.Object.FindObjectsOfType<WwwCallPopupV2>().Length > 0) && !EngineLoop.QuitRequested; frame++)
+            for (var frame = 0; frame < 3600 && (stableFrames < 60 || DateTime.UtcNow - stableSince < TimeSpan.FromSeconds(0.3) || Waiting()) && !EngineLoop.QuitRequested; frame++)
             {
                 EngineLoop.Tick();
                 var now = ScreenPrinter.Snapshot();
@@ -84,6 +86,15 @@ namespace Host
                 last = now;
                 Thread.Sleep(1);
             }
+        }
+
+        /// <summary>
+        /// A server call's wait popup or a page still loading shows.
+        /// </summary>
+        private static bool Waiting()
+        {
+            return UnityEngine.Object.FindObjectsOfType<WwwCallPopupV2>().Length > 0
+                   || UnityEngine.Object.FindObjectsOfType<qualenia.uxml.UxmlBrowser>().Any(b => b._loadIndicator != null && b._loadIndicator.activeSelf);
         }
     }
 }

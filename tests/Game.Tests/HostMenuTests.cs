@@ -226,7 +226,7 @@ namespace Game.Tests
             {
                 message = "Your move against bob", ShowAlert = true, userData = new Hashtable { ["GameId"] = 7 }
             });
-            Settle();
+            Program.Settle();
             Assert.Contains("[button] Alert(Clone) \"Your move against bob\"", Screen);
 
             Run("click Alert(Clone)");

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using Host;
 using qualenia.cardsystem;
@@ -50,21 +49,9 @@ namespace Game.Tests
             foreach (var line in lines)
             {
                 Commands.Run(line);
-                Settle();
-            }
-            return Screen;
-        }
-
-        /// <summary>
-        /// As a player waits: until no server call's wait popup or page loading shows.
-        /// </summary>
-        protected static void Settle()
-        {
-            Program.Settle();
-            for (var i = 0; i < 50 && UnityEngine.Object.FindObjectsOfType<qualenia.uxml.UxmlBrowser>().Any(b => b._loadIndicator.activeSelf); i++)
-            {
                 Program.Settle();
             }
+            return Screen;
         }
     }
 }
