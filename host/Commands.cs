@@ -89,8 +89,9 @@ namespace Host
         }
 
         /// <summary>
-        /// Finds the visible object by name, or by a path of names ("Panel/Ok") ending at it;
-        /// the last-loaded screen wins when several match.
+        /// Finds the visible object by name, or by a path of names ("Panel/Ok") ending at it, where
+        /// "#N" stands for the Nth child ("Opp.Hand/#2"); the last-loaded screen wins when several
+        /// match.
         /// </summary>
         private static void WithObject(string path, Action<GameObject> action)
         {
@@ -112,7 +113,7 @@ namespace Host
         {
             for (var i = names.Length - 1; i >= 0; i--, t = t.parent)
             {
-                if (t == null || t.name != names[i])
+                if (t == null || (names[i].StartsWith("#") && t.parent != null ? "#" + ScreenPrinter.Position(t) : t.name) != names[i])
                 {
                     return false;
                 }
@@ -125,7 +126,7 @@ namespace Host
             var button = go.GetComponent<Button>();
             if (button != null)
             {
-                if (button.interactable)
+                if (button.IsInteractable())
                 {
                     button.onClick.Invoke();
                 }

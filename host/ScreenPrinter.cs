@@ -126,14 +126,16 @@ namespace Host
             var button = go.GetComponent<Button>();
             if (button != null)
             {
-                return string.Format("  [button{0}] {1} {2}", button.interactable ? "" : " disabled", go.name, Label(go));
+                return string.Format("  [button{0}] {1} {2}", button.IsInteractable() ? "" : " disabled", go.name, Label(go));
             }
             var card = go.GetComponent<ViewCard>();
             if (card != null && card.Card != null && (card.Card.Location == EpicServerCore.CardLocation.Deck
                 || (card.Card.Location == EpicServerCore.CardLocation.Hand && card.Card.ControllerId != Battleboard.Instance.myPlayer.Player.Id)))
             {
-                // A face-down card shows its back only.
-                return "  [card face down]";
+                // A face-down card shows its back only, and what a click on it does now; as its name
+                // is hidden, it is reached by its place in its pile ("Opp.Hand/#2").
+                var marks = card.highlightPrefabManager == null ? "" : Label(card.highlightPrefabManager.gameObject);
+                return marks.Length == 0 ? "  [card face down]" : string.Format("  [card face down] {0}/#{1} {2}", go.transform.parent.name, Position(go.transform), marks);
             }
             if (go.GetComponent<IPointerClickHandler>() != null)
             {
@@ -141,6 +143,14 @@ namespace Host
             }
             var text = Text(go);
             return string.IsNullOrWhiteSpace(text) ? null : string.Format("  {0}: {1}", go.name, text);
+        }
+
+        /// <summary>
+        /// The object's place among its parent's active children, from 1.
+        /// </summary>
+        internal static int Position(Transform t)
+        {
+            return t.parent.Cast<Transform>().Where(c => c.gameObject.activeSelf).TakeWhile(c => c != t).Count() + 1;
         }
 
         private static string Label(GameObject go)

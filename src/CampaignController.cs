@@ -288,7 +288,7 @@ public class CampaignController : MonoBehaviour
 
         PlayerPrefs.Save();
 
-        SceneManager.LoadScene(SceneManager.GetActiveScene().name); // restart
+        SceneManager.LoadScene(gameObject.scene.name); // restart
     }
 
     /// <summary>

@@ -95,6 +95,7 @@ public class LoginInfo : MonoBehaviour
         mUsername.StringValue = null;
         mUserId.StringValue = null;
         mUserToken.StringValue = null;
+        mIsDev.Value = false;
         // After logout, reading Profile throws until the next RecordLogin, because the pref is
         // null.
         mUserProfilePref = null;

@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// The older screen stack, kept on this asset. Each screen is a scene loaded by name with the
 /// arguments pushed with it, which the screen's BaseUIController reads. The scene showing when the
-/// stack is first used becomes its first item.
+/// stack is first used (the newer screens' one, if any) becomes its first item.
 /// </summary>
 public class UiNavManager : ScriptableObject
 {
@@ -29,7 +29,8 @@ public class UiNavManager : ScriptableObject
         {
             if (_screenStack.Count == 0)
             {
-                _screenStack.Add(new NavItem { Name = SceneManager.GetActiveScene().name });
+                var showing = Object.FindObjectOfType<Nav2Screen>();
+                _screenStack.Add(new NavItem { Name = showing != null ? showing.gameObject.scene.name : SceneManager.GetActiveScene().name });
                 if (Object.FindObjectOfType<UiNavManagerHelper>() == null)
                 {
                     var go = new GameObject("UiNavManagerHelper");

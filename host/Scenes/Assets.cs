@@ -1,14 +1,17 @@
 using qualenia.cardsystem;
 using UnityEngine;
+using UnityEngine.Audio;
 
 namespace Host
 {
     /// <summary>
-    /// The assets that scenes share: the screen stack, the server-call settings and one call
-    /// asset per server path.
+    /// The assets that scenes share: the screen stack, the server-call settings, one call asset
+    /// per server path, and the audio mixer that the music and sounds play through.
     /// </summary>
     public static class Assets
     {
+        public static readonly AudioMixer Mixer = new AudioMixer();
+
         private static Nav2Manager _nav;
         private static WwwEpicSettings _settings;
 

@@ -77,12 +77,13 @@ namespace Host
             zoom.Set("cardFab", card);
             zoom.Set("cardsParent", Obj("ZoomedCards", zoom.transform).transform);
 
+            // The list's title shows on its backdrop, which Show turns on and Close off.
             var list = kit.Shared<DraftCardListView>("CardList");
-            list.Set("title", Text("ListTitle", list.transform));
-            list.Set("scroller", Add<QualeniaBaseScroller>("ListedCards", list.transform));
-            list.Set("cardFab", card);
             var backdrop = Add<FlexEventTrigger>("CloseList", list.transform);
             Text("CloseListLabel", backdrop.transform, "Close");
+            list.Set("title", Text("ListTitle", backdrop.transform));
+            list.Set("scroller", Add<QualeniaBaseScroller>("ListedCards", list.transform));
+            list.Set("cardFab", card);
             list.Set("backdrop", backdrop.gameObject);
 
             var info = kit.Shared<InfoPopupInputView>("Message");
@@ -108,7 +109,7 @@ namespace Host
             kit.CompleteAll(board, lists, card.gameObject, pick.selectedGlow);
 
             // The views open when their input mode is on top.
-            foreach (var view in new Component[] { zoom, list, info, wait, pick })
+            foreach (var view in new Component[] { zoom, info, wait, pick })
             {
                 view.gameObject.SetActive(false);
             }

@@ -79,7 +79,7 @@ namespace Host
 
             var ui = kit.Shared<BattleboardUIController>("BattleboardUI");
             ui.Set("screen", screen);
-            kit.LeaveUnset(ui, "WwwPopup", "cameraButton", "cardPropertyInfoPopup");
+            kit.LeaveUnset(ui, "cameraButton", "cardPropertyInfoPopup");
             var modes = kit.Shared<InputModesManager>("InputModes");
             board.inputModes = modes;
             kit.Shared<CardsStacker>("CardsStacker");
@@ -94,7 +94,7 @@ namespace Host
             // The players (name, health, gold and silver, deck size) and the pass buttons.
             board.myPlayer = Player(kit, "MyPlayer");
             board.oppPlayer = Player(kit, "OppPlayer");
-            PassButtons(kit, board, ui);
+            var passButtons = PassButtons(kit, board, ui);
             board.myTimer = Timer("MyTimer");
             board.oppTimer = Timer("OppTimer");
             board.cardPrefabDesktop = CardPrefab(kit);
@@ -108,12 +108,14 @@ namespace Host
             kit.Shared(net.gameObject.AddComponent<EpicReceiver>());
             net.Set("cheaterReport", Assets.Call("games/report"));
             kit.Shared(net.gameObject.AddComponent<BattleboardNotificationHandler>());
+            kit.Shared(net.gameObject.AddComponent<RTNetworkStatusInformer>());
 
             var tutorial = kit.Shared<TutorialController>("Tutorial");
             tutorial.Set("screen", screen);
             tutorial.chapters = TutorialChapterSteps.LoadAll();
             tutorial.tutorialStepPopupLayer1 = kit.Fill(TutorialPopup("TutorialStep", tutorial.transform), 1);
             tutorial.tutorialStepPopupLayer2 = kit.Fill(TutorialPopup("TutorialStep2", tutorial.transform), 1);
+            tutorial.uiManagers = new[] { passButtons };
 
             BuildPanels(kit, ui, board);
             BuildInputModes(kit, modes, board, ui, tutorial);
@@ -144,16 +146,18 @@ namespace Host
         }
 
         /// <summary>
-        /// Pass; a long press (or right click) on it slides in the other passes.
+        /// Pass; a long press (or right click) on it slides in the other passes. Their holder is
+        /// the one a tutorial step's UI filter turns off.
         /// </summary>
-        private static void PassButtons(BoardKit kit, Battleboard board, BattleboardUIController ui)
+        private static TutorialUIManager PassButtons(BoardKit kit, Battleboard board, BattleboardUIController ui)
         {
             var me = board.myPlayer;
-            var pass = PassButton("Pass", ui.transform, board.NextTurn, "Pass");
+            var holder = Add<TutorialUIManager>("PassButtons", ui.transform);
+            var pass = PassButton("Pass", holder.transform, board.NextTurn, "Pass");
             me.passButton = pass;
             var passes = pass.gameObject.AddComponent<PassButtonsManager>();
             passes.hostButton = pass.button;
-            passes.passesButtonsCanvas = Add<CanvasGroup>("MorePasses", ui.transform);
+            passes.passesButtonsCanvas = Add<CanvasGroup>("MorePasses", holder.transform);
             passes.passesButtonsCanvas.gameObject.AddComponent<RectTransform>();
             me.endturnButton = PassButton("EndTurn", passes.passesButtonsCanvas.transform, board.NextTurnForcePass, "End turn");
             me.combatPassButton = PassButton("PassCombat", passes.passesButtonsCanvas.transform, board.NextTurnCombatPass, "Pass combat");
@@ -162,6 +166,7 @@ namespace Host
             passes.LongPressTiming = 0.5f;
             passes.buttonsMoveTime = 0.2f;
             kit.Shared(passes);
+            return holder;
         }
 
         private static PassButtonManager PassButton(string name, Transform parent, UnityAction onClick, string label)
@@ -227,7 +232,7 @@ namespace Host
             popup.description = Text("Text", popup.transform);
             popup.button = BoardKit.TextButton("Next", popup.transform, popup.ButtonClick);
             popup.doneButtons = Obj("ChapterDone", popup.transform);
-            BoardKit.TextButton("NextChapter", popup.doneButtons.transform, popup.NextButtonClick, "Next chapter");
+            popup.nextButton = BoardKit.TextButton("NextChapter", popup.doneButtons.transform, popup.NextButtonClick, "Next chapter").gameObject;
             BoardKit.TextButton("Leave", popup.doneButtons.transform, popup.BackButtonClick, "Leave");
             popup.doneButtons.SetActive(false);
             return popup;
@@ -299,6 +304,7 @@ namespace Host
             info.Set("_button1", BoardKit.TextButton("Button1", info.transform, null));
             info.Set("_button2", BoardKit.TextButton("Button2", info.transform, null));
             ui.infoPopup = info;
+            ui.WwwPopup = MenuKit.WwwPopup(ui.transform, info);
 
             // A pile opened as a list (the discard piles).
             var list = Add<BattleboardListCardsManager>("PileList", ui.transform);
@@ -575,7 +581,7 @@ namespace Host
         private static void CloseAtStart(BattleboardUIController ui, Battleboard board, TutorialController tutorial)
         {
             foreach (var panel in new Component[] { ui.panels.cardActionsPanel, ui.panels.cardPowersPanel, ui.panels.cardViewPanel,
-                ui.panels.gameEndPanel, ui.settingsPopup, ui.gameLogPopup, ui.confirmPopup, ui.infoPopup, ui.listCardsManager.cardsListPopup,
+                ui.panels.gameEndPanel, ui.settingsPopup, ui.gameLogPopup, ui.confirmPopup, ui.infoPopup, ui.listCardsManager, ui.listCardsManager.cardsListPopup,
                 board.choiceEffectsPopup, board.eventCardPanel, tutorial.tutorialStepPopupLayer1, tutorial.tutorialStepPopupLayer2 })
             {
                 panel.gameObject.SetActive(false);

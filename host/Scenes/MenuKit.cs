@@ -130,14 +130,13 @@ namespace Host
         /// <summary>
         /// A screen showing a server page (UXML): the browser with its page, its context (prefabs
         /// are the context's hidden children), loading and error texts, and the page commands
-        /// (pushscreen:, popscreen2). Either a server path or inline content.
+        /// (pushscreen:, popscreen2), from a server path.
         /// </summary>
-        public static UxmlBrowser PageBrowser(Nav2Screen screen, string startUrl, string startContent = null)
+        public static UxmlBrowser PageBrowser(Nav2Screen screen, string startUrl)
         {
             var go = Obj("Browser", screen.transform);
             var browser = go.AddComponent<UxmlBrowser>();
             browser._startUrl = startUrl;
-            browser._startContent = startContent;
             browser.CallSettings = Assets.Settings;
             browser._target = Obj("Page", go.transform, typeof(RectTransform));
             browser._context = Obj("Prefabs", go.transform).AddComponent<UxmlContext>();

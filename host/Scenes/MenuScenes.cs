@@ -5,7 +5,6 @@ using DeckBuilder;
 using qualenia.cardsystem;
 using qualenia.uxml;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static Host.MenuKit;
@@ -224,13 +223,14 @@ namespace Host
             Page("AvatarsScreen", "avatars/page");
             Page("PlaymatsScreen", "playmats/page");
             Page("BuyGemsScreen", "gems/page");
-            Page("Tournaments", null, "<uxml><text>Tournaments</text><text>No tournament is running now.</text><button name=\"Back\" click=\"popscreen2\">Back</button></uxml>");
+            Page("Tournaments", "tournaments/page");
             SceneManager.RegisterScene("ExpansionStoreScreen", () => Store(Screen("Store")));
             SceneManager.RegisterScene("PurchaseScreen", () =>
             {
+                // Pushed on the older stack, whose screen its page's Back pops.
                 var screen = Screen("Purchase");
-                Store(screen);
-                OldScreenClose(screen);
+                Store(screen, "store/page?stack=old");
+                screen.gameObject.AddComponent<UiScreen>().navManager = OldNav;
             });
 
             SceneManager.RegisterScene("StartWsGame", () =>
@@ -249,10 +249,16 @@ namespace Host
                 var root = screen.transform;
                 var music = root.gameObject.AddComponent<MusicController>();
                 music.source = Add<AudioSource>("Music", root);
-                music.mixer = new AudioMixer();
+                music.mixer = Assets.Mixer;
                 music.musicClips = new MusicInfo[0];
-                Button("MusicOff", root, music.Pause, "Pause the music");
-                Button("MusicOn", root, music.UnPause, "Play the music");
+                // The music's volume, on the mixer that MusicMan's music plays through; the button
+                // of the state the music is in is off.
+                var musicOff = Button("MusicOff", root, () => music.MusicVolume = 0f, "Turn the music off");
+                var musicOn = Button("MusicOn", root, () => music.MusicVolume = 1f, "Turn the music on");
+                musicOff.interactable = music.MusicVolume > 0f;
+                musicOn.interactable = !musicOff.interactable;
+                musicOff.onClick.AddPersistentListener(() => { musicOff.interactable = false; musicOn.interactable = true; });
+                musicOn.onClick.AddPersistentListener(() => { musicOn.interactable = false; musicOff.interactable = true; });
                 var informer = Obj("InformerSetting", root, typeof(CanvasGroup)).AddComponent<OnlineInformerManager>();
                 informer.canvasGroup = informer.GetComponent<CanvasGroup>();
                 informer.canvasGroup.alpha = 0;
@@ -292,7 +298,7 @@ namespace Host
             var musicMan = music.AddComponent<MusicMan>();
             musicMan.source1 = Add<AudioSource>("Source1", music.transform);
             musicMan.source2 = Add<AudioSource>("Source2", music.transform);
-            musicMan.mixer = new AudioMixer();
+            musicMan.mixer = Assets.Mixer;
 
             var alert = Resources.NewPrefab("Alert");
             var alertBar = alert.AddComponent<QualeniaNotificationAlert>();
@@ -341,18 +347,18 @@ namespace Host
             informer.Wire();
         }
 
-        private static void Page(string scene, string path, string content = null)
+        private static void Page(string scene, string path)
         {
-            SceneManager.RegisterScene(scene, () => PageBrowser(Screen(scene.Replace("Screen", "")), path, content));
+            SceneManager.RegisterScene(scene, () => PageBrowser(Screen(scene.Replace("Screen", "")), path));
         }
 
         /// <summary>
         /// The store page with its item prefab (title, price, owned mark, buy button) and the store
         /// that buys an item; this build has no Steam client, so the item has no Steam buy button.
         /// </summary>
-        private static void Store(Nav2Screen screen)
+        private static void Store(Nav2Screen screen, string page = "store/page")
         {
-            var browser = PageBrowser(screen, "store/page");
+            var browser = PageBrowser(screen, page);
             var context = browser._context.gameObject;
             var item = Hidden(Obj("storeitem", context.transform));
             var buttons = item.AddComponent<StoreButtonManager>();

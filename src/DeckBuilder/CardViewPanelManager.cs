@@ -113,7 +113,7 @@ namespace DeckBuilder
         private void SetCardProperties(CardPropertyInfoPopup popup, string id)
         {
             // Rows left from the previous card are destroyed before the new keywords are added.
-            var mgrs = propertiesListHolder.transform.GetComponentsInChildren<CardPropertyElementManager>();
+            var mgrs = propertiesListHolder.transform.GetComponentsInChildren<CardPropertyElementManager>(true);
 
             for(var i = 0; i < mgrs.Length; i++)
             {

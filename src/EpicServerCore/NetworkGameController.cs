@@ -54,7 +54,7 @@ namespace EpicServerCore
             // id matches, player 1 is taken as local.
             var playerFirst = context.State.Players[0].NetId == LoginInfo.Instance.UserId ? context.State.Players[0] : context.State.Players[1];
             var playerSecond = context.State.Players[0].NetId == LoginInfo.Instance.UserId ? context.State.Players[1] : context.State.Players[0];
-            context = context.AddAction(new InitUiAction(context.State.GetPlayerData(playerFirst.PlayerId), context.State.GetPlayerData(playerSecond.PlayerId)));
+            context = context.AddAction(new InitUiAction(context.State.GetPlayerData(playerFirst.PlayerId, true), context.State.GetPlayerData(playerSecond.PlayerId, true)));
             context = ExecuteActions(context);
         }
 

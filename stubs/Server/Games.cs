@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using com.belvaro;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -16,6 +17,7 @@ namespace GameServer
 
         private Game NewGame(string gameType, string timing, string source, Account p1, string p1Deck, Account p2, string p2Deck)
         {
+            var seed = _random.Next();
             var game = new Game
             {
                 Id = NewId(),
@@ -26,7 +28,10 @@ namespace GameServer
                 P2 = p2,
                 P1Deck = p1Deck,
                 P2Deck = p2Deck,
-                Seed = _random.Next(),
+                Seed = seed,
+                // The deal picks the starting player with the seed's first draw (GameContext), and the
+                // other player's mulligan is the game's first action.
+                CurrentPlayerIdx = new QualeniaRandom(seed).Range(2) == 0 ? 2 : 1,
                 RowVersion = Guid.NewGuid().ToString("N"),
                 P1Seconds = timing == "realtime" ? RealtimeSeconds : -1,
                 P2Seconds = timing == "realtime" ? RealtimeSeconds : -1
@@ -111,7 +116,7 @@ namespace GameServer
                 throw new ServerError("The game has changed, please reload it");
             }
             var idx = game.IndexOf(a);
-            ChargeClock(game);
+            ChargeClock(game, idx);
             var move = new GameMoveRecord { MoveOrder = game.Moves.Count + 1, SenderIdx = idx, MoveData = sent["MoveData"] };
             game.Moves.Add(move);
             game.RowVersion = Guid.NewGuid().ToString("N");
@@ -141,15 +146,15 @@ namespace GameServer
 
         /// <summary>
         /// In a realtime game, the time since the last move comes off the clock of the player who
-        /// was to move.
+        /// sent this move.
         /// </summary>
-        private static void ChargeClock(Game game)
+        private static void ChargeClock(Game game, int senderIdx)
         {
             var now = DateTime.UtcNow;
             if (game.Timing == "realtime")
             {
                 var spent = (float)(now - game.LastUpdate).TotalSeconds;
-                if (game.CurrentPlayerIdx == 1)
+                if (senderIdx == 1)
                 {
                     game.P1Seconds = Math.Max(0, game.P1Seconds - spent);
                 }

@@ -44,7 +44,7 @@ namespace GameServer
         public string P2Deck;
         public int Seed;
         public string RowVersion;
-        public int CurrentPlayerIdx = 1;
+        public int CurrentPlayerIdx;
         public int WinnerIdx;
         public string EndReason = string.Empty;
         public JObject ClientData;

@@ -1,5 +1,5 @@
-// Stand-in for the game's server: the UXML pages of the store, avatar, playmat, gems and Steam
-// account screens.
+// Stand-in for the game's server: the UXML pages of the store, avatar, playmat, gems, tournaments
+// and Steam account screens.
 using System.Linq;
 using System.Security;
 using Newtonsoft.Json.Linq;
@@ -22,13 +22,15 @@ namespace GameServer
         /// <summary>
         /// One storeitem element per expansion (the store screen's prefab of that name). No billing
         /// runs here, so nothing is ever bought: isowned is true only for what the account holds.
+        /// Shown on a screen of the older stack ("stack=old"), its Back is that stack's link.
         /// </summary>
         public string StorePage(Request r)
         {
             var a = Need(r);
+            var back = r.Field("stack") == "old" ? "popscreen" : "popscreen2";
             var items = Expansions.Select(e =>
                 $"  <storeitem name=\"{X(e)}\" enumid=\"{X(e)}\" titlename=\"{X(e)}\" description=\"The {X(e)} expansion\" steamprice=\"\" googleid=\"{X(e.ToLowerInvariant())}\" appleid=\"{X(e.ToLowerInvariant())}\" steamappid=\"0\" purchaseid=\"{X(e.ToLowerInvariant())}\" isowned=\"{(a.Purchases.Contains(e) ? "true" : "false")}\" steamsyncurl=\"{X(r.BaseUrl)}store/steamtxn\" />");
-            return Page(new[] { "  <text>Expansions</text>" }.Concat(items).Concat(new[] { "  <button name=\"Back\" click=\"popscreen2\">Back</button>" }).ToArray());
+            return Page(new[] { "  <text>Expansions</text>" }.Concat(items).Concat(new[] { $"  <button name=\"Back\" click=\"{back}\">Back</button>" }).ToArray());
         }
 
         public JObject SteamTxn(Request r)
@@ -41,6 +43,15 @@ namespace GameServer
         {
             var a = Need(r);
             return Page($"  <text>You have {a.Gems} gems</text>", "  <text>Gems can't be bought here</text>", "  <button name=\"Back\" click=\"popscreen2\">Back</button>");
+        }
+
+        /// <summary>
+        /// The tournaments running: this server runs none (none of its games is a tournament game).
+        /// </summary>
+        public string TournamentsPage(Request r)
+        {
+            Need(r);
+            return Page("  <text>Tournaments</text>", "  <text>No tournament is running now.</text>", "  <button name=\"Back\" click=\"popscreen2\">Back</button>");
         }
 
         public string AvatarsPage(Request r) => ChoicePage(r, "Avatars", "avatars", Need(r).Avatar, "MurderousNecromancer");

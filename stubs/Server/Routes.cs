@@ -58,6 +58,7 @@ namespace GameServer
             Page(app, w, "store/page", w.StorePage);
             Json(app, w, "store/steamtxn", w.SteamTxn);
             Page(app, w, "gems/page", w.GemsPage);
+            Page(app, w, "tournaments/page", w.TournamentsPage);
             Page(app, w, "avatars/page", w.AvatarsPage);
             Page(app, w, "avatars/set", w.SetAvatar);
             Page(app, w, "playmats/page", w.PlaymatsPage);

@@ -79,10 +79,7 @@ namespace Game.Tests
         public void TwoAiPlayersPlayAWholeGameToAWinner()
         {
             ResetEngine();
-            var log = new List<string>();
-            Application.logMessageReceived += (t, st, ty) => log.Add(ty + " " + t + " " + st);
             var game = PlayAiGame(1234);
-            File.WriteAllLines("/tmp/enginetest.log", log);
 
             Assert.True(game.Winner == 0 || game.Winner == 1, "no winner after " + game.Moves.Count + " moves");
             Assert.True(game.Controller.State.GameEnded);

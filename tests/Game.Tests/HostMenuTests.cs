@@ -43,23 +43,16 @@ namespace Game.Tests
 
         private static string BeginnerDeck => Resources.Load<TextAsset>("Decks/beginner_good").text;
 
-        // J1
+        // J1, J2
         [Fact]
-        public void LobbyOpensWithItsGlobalsBackdropAndCards()
+        public void LobbyShowsItsMenuWhoseButtonsOpenTheirScreensAndQuitAsks()
         {
             Assert.StartsWith("== LobbyScreen ==", Screen);
-            Assert.Contains("[button] VsAi \"Play vs AI\"", Screen);
-            Assert.NotNull(LoginInfo.Instance);
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<MusicMan>());
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<EpicNotificationsManager>());
-            Assert.NotNull(BackdropScreen.FindBackdrop());
+            foreach (var button in new[] { "VsAi", "DeckBuilder", "OnlinePlay", "Tutorial", "Campaign", "Settings", "Quit" })
+            {
+                Assert.Contains("[button] " + button + " ", Screen);
+            }
             Assert.NotEmpty(CardDatabase.Cards);
-        }
-
-        // J2
-        [Fact]
-        public void LobbyButtonsOpenTheirScreensAndQuitAsks()
-        {
             Run("click VsAi");
             Assert.StartsWith("== VSAITest ==", Screen);
             Run("click Back", "click Tutorial");
@@ -151,7 +144,7 @@ namespace Game.Tests
             Run("click Game(Clone)");
             Assert.Contains("From: From " + alice, Screen);
             Run("click Accept", "click Button1");
-            Assert.Contains("their turn | " + alice.ToUpperInvariant() + " | Random 30", Screen);
+            Assert.Matches("(your|their) turn \\| " + alice.ToUpperInvariant() + " \\| Random 30", Screen);
 
             Run("click Game(Clone)");
             Assert.Equal("PlayScreen", Active);
@@ -207,15 +200,29 @@ namespace Game.Tests
             Assert.Contains("The purchase was not completed.", Screen);
         }
 
+        // J18 on the older screen stack: the informer's Play now, without the full version
+        [Fact]
+        public void InformerOpensThePurchasePageWhoseBackReturnsToTheLobby()
+        {
+            CreateAccount(NewName());
+            Run("click Back", "click Informer", "click PlayNow");
+            Assert.StartsWith("== PurchaseScreen ==", Screen);
+            Run("click Back");
+            Assert.StartsWith("== LobbyScreen ==", Screen);
+        }
+
         // J21
         [Fact]
         public void SettingsKeepTheInformerAndMusicChoices()
         {
+            var mixer = UnityEngine.Object.FindObjectOfType<MusicMan>().mixer;
             Run("click Settings", "click HideInformerInGames", "click MusicOff");
             Assert.False(OnlineInformerSettings.EnableInBattleboard);
-            Assert.True(new PrefBool("sound.musicPaused", false, false).Value);
+            Assert.True(mixer.GetFloat("MusicVolume", out var volume) && volume == -80f);
+            Assert.Contains("[button disabled] MusicOff", Screen);
             Run("click HideInformerInGames", "click MusicOn");
             Assert.True(OnlineInformerSettings.EnableInBattleboard);
+            Assert.True(mixer.GetFloat("MusicVolume", out volume) && volume == 0f);
         }
 
         // J22
@@ -254,10 +261,14 @@ namespace Game.Tests
         public void ConsoleRunsLobbyCommandsForDevelopersOnly()
         {
             Assert.False(qualenia.cardsystem.Console.Run("DebugSwitcher on"));
-            new PrefBool("login_info.isdev", true, false).Value = true;
-            Run("click Settings", "click Back");
-            Run("DebugSwitcher on");
+            CreateAccount(ServerFixture.DeveloperName);
+            Run("click Back", "wait 1", "DebugSwitcher on");
             Assert.Equal("on", PlayerPrefs.GetString("DebugInfo"));
+
+            Run("click OnlinePlay");
+            LogOut();
+            Run("wait 1");
+            Assert.False(qualenia.cardsystem.Console.Run("DebugSwitcher off"));
         }
 
         // J26

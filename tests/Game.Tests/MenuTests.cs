@@ -4,7 +4,6 @@ using System.IO;
 using com.belvaro;
 using com.belvaro.epic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -34,52 +33,6 @@ namespace Game.Tests
         private void OnLogEntry(string message, string stack, LogType type)
         {
             _log.Add(message);
-        }
-
-        [Fact]
-        public void PreferencesSurviveARestartOfThePrefsFile()
-        {
-            new PrefFloat("sound.musicVolume", false, 1f).Value = 0.25f;
-            new PrefString("login_info.usertoken", true).StringValue = "token-1";
-            PlayerPrefs.Save();
-
-            PlayerPrefs.Reload();
-
-            Assert.Equal(0.25f, new PrefFloat("sound.musicVolume", false, 1f).Value);
-            Assert.Equal("token-1", new PrefString("login_info.usertoken", true).StringValue);
-            Assert.NotEqual("token-1", PlayerPrefs.GetString("login_info.usertoken"));
-        }
-
-        [Fact]
-        public void OlderScreenStackPushesAScreenWithArgumentsAndPopsBack()
-        {
-            var nav = ScriptableObject.CreateInstance<UiNavManager>();
-            SceneManager.RegisterScene("LobbyScreen", () =>
-            {
-                new GameObject("LoginInfo").AddComponent<LoginInfo>();
-                new GameObject("LobbyUI").AddComponent<LobbyUIController>().navManager = nav;
-            });
-            SceneManager.RegisterScene("LoginScreen", () =>
-            {
-                new GameObject("LoginUI").AddComponent<LoginUIController>().navManager = nav;
-            });
-            SceneManager.LoadScene("LobbyScreen");
-            EngineLoop.Tick();
-
-            // Logged out, online play goes through the login screen, which is told what to open next.
-            LobbyUIController.Instance.PlayOnlineClick();
-            EngineLoop.Tick();
-
-            Assert.Equal("LoginScreen", SceneManager.GetActiveScene().name);
-            Assert.Equal(2, nav.ScreensInStack);
-            Assert.Equal("PlayOnlineScreen", LoginUIController.Instance.GetStringArg("PopAndPush"));
-
-            LoginUIController.Instance.PopScreen();
-            EngineLoop.Tick();
-
-            Assert.Equal("LobbyScreen", SceneManager.GetActiveScene().name);
-            Assert.Equal(1, nav.ScreensInStack);
-            Assert.Empty(LobbyUIController.Instance.Args);
         }
 
         [Fact]

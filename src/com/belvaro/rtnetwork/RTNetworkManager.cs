@@ -66,6 +66,8 @@ namespace com.belvaro.rtnetwork
 
         public bool IsAllSent => _sendQueue.Count == 0 && SendRequest == null;
 
+        public bool IsRunning => _running;
+
         public void StartNetwork(string eTag, int lastSequenceNum)
         {
             NextEtag = eTag;

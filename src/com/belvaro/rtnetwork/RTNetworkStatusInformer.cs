@@ -4,7 +4,7 @@ using UnityEngine;
 namespace com.belvaro.rtnetwork
 {
     /// <summary>
-    /// Shows errorText while the connection is down or a send is being retried.
+    /// Shows errorText while the channel runs and its connection is down or a send is being retried.
     /// </summary>
     public class RTNetworkStatusInformer : MonoBehaviour
     {
@@ -17,7 +17,7 @@ namespace com.belvaro.rtnetwork
             var sendTrouble = send != null && send.status == NetworkStatus.InProgress && send.errorMessage != null;
             var receiver = networkManager.receiver;
             var connectionTrouble = receiver != null && receiver.Status == NetworkStatus.InProgress;
-            var show = sendTrouble || connectionTrouble;
+            var show = networkManager.IsRunning && (sendTrouble || connectionTrouble);
             if (show)
             {
                 errorText.text = sendTrouble ? "Connection problem, retrying..." : "Connecting...";
