@@ -128,15 +128,34 @@ namespace EpicServerCore
             SetPhaseAction(phaseInfo);
         }
 
+        /// <summary>
+        /// After the phase event, the phase's prompt goes to this view's own event when its player
+        /// holds the initiative outside trigger resolution; otherwise the null-input event is raised.
+        /// </summary>
         public void SetPhase(PhaseInfo phaseInfo)
         {
             OnSetPhase(phaseInfo);
+            if (Me == null || phaseInfo.ResolvingTriggers || phaseInfo.InitiativePlayerId != Me.Id)
+            {
+                OnNullInput();
+                return;
+            }
+            var cards = phaseInfo.ActionCards;
+            switch (phaseInfo.Phase)
+            {
+                case GamePhaseEnum.Cur_MainPhase: OnDoMain(cards); break;
+                case GamePhaseEnum.Opp_EndPhase: OnDoOppEndPhase(cards); break;
+                case GamePhaseEnum.Attack_Cur_Events: OnDoAttackCurr(cards); break;
+                case GamePhaseEnum.Attack_Opp_Events: OnDoAttackOpp(cards); break;
+                case GamePhaseEnum.Block: OnDoBlock(cards); break;
+                case GamePhaseEnum.Block_Cur_Events: OnDoBlockCurr(cards); break;
+                case GamePhaseEnum.Block_Opp_Events: OnDoBlockOpp(cards); break;
+                case GamePhaseEnum.Assign_Damage_Cur: OnDoAssignDamageCurr(cards); break;
+                case GamePhaseEnum.Assign_Damage_Opp: OnDoAssignDamageOpp(cards); break;
+                default: OnNullInput(); break;
+            }
         }
 
-        /// <summary>
-        /// These per-phase events and the null-input event are raised only through private methods
-        /// that nothing here calls.
-        /// </summary>
         public event Action<IList<ActionCard>> AssignDamageOppAction;
         void OnDoAssignDamageOpp(IList<ActionCard> cards)
         {
