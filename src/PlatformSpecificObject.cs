@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Marks an object that belongs to some builds only, and tells which build this is: this build
-/// carries no Steam client, and it is a development build only when the engine's build says so.
+/// is a Steam build when it was started by the Steam client (SteamManager), and it is a development
+/// build only when the engine's build says so.
 /// </summary>
 public class PlatformSpecificObject : MonoBehaviour
 {
@@ -11,7 +12,7 @@ public class PlatformSpecificObject : MonoBehaviour
     /// </summary>
     public bool IsDevelopmentBuild;
 
-    public static bool IsSteamBuild => false;
+    public static bool IsSteamBuild => SteamManager.Initialized;
 
     public static bool IsDevBuild => Debug.isDebugBuild;
 }

@@ -60,7 +60,7 @@ public class SteamLoginV2 : MonoBehaviour {
 
         login.InitFormControls();
         login.StartCoroutine(login.GetSteamAuthTicket(login.TryLoginIntoExistingAccount));
-      });
+      }, true);
     }
   }
 

@@ -348,7 +348,7 @@ namespace Host
 
         /// <summary>
         /// The store page with its item prefab (title, price, owned mark, buy button) and the store
-        /// that buys an item; this build has no Steam client, so the item has no Steam buy button.
+        /// that buys an item; in a Steam build the item's buy button goes through Steam.
         /// </summary>
         private static void Store(Nav2Screen screen)
         {
@@ -361,6 +361,10 @@ namespace Host
             buttons.priceText = LegacyText("Price", item.transform);
             buttons.ownedObject = Hidden(Text("Owned", item.transform, "Owned").gameObject);
             buttons.buyButton = Button("Buy", item.transform, null, "Buy");
+            if (PlatformSpecificObject.IsSteamBuild)
+            {
+                item.AddComponent<SteamIapButton>().BuyButton = buttons.buyButton;
+            }
             var store = context.AddComponent<StoreController>().Set("infoPopup", InfoPopup(screen.transform));
             context.AddComponent<StoreUxmlConnect>().Set("store", store).Set("screen", screen);
         }

@@ -1,5 +1,11 @@
-// Stand-in for Steamworks.NET, written from the project's calls. No Steam client runs here:
-// SteamManager.Initialized is false, tickets are invalid and callbacks never fire.
+// Stand-in for Steamworks.NET and the Steam client, written from the project's calls. The client
+// runs, signed in, only when GAME_STEAM_USER names its user; without it SteamManager.Initialized is
+// false, no ticket is made and no callback fires. A ticket is the user's name (UTF-8), which the
+// server stand-in reads back; callbacks are dispatched from SteamManager's Update, a later frame.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
 namespace Steamworks
 {
     public enum EResult
@@ -26,22 +32,59 @@ namespace Steamworks
 
     public struct GetAuthSessionTicketResponse_t
     {
+        public HAuthTicket m_hAuthTicket;
         public EResult m_eResult;
     }
 
     public static class SteamUser
     {
-        // Without a Steam client no ticket is made.
+        static uint lastTicket;
+
+        /// <summary>
+        /// Writes a ticket naming the signed-in user; GetAuthSessionTicketResponse_t follows on a
+        /// later frame. Without a Steam client no ticket is made.
+        /// </summary>
         public static HAuthTicket GetAuthSessionTicket(byte[] pTicket, int cbMaxTicket, out uint pcbTicket)
         {
             pcbTicket = 0;
-            return HAuthTicket.Invalid;
+            var ticket = Encoding.UTF8.GetBytes(SteamManager.UserName ?? string.Empty);
+            if (!SteamManager.Initialized)
+            {
+                return HAuthTicket.Invalid;
+            }
+            Array.Copy(ticket, pTicket, ticket.Length);
+            pcbTicket = (uint)ticket.Length;
+            var handle = new HAuthTicket { m_HAuthTicket = ++lastTicket };
+            SteamAPI.Post(new GetAuthSessionTicketResponse_t { m_hAuthTicket = handle, m_eResult = EResult.k_EResultOK });
+            return handle;
+        }
+    }
+
+    public static class SteamAPI
+    {
+        static readonly List<Action> pending = new List<Action>();
+
+        internal static void Post<T>(T param) => pending.Add(() => Callback<T>.Dispatch(param));
+
+        /// <summary>
+        /// Hands what the client sent since the last call to the callbacks registered for it.
+        /// </summary>
+        public static void RunCallbacks()
+        {
+            var due = pending.ToArray();
+            pending.Clear();
+            foreach (var dispatch in due)
+            {
+                dispatch();
+            }
         }
     }
 
     public sealed class Callback<T>
     {
         public delegate void DispatchDelegate(T param);
+
+        static readonly List<Callback<T>> registered = new List<Callback<T>>();
 
         readonly DispatchDelegate func;
 
@@ -50,12 +93,57 @@ namespace Steamworks
             this.func = func;
         }
 
-        // Kept, never called: no Steam client sends anything.
-        public static Callback<T> Create(DispatchDelegate func) => new Callback<T>(func);
+        public static Callback<T> Create(DispatchDelegate func)
+        {
+            var callback = new Callback<T>(func);
+            registered.Add(callback);
+            return callback;
+        }
+
+        internal static void Dispatch(T param)
+        {
+            foreach (var callback in registered.ToArray())
+            {
+                callback.func(param);
+            }
+        }
     }
 }
 
 public class SteamManager : UnityEngine.MonoBehaviour
 {
-    public static bool Initialized => false;
+    /// <summary>
+    /// The Steam user the client is signed in as (stand-in only): GAME_STEAM_USER; none means no
+    /// Steam client runs.
+    /// </summary>
+    public static string UserName = Environment.GetEnvironmentVariable("GAME_STEAM_USER");
+
+    static SteamManager instance;
+
+    /// <summary>
+    /// True while a Steam client runs; the first call puts the manager, which runs the callbacks
+    /// each frame, in the scenes kept across loads.
+    /// </summary>
+    public static bool Initialized
+    {
+        get
+        {
+            if (string.IsNullOrEmpty(UserName))
+            {
+                return false;
+            }
+            if (!instance)
+            {
+                var go = new UnityEngine.GameObject("SteamManager");
+                DontDestroyOnLoad(go);
+                instance = go.AddComponent<SteamManager>();
+            }
+            return true;
+        }
+    }
+
+    void Update()
+    {
+        Steamworks.SteamAPI.RunCallbacks();
+    }
 }

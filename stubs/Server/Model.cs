@@ -13,6 +13,8 @@ namespace GameServer
         public string Password;
         public string Email;
         public bool IsDeveloper;
+        // The Steam user linked to this account, if any.
+        public string SteamUser;
         public string Avatar = "MurderousNecromancer";
         public string Playmat = "good1";
         public int Gems;

@@ -34,7 +34,7 @@ namespace GameServer
         public JObject SteamTxn(Request r)
         {
             Need(r);
-            throw new ServerError("No billing here: nothing was bought");
+            throw new ServerError("The purchase was not completed: no Steam billing here");
         }
 
         public string GemsPage(Request r)
@@ -83,9 +83,15 @@ namespace GameServer
                 $"  <button name=\"okbutton\" click=\"post:{X(r.BaseUrl)}account/steamcreate\">OK</button>");
         }
 
+        /// <summary>
+        /// Creates the account of the form, linked to the Steam user its ticket names.
+        /// </summary>
         public string SteamCreate(Request r)
         {
-            return Page("  <text>Steam tickets can't be checked by this server: use a plain account.</text>", "  <button name=\"Back\" click=\"popscreen2\">Back</button>");
+            var steamUser = SteamUserOf(r.Field("steamauthticket"));
+            var account = NewAccount(r);
+            Link(account, steamUser);
+            return Page($"  <text>{X(account.Name)} is created and linked to Steam user {X(steamUser)}.</text>", "  <button name=\"Back\" click=\"popscreen2\">Back</button>");
         }
     }
 }

@@ -17,7 +17,7 @@ namespace GameServer
             Json(app, w, "account/login", w.Login);
             Json(app, w, "account/create", w.CreateAccount);
             Json(app, w, "account/steamlogin", w.SteamLogin);
-            Json(app, w, "account/steamlink", w.SteamLogin);
+            Json(app, w, "account/steamlink", w.SteamLink);
             Page(app, w, "account/steampage", w.SteamCreatePage);
             Page(app, w, "account/steamcreate", w.SteamCreate);
             Json(app, w, "profile", w.GetProfile);

@@ -95,7 +95,9 @@ namespace GameServer
 
         // ---- accounts ----
 
-        public JObject CreateAccount(Request r)
+        public JObject CreateAccount(Request r) => Ok(new { id = NewAccount(r).Id });
+
+        private Account NewAccount(Request r)
         {
             var name = (r.Field("username") ?? string.Empty).Trim();
             var password = r.Field("password") ?? string.Empty;
@@ -109,16 +111,23 @@ namespace GameServer
             }
             var account = new Account { Id = NewId(), Name = name, Password = password, Email = r.Field("email"), IsDeveloper = _developers.Contains(name) };
             _accounts.Add(account);
-            return Ok(new { id = account.Id });
+            return account;
         }
 
-        public JObject Login(Request r)
+        public JObject Login(Request r) => LoggedIn(Checked(r));
+
+        private Account Checked(Request r)
         {
             var account = AccountNamed(r.Field("username"));
             if (account == null || account.Password != (r.Field("password") ?? string.Empty))
             {
                 throw new ServerError("Wrong username or password");
             }
+            return account;
+        }
+
+        private JObject LoggedIn(Account account)
+        {
             var login = new JObject
             {
                 ["id"] = account.Id.ToString(),
@@ -134,9 +143,54 @@ namespace GameServer
             return Ok(new { login, profile = Profile(account) });
         }
 
+        /// <summary>
+        /// The Steam user a ticket names (the Steam stand-in's tickets carry the user's name).
+        /// </summary>
+        private static string SteamUserOf(string ticket)
+        {
+            try
+            {
+                var user = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(ticket ?? string.Empty));
+                if (user.Length > 0)
+                {
+                    return user;
+                }
+            }
+            catch (FormatException)
+            {
+            }
+            throw new ServerError("Invalid Steam ticket");
+        }
+
         public JObject SteamLogin(Request r)
         {
-            throw new ServerError("Steam tickets can't be checked by this server");
+            var steamUser = SteamUserOf(r.Field("authTicket"));
+            var account = _accounts.FirstOrDefault(a => a.SteamUser == steamUser);
+            if (account == null)
+            {
+                throw new ServerError("No account is linked to this Steam user: link one or create one");
+            }
+            return LoggedIn(account);
+        }
+
+        public JObject SteamLink(Request r)
+        {
+            var steamUser = SteamUserOf(r.Field("authTicket"));
+            var account = Checked(r);
+            Link(account, steamUser);
+            return LoggedIn(account);
+        }
+
+        /// <summary>
+        /// A Steam user is linked to one account at a time.
+        /// </summary>
+        private void Link(Account account, string steamUser)
+        {
+            foreach (var a in _accounts.Where(a => a.SteamUser == steamUser))
+            {
+                a.SteamUser = null;
+            }
+            account.SteamUser = steamUser;
         }
 
         public JObject GetProfile(Request r) => Ok(new { profile = Profile(Need(r)) });

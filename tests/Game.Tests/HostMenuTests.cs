@@ -87,6 +87,32 @@ namespace Game.Tests
             Assert.True(LoginInfo.Instance.IsLoggedIn);
         }
 
+        // J4
+        [Fact]
+        public void SteamUserLinksAnAccountThenLogsInByTicketAlone()
+        {
+            var name = NewName();
+            CreateAccount(name);
+            LogOut();
+            SteamManager.UserName = NewName();
+            try
+            {
+                Run("click OnlinePlay");
+                Assert.Contains("No account is linked to this Steam user", Screen);
+                Run("click Button1", "type Username " + name, "type Password pw", "click Link");
+                Assert.StartsWith("== PlayOnlineTest ==", Screen);
+
+                LogOut();
+                Run("click OnlinePlay");
+                Assert.StartsWith("== PlayOnlineTest ==", Screen);
+                Assert.Equal(name, LoginInfo.Instance.Username);
+            }
+            finally
+            {
+                SteamManager.UserName = null;
+            }
+        }
+
         // J5
         [Theory]
         [InlineData("BeginnerGood")]
