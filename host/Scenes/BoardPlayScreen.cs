@@ -43,6 +43,8 @@ namespace Host
             board.gameObject.AddComponent<TutorialGameController>();
             var netController = board.gameObject.AddComponent<NetworkGameController>();
             board.gameObject.AddComponent<BattleboardConsole>();
+            board.gameObject.AddComponent<EpicBugReporterBattleboard>();
+            board.gameObject.AddComponent<EpicBugReporterProdLogsBattleboard>();
             // Developer accounts get the debug console here too; its lines go to the board's console commands.
             var console = Resources.NewPrefab("Console");
             console.AddComponent<qualenia.cardsystem.Console>();
@@ -274,6 +276,10 @@ namespace Host
             menu.exitButton = Button("Exit", menu.transform, () => menu.DoAction("exit"), "Leave the game");
             Button("Concede", menu.transform, () => menu.DoAction("concede"), "Concede");
             Button("GameLog", menu.transform, () => menu.DoAction("gamelog"), "Game log");
+            Button("BugReport", menu.transform, menu.ShowBugReporter, "Report a bug");
+            var reporter = Resources.NewPrefab("BugReporter").AddComponent<BugReporting.BugReporter>();
+            reporter.url = WwwCallSettings.ServerUrl + "bugreport";
+            menu.bugReporterPrefab = reporter.gameObject;
             Button("CloseMenu", menu.transform, menu.HideInstantly, "Back to the game");
             ui.settingsPopup = menu;
 

@@ -42,6 +42,7 @@ namespace Host
                 root.gameObject.AddComponent<ConsoleInput>();
                 root.gameObject.AddComponent<ConsoleStarter>().consolePrefab = console;
                 root.gameObject.AddComponent<BackdropLoader>();
+                root.gameObject.AddComponent<EpicBugReporterLobby>();
                 Button("VsAi", root, lobby.VsAiClick, "Play vs AI");
                 Button("DeckBuilder", root, lobby.DeckBuilderClick, "Deck builder");
                 Button("OnlinePlay", root, lobby.OnlinePlayClick, "Play online");

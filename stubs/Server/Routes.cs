@@ -66,6 +66,7 @@ namespace GameServer
             // What the client reports
             Json(app, w, "telemetry/trace", r => w.Keep(r, "trace"));
             Json(app, w, "bugreport", r => w.Keep(r, "bug report"));
+            Json(app, w, "reports", w.Reports);
             Json(app, w, "json/save", r => w.Keep(r, "json"));
             Json(app, w, "push/register", r => w.Push(r, true));
             Json(app, w, "push/unregister", r => w.Push(r, false));

@@ -205,8 +205,16 @@ namespace GameServer
                 record["json"] = r.Json;
             }
             _traces.Add(record);
-            Console.WriteLine("[{0}] {1}", kind, r.Field("message") ?? r.Field("storagepurpose") ?? string.Empty);
+            Console.WriteLine("[{0}] {1}", kind, r.Field("message") ?? r.Field("storagepurpose") ?? r.Field("description") ?? string.Empty);
             return Ok();
+        }
+
+        /// <summary>
+        /// What the client reported, of the kind asked for ("bug report", "trace", ...), oldest first.
+        /// </summary>
+        public JObject Reports(Request r)
+        {
+            return Ok(new { reports = _traces.Where(t => (string)t["kind"] == r.Field("kind")) });
         }
 
         public JObject Push(Request r, bool register)

@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using EpicCardsShared;
 using Host;
 using Infrastructure;
+using Newtonsoft.Json.Linq;
 using qualenia.cardsystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -21,8 +23,11 @@ namespace Game.Tests
     /// </summary>
     public class HostBoardTests : HostSession
     {
+        private readonly ServerFixture _server;
+
         public HostBoardTests(ServerFixture server) : base(server)
         {
+            _server = server;
         }
 
         /// <summary>
@@ -76,6 +81,20 @@ namespace Game.Tests
             var end = Run("click CloseLog", "click Menu", "click Concede", "click Yes");
             Assert.Contains("Result: You have lost...", end);
             Assert.StartsWith("== VSAITest ==", Run("click Continue"));
+        }
+
+        // J26
+        [Fact]
+        public void BugReportFromTheGameMenuReachesTheServer()
+        {
+            Run("click VsAi", "click BeginnerGood", "click Menu", "click BugReport", "type Description Squire cannot attack");
+            Assert.Contains("ReportStatus: The report was sent.", Run("click Send"));
+
+            var kept = JObject.Parse(new HttpClient().GetStringAsync(_server.BaseUrl + "reports?kind=bug%20report").Result);
+            var report = kept["reports"].Single(r => (string)r["description"] == "Squire cannot attack");
+            Assert.Equal("local", (string)report["gameid"]);
+            Assert.Contains("EpicBugReporterBattleboard", report["json"]["providers"].Values<string>());
+            Assert.Contains("[Log] ", (string)report["log"]);
         }
 
         // J8
