@@ -1,6 +1,6 @@
 // The start: does the engine player's part and no more. It points the engine at the Resources
-// folder and the player's data folder, registers the scenes, loads the first one (the lobby),
-// runs the player loop and hands each typed line to Commands.
+// folder and the player's data folder, registers the scenes, starts the device's push channel,
+// loads the first scene (the lobby), runs the player loop and hands each typed line to Commands.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -21,6 +21,7 @@ namespace Host
             Log.Start(Path.Combine(Application.persistentDataPath, "player.log"));
 
             SceneCatalog.RegisterAll();
+            PushDevice.Start();
             SceneManager.LoadScene(SceneCatalog.FirstScene);
 
             var lines = new BlockingCollection<string>();

@@ -86,11 +86,15 @@ public class LoginInfo : MonoBehaviour
 	}
 	public void RecordLogout()
 	{
-        // OnLogout runs before the credentials are cleared, so handlers can still read Username
-        // and UserToken.
+        // OnLogout and the push clients' unregistering run before the credentials are cleared, so
+        // they can still read Username and UserToken.
         if(OnLogout != null)
         {
             OnLogout();
+        }
+        foreach (var push in FindObjectsOfType<PushClient>())
+        {
+            push.LogOut();
         }
         mUsername.StringValue = null;
         mUserId.StringValue = null;
@@ -101,11 +105,6 @@ public class LoginInfo : MonoBehaviour
         mUserProfile = null;
         PlayerPrefs.Save();
         UpdateTelemetry();
-        
-        foreach (var push in FindObjectsOfType<PushClient>())
-        {
-            push.LogOut();
-        }
     }
 	/// <summary>
 	/// Any isDev token that is present, even false, turns on developer mode; only a missing one

@@ -2,6 +2,7 @@ using com.belvaro;
 using com.belvaro.epic;
 using com.belvaro.notifications;
 using DeckBuilder;
+using epic.radar;
 using qualenia.cardsystem;
 using qualenia.uxml;
 using UnityEngine;
@@ -55,6 +56,7 @@ namespace Host
                 ad.adHolder.alpha = 0;
                 ad.screen = screen;
                 ad.Wire();
+                Radar(root);
                 lobby.Set("screen", screen).Set("infoPopup", InfoPopup(root)).Set("fader", Fader(screen));
             });
 
@@ -147,6 +149,7 @@ namespace Host
                 ArgButton("Profile", root, screen.PushScreen, "ProfileScreen", "Profile");
                 ArgButton("Tournaments", root, screen.PushScreen, "Tournaments", "Tournaments");
                 Button("Refresh", root, online.RefreshGamesList, "Refresh");
+                root.gameObject.AddComponent<OnlineScreenNotificationsFilter>().playOnlineManager = online;
                 Back(screen);
                 online.UIController = ui;
                 online.Set("listGamesCall", Assets.Call("games/list")).Set("getDraftDataCall", Assets.Call("drafts/data"))
@@ -309,7 +312,7 @@ namespace Host
             epic.navManager = OldNav;
             epic.canvas = Add<Canvas>("Alerts", notifications.transform);
             epic.animator = Add<QualeniaAnim>("AlertAnimation", notifications.transform);
-            epic.animator.time = 5f;
+            epic.animator.time = 15f;
             epic.animator.controller = Add<QualeniaAnimController>("AlertAnimations", notifications.transform);
 
             return new[] { loginInfo, gameController, backdrop, push, music, notifications };
@@ -339,6 +342,22 @@ namespace Host
             Text("HelpText", informer.helpPopup.transform, "Players online now");
             Button("CloseHelp", informer.helpPopup.transform, informer.CloseHelpPopup, "Close");
             informer.Wire();
+        }
+
+        /// <summary>
+        /// The announcements ticker, listening to the radar's channel on the game server's address:
+        /// each announcement shows while its animation state plays.
+        /// </summary>
+        private static void Radar(Transform parent)
+        {
+            var radar = Add<RadarMan>("Radar", parent);
+            radar.text = Text("Announcement", radar.transform);
+            radar.animator = radar.gameObject.AddComponent<Animator>();
+            radar.animationName = "Scroll";
+            radar.animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = radar.animationName, length = 8f } } };
+            radar.playEvent = new UnityEngine.Events.UnityEvent();
+            radar.playEvent.AddPersistentListener(() => radar.animator.Play(radar.animationName));
+            radar.devUrl = radar.prodUrl = Assets.Settings.GetServerUrl().Replace("http", "ws") + "ws?channel=radar";
         }
 
         private static void Page(string scene, string path, string content = null)

@@ -454,13 +454,29 @@ namespace UnityEngine
         public bool IsName(string name) => name != null && name == this.name;
     }
 
-    // Holds what it is told; no state machine runs, so the current state is the one last given to Play.
+    // An animation clip: its name and length in seconds.
+    public sealed class AnimationClip : Object
+    {
+        public float length { get; set; }
+    }
+
+    // The animator's controller asset, here only its clips: the state of a clip's name plays it.
+    public class RuntimeAnimatorController : Object
+    {
+        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+    }
+
+    // Holds what it is told; no state machine runs: the current state is the one last given to
+    // Play, left for no state once the controller's clip of that name has played its length.
     public sealed class Animator : Behaviour
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         string state;
+        float stateStart;
 
         public float speed { get; set; } = 1f;
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         public void SetTrigger(string name) => parameters[name] = true;
 
@@ -470,8 +486,20 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => parameters[name] = value;
 
-        public void Play(string stateName) => state = stateName;
+        public void Play(string stateName)
+        {
+            state = stateName;
+            stateStart = Time.time;
+        }
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { name = state };
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            var clip = runtimeAnimatorController == null ? null : Array.Find(runtimeAnimatorController.animationClips, c => c.name == state);
+            if (clip != null && Time.time - stateStart >= clip.length)
+            {
+                state = null;
+            }
+            return new AnimatorStateInfo { name = state };
+        }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the game's server: the websocket channels a game's and a draft's moves are pushed on.
+// Stand-in for the game's server: the websocket channels a game's and a draft's moves are pushed on,
+// the radar's announcements (Radar.cs) and the devices' push channels (Push.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +13,8 @@ namespace GameServer
 {
     /// <summary>
     /// Sockets open at /ws?channel=NAME&amp;token=TOKEN. A channel is named "epic-game-ID" or
-    /// "epic-darkdraft-ID" ("epicdev-" on development builds, the same channel here).
+    /// "epic-darkdraft-ID" ("epicdev-" on development builds, the same channel here), or "radar".
+    /// A device's push channel opens at its own path under /push/channel/.
     /// </summary>
     public class Channels
     {
@@ -60,20 +62,32 @@ namespace GameServer
 
         public async Task Serve(HttpContext context)
         {
-            if (!context.WebSockets.IsWebSocketRequest)
-            {
-                context.Response.StatusCode = 400;
-                return;
-            }
             var user = _world.UserOfToken(context.Request.Query["token"].ToString());
             if (user == null)
             {
                 context.Response.StatusCode = 401;
                 return;
             }
+            await Serve(context, ChannelKey(context.Request.Query["channel"].ToString()), user);
+        }
+
+        /// <summary>
+        /// A device's push channel (Push.cs), opened before any log-in: named by its path.
+        /// </summary>
+        public Task ServeDevice(HttpContext context) => Serve(context, DeviceChannel(context.Request.Path), null);
+
+        public static string DeviceChannel(string path) => "device:" + path.TrimStart('/');
+
+        private async Task Serve(HttpContext context, string channel, Account user)
+        {
+            if (!context.WebSockets.IsWebSocketRequest)
+            {
+                context.Response.StatusCode = 400;
+                return;
+            }
             var connection = new Connection
             {
-                Channel = ChannelKey(context.Request.Query["channel"].ToString()),
+                Channel = channel,
                 User = user,
                 Socket = await context.WebSockets.AcceptWebSocketAsync()
             };
@@ -105,12 +119,17 @@ namespace GameServer
             }
         }
 
-        public void SendToChannel(string channel, string text)
+        /// <summary>
+        /// Sends to every socket open on the channel; returns how many.
+        /// </summary>
+        public int SendToChannel(string channel, string text)
         {
-            foreach (var c in Open(c => c.Channel == channel))
+            var open = Open(c => c.Channel == channel);
+            foreach (var c in open)
             {
                 _ = c.Send(text);
             }
+            return open.Count;
         }
 
         public void SendToUser(string channel, Account user, string text)

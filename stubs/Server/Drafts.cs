@@ -46,7 +46,8 @@ namespace GameServer
         /// <summary>
         /// Takes a player's pick. moveOrder, when given, is the pick's place in the player's moves:
         /// a pick sent again is answered as before. Once both have picked, the round is dealt and
-        /// each player's socket gets what they received; the last round starts the game.
+        /// each player's socket gets what they received, and each is notified; the last round
+        /// starts the game.
         /// </summary>
         private void Pick(Draft d, Account a, DarkDraftMoveData send, int moveOrder)
         {
@@ -115,6 +116,9 @@ namespace GameServer
             {
                 var moves = d.MovesOf(player);
                 Channels.SendToUser("darkdraft-" + d.Id, player, MovesJson(d, player, moves.Count).ToString(Formatting.None));
+                var about = "Your draft against " + d.Opponent(player).Name;
+                Notify(player, d.Ended ? about + " is over: the game starts" : about + ": a new round",
+                    d.Ended ? (object)new { draftid = d.Id, gameid = d.GameId } : new { draftid = d.Id });
             }
         }
 
@@ -175,6 +179,7 @@ namespace GameServer
                 d.MovesOf(other).Add(end);
                 d.RowVersion++;
                 Channels.SendToUser("darkdraft-" + d.Id, other, MovesJson(d, other, d.MovesOf(other).Count).ToString(Formatting.None));
+                Notify(other, a.Name + " conceded your draft", new { draftid = d.Id });
             }
             return Ok();
         }

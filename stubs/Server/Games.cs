@@ -95,7 +95,8 @@ namespace GameServer
 
         /// <summary>
         /// Takes one move, sent against the game's current row version; the answer and every
-        /// socket on the game's channel get the move as stored.
+        /// socket on the game's channel get the move as stored. The other player is notified when
+        /// the turn passes to them or the game ends.
         /// </summary>
         public JObject SendMove(Request r)
         {
@@ -117,14 +118,20 @@ namespace GameServer
             game.RowVersion = Guid.NewGuid().ToString("N");
             game.ClientData = sent["ClientData"] as JObject;
             var moveType = sent["MoveType"].Value<string>();
+            var turn = game.CurrentPlayerIdx;
             if (moveType.StartsWith("win"))
             {
                 game.WinnerIdx = int.Parse(moveType.Substring(3));
                 game.EndReason = "win";
+                Notify(game.Opponent(a), "Your game against " + a.Name + " has ended", new { gameid = game.Id });
             }
             else if (moveType.StartsWith("nextplayer"))
             {
                 game.CurrentPlayerIdx = int.Parse(moveType.Substring(10));
+                if (game.CurrentPlayerIdx != turn && game.CurrentPlayerIdx != idx)
+                {
+                    Notify(game.Opponent(a), a.Name + " has moved: it is your turn", new { gameid = game.Id });
+                }
             }
             var answer = new JObject
             {

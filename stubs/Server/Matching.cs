@@ -45,6 +45,7 @@ namespace GameServer
             var match = StartMatch(gameType, timing, "queue", waiting.Player, waiting.DeckSlot, a, slot);
             waiting.Player.Matched.Enqueue(match);
             a.Matched.Enqueue(match);
+            Notify(waiting.Player, "Your " + (gameType == "darkdraft" ? "draft" : "game") + " against " + a.Name + " has started", MatchId(match));
             return Ok(new { match });
         }
 
@@ -71,6 +72,7 @@ namespace GameServer
             }
             var challenge = new Challenge { Id = NewId(), Challenger = a, Opponent = opponent, GameType = gameType, ChallengerDeckSlot = slot };
             _challenges.Add(challenge);
+            Notify(opponent, a.Name + " challenges you", new { challengeid = challenge.Id });
             return Ok(new { challengeid = challenge.Id });
         }
 
@@ -90,12 +92,15 @@ namespace GameServer
             var challenge = OpenChallengeFor(a, r.IntField("challengeid"));
             var match = StartMatch(challenge.GameType, "async", "challenge", challenge.Challenger, challenge.ChallengerDeckSlot, a, r.IntField("deckslotid"));
             challenge.Status = "Accepted";
+            Notify(challenge.Challenger, a.Name + " accepted your challenge", MatchId(match));
             return Ok(new { match });
         }
 
         public JObject RejectChallenge(Request r)
         {
-            OpenChallengeFor(Need(r), r.IntField("challengeid")).Status = "Rejected";
+            var challenge = OpenChallengeFor(Need(r), r.IntField("challengeid"));
+            challenge.Status = "Rejected";
+            Notify(challenge.Challenger, challenge.Opponent.Name + " declined your challenge", new { challengeid = challenge.Id });
             return Ok();
         }
 
@@ -113,5 +118,11 @@ namespace GameServer
             var game = NewGame(gameType, timing, source, p1, DeckFor(p1, gameType, p1Slot), p2, DeckFor(p2, gameType, p2Slot));
             return GameJson(game);
         }
+
+        /// <summary>
+        /// What a notification of a match names: its draft or its game.
+        /// </summary>
+        private static JObject MatchId(JObject match) =>
+            match["draftid"] != null ? new JObject { ["draftid"] = match["draftid"] } : new JObject { ["gameid"] = match["gameid"] };
     }
 }

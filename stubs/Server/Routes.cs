@@ -70,6 +70,10 @@ namespace GameServer
             Json(app, w, "push/register", r => w.Push(r, true));
             Json(app, w, "push/unregister", r => w.Push(r, false));
 
+            // The outside services' stand-ins: the radar's announcements, the devices' push channels
+            Json(app, w, "radar/announce", w.Announce);
+            app.Map("/push/channel/{device}", w.Channels.ServeDevice);
+
             // Websocket channels
             app.Map("/ws", w.Channels.Serve);
         }

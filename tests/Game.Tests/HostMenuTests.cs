@@ -11,6 +11,8 @@ using com.belvaro.notifications;
 using EpicCardsShared;
 using Host;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using qualenia;
 using qualenia.cardsystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -224,7 +226,7 @@ namespace Game.Tests
         {
             UnityEngine.Object.FindObjectOfType<QualeniaNotificationManager>().Notify(new QualeniaNotification
             {
-                message = "Your move against bob", ShowAlert = true, userData = new Hashtable { ["GameId"] = 7 }
+                message = "Your move against bob", ShowAlert = true, userData = new Hashtable { ["gameid"] = 7 }
             });
             Program.Settle();
             Assert.Contains("[button] Alert(Clone) \"Your move against bob\"", Screen);
@@ -232,6 +234,57 @@ namespace Game.Tests
             Run("click Alert(Clone)");
             Assert.StartsWith("== LoginTest ==", Screen);
             Assert.Equal(7, PlayOnlineManager.LoadGameId);
+        }
+
+        // J22: the other player's move refreshes the online list, through the push channel; an
+        // announcement reaches the lobby's ticker
+        [Fact]
+        public void OtherPlayersMoveRefreshesTheListAndAnnouncementsReachTheLobby()
+        {
+            var bob = NewName();
+            Post("account/create", null, ("username", bob), ("password", "pw"));
+            var token = Post("account/login", null, ("username", bob), ("password", "pw"))["login"]["token2"].Value<string>();
+            Post("queues/join/async", token, ("mmdata", "{\"gametype\":\"random30\"}"), ("deckslotnumber", "0"));
+            CreateAccount(NewName());
+            Run("click NewGame", "click Random30");
+            Assert.Contains("their turn | " + bob.ToUpperInvariant(), Screen);
+
+            var game = Post("games/check", token)["game"];
+            var id = game["gameid"].Value<int>();
+            var move = JsonConvert.SerializeObject(new { RowVersion = game["rowversion"], MoveType = "nextplayer2", MoveData = new { }, ClientData = new { } });
+            Post("games/send", token, ("gameid", id.ToString()), ("data", AesUtils.EncodeAesString(EpicServerCore.EpicConfig.networkKey.Salt(id), move).ToString()));
+            Assert.True(WaitFor(() => Screen.Contains("your turn | " + bob.ToUpperInvariant())));
+            Assert.Contains("[button] Alert(Clone) \"" + bob + " has moved: it is your turn\"", Screen);
+
+            // An announcement reaches the clients connected when it is posted: it is posted again
+            // until the lobby's ticker, connecting, shows it.
+            Run("click Back");
+            Assert.True(WaitFor(() =>
+            {
+                Post("radar/announce", null, ("message", "Server restart at noon"));
+                return Screen.Contains("Announcement: Server restart at noon");
+            }));
+        }
+
+        private static bool WaitFor(Func<bool> shown)
+        {
+            for (var i = 0; i < 30; i++)
+            {
+                Program.Settle();
+                if (shown())
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private JObject Post(string path, string token, params (string name, string value)[] fields)
+        {
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.Add("Auth", token ?? string.Empty);
+            var answer = http.PostAsync(_server.BaseUrl + path, new FormUrlEncodedContent(fields.ToDictionary(f => f.name, f => f.value))).Result;
+            return JObject.Parse(answer.Content.ReadAsStringAsync().Result);
         }
 
         // J23

@@ -11,8 +11,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// A fresh start of the program for each test: the host's scenes over a new data folder, the
-    /// lobby loaded, the client pointed at the server stand-in; lines are typed as a player types
-    /// them.
+    /// device's push channel, the lobby loaded, the client pointed at the server stand-in; lines
+    /// are typed as a player types them.
     /// </summary>
     public abstract class HostSession : IClassFixture<ServerFixture>, IDisposable
     {
@@ -32,6 +32,7 @@ namespace Game.Tests
             }
             PlayOnlineManager.LoadGameId = -1;
             SceneCatalog.RegisterAll();
+            PushDevice.Start();
             SceneManager.LoadScene(SceneCatalog.FirstScene);
             Program.Settle();
         }

@@ -29,6 +29,7 @@ namespace epic.radar
         public string prodUrl;
 
         private ActionQueue _queue;
+        private IDisposable _connection;
         [Header("Animation")]
         public TextMeshProUGUI text;
         public UnityEvent playEvent;
@@ -45,9 +46,20 @@ namespace epic.radar
             if (!string.IsNullOrEmpty(url) && LoginInfo.Instance.IsLoggedIn)
             {
                 string urlL = string.Format("{0}&token={1}", url, Uri.EscapeDataString(LoginInfo.Instance.UserToken));
-                RtWebsocket.Connect(urlL, 5f)
+                _connection = RtWebsocket.Connect(urlL, 5f)
                 .Subscribe(ReceiveMessage);
 
+            }
+        }
+
+        /// <summary>
+        /// Closes the socket, so that announcements stop going to a ticker that is gone.
+        /// </summary>
+        void OnDestroy()
+        {
+            if (_connection != null)
+            {
+                _connection.Dispose();
             }
         }
 
