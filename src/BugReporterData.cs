@@ -101,6 +101,7 @@ public class EpicBugReporterProdLogsBattleboard : BugReporterData
 
     public override Dictionary<string, object> AddData(Dictionary<string, object> data)
     {
+        AddProviderName(data, "EpicBugReporterProdLogsBattleboard");
         // Replaces the provided log only when it is under 100 chars and this copy is over 100.
         string log = data["log"] as string;
         if (log.Length < 100 && _battleboardLog.Length > 100)

@@ -93,7 +93,7 @@ namespace Game.Tests
             var kept = JObject.Parse(new HttpClient().GetStringAsync(_server.BaseUrl + "reports?kind=bug%20report").Result);
             var report = kept["reports"].Single(r => (string)r["description"] == "Squire cannot attack");
             Assert.Equal("local", (string)report["gameid"]);
-            Assert.Contains("EpicBugReporterBattleboard", report["json"]["providers"].Values<string>());
+            Assert.Equal(new[] { "EpicBugReporterBattleboard", "EpicBugReporterProdLogsBattleboard" }, report["json"]["providers"].Values<string>().OrderBy(n => n));
             Assert.Contains("[Log] ", (string)report["log"]);
         }
 
