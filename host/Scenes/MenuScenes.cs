@@ -50,11 +50,14 @@ namespace Host
                 ArgButton("Settings", root, screen.PushScreen, "SettingsScreen", "Settings");
                 Button("Quit", root, lobby.QuitClick, "Quit");
                 Informer(root);
-                var ad = Obj("Ad", root, typeof(CanvasGroup)).AddComponent<AdScriptHandler>();
+                var ad = Obj("Ad", root, typeof(CanvasGroup), typeof(Button)).AddComponent<AdScriptHandler>();
                 ad.adHolder = ad.GetComponent<CanvasGroup>();
                 ad.adHolder.alpha = 0;
                 ad.screen = screen;
                 ad.Wire();
+                var ads = ad.gameObject.AddComponent<AdService>();
+                ads.handler = ad;
+                ad.GetComponent<Button>().onClick.AddPersistentListener(ads.Click);
                 lobby.Set("screen", screen).Set("infoPopup", InfoPopup(root)).Set("fader", Fader(screen));
             });
 

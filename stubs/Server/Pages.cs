@@ -1,5 +1,5 @@
 // Stand-in for the game's server: the UXML pages of the store, avatar, playmat, gems and Steam
-// account screens.
+// account screens, and the lobby's banners.
 using System.Linq;
 using System.Security;
 using Newtonsoft.Json.Linq;
@@ -42,6 +42,14 @@ namespace GameServer
             var a = Need(r);
             return Page($"  <text>You have {a.Gems} gems</text>", "  <text>Gems can't be bought here</text>", "  <button name=\"Back\" click=\"popscreen2\">Back</button>");
         }
+
+        /// <summary>
+        /// The ads the lobby's banner shows in turn: each a title and description (or an image
+        /// from the client's Resources) and its link; "#tournaments" opens a screen of the game.
+        /// </summary>
+        private static readonly object[] Ads = { new { url = "#tournaments", title = "Tournaments", description = "Weekly cups: climb the ladder" } };
+
+        public JObject ListAds(Request r) => Ok(new { ads = Ads });
 
         public string AvatarsPage(Request r) => ChoicePage(r, "Avatars", "avatars", Need(r).Avatar, "MurderousNecromancer");
 

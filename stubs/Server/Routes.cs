@@ -63,6 +63,9 @@ namespace GameServer
             Page(app, w, "playmats/page", w.PlaymatsPage);
             Page(app, w, "playmats/set", w.SetPlaymat);
 
+            // The lobby's banners
+            Json(app, w, "ads/list", w.ListAds);
+
             // What the client reports
             Json(app, w, "telemetry/trace", r => w.Keep(r, "trace"));
             Json(app, w, "bugreport", r => w.Keep(r, "bug report"));

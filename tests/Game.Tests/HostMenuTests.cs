@@ -238,15 +238,10 @@ namespace Game.Tests
         [Fact]
         public void TournamentAdAsksToLogInFirst()
         {
-            var ad = UnityEngine.Object.FindObjectOfType<AdScriptHandler>();
-            var data = new AdData { title = "Spring cup", description = "Join now", url = "#tournaments" };
-            ad.ShowAd(data);
-            Program.Settle();
-            Assert.Contains("Spring cup", Screen);
+            Assert.Contains("[button] Ad \"Tournaments |", Screen);
 
-            ad.HandleCustomAd(data);
-            Program.Settle();
-            Assert.StartsWith("== LoginTest ==", Screen);
+            Run("click Ad", "type Username " + NewName(), "type Password pw", "click CreateAccount");
+            Assert.StartsWith("== Tournaments ==", Screen);
         }
 
         // J25
