@@ -1,5 +1,5 @@
 // Stand-in for the game's server: the UXML pages of the store, avatar, playmat, gems, tournaments
-// and Steam account screens.
+// and Steam account screens, and the lobby's banners.
 using System.Linq;
 using System.Security;
 using Newtonsoft.Json.Linq;
@@ -53,6 +53,14 @@ namespace GameServer
             Need(r);
             return Page("  <text>Tournaments</text>", "  <text>No tournament is running now.</text>", "  <button name=\"Back\" click=\"popscreen2\">Back</button>");
         }
+
+        /// <summary>
+        /// The ads the lobby's banner shows in turn: each a title and description (or an image
+        /// from the client's Resources) and its link; "#tournaments" opens a screen of the game.
+        /// </summary>
+        private static readonly object[] Ads = { new { url = "#tournaments", title = "Tournaments", description = "Weekly cups: climb the ladder" } };
+
+        public JObject ListAds(Request r) => Ok(new { ads = Ads });
 
         public string AvatarsPage(Request r) => ChoicePage(r, "Avatars", "avatars", Need(r).Avatar, "MurderousNecromancer");
 
