@@ -667,6 +667,7 @@ namespace EpicServerCore {
 					Power power = GetPower(choiceEle);
 					ce.Choices.Add(power);
 				}
+				ce.SetAttributesFromXml(el);
 				return ce;
 			}
 			

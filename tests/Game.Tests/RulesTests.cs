@@ -311,5 +311,32 @@ namespace Game.Tests
             Assert.Equal(expected, Snapshot(resumed.State));
             Assert.Equal(count, SaveGameRepository.LoadGame(key).GameMoves.Moves.Count);
         }
+
+        [Fact]
+        public void EveryEffectAScreenShowsReadsAsWordsNotAClassName()
+        {
+            EngineTests.ResetEngine();
+            var loader = new UnityXmlLoader();
+            var state = new GameState(new QualeniaRandom(1), new GameConfig(loader));
+            var classNames = new List<string>();
+            // A power's or trigger's effect is shown (power buttons, modes, trigger order, game log), and
+            // so is one that waits for targets or a choice (prompt, modes); a plain main effect resolves unseen.
+            void Check(string card, Effect effect, bool shown)
+            {
+                if (effect == null) return;
+                if ((shown || effect is TargetedEffect || effect is ChoiceEffect) && effect.Description.Contains("EpicServerCore."))
+                    classNames.Add(card + ": " + effect.Description);
+                (effect as ChoiceEffect)?.Choices.ForEach(p => Check(card, p.Effect, true));
+                (effect as SequenceEffect)?.Powers.ForEach(p => Check(card, p.Effect, false));
+                Check(card, (effect as TargetedEffect)?.NextEffect, false);
+            }
+            foreach (var file in System.IO.Directory.GetFiles(System.IO.Path.Combine(Resources.RootPath, "CardsXml")))
+            {
+                state = new CardRepository(loader).LoadCard(System.IO.Path.GetFileNameWithoutExtension(file), 0, CardLocation.Deck, state, out var card);
+                Check(card.Name, (card as EventCard)?.MainEffect, false);
+                card.Abilities.ToList().ForEach(a => Check(card.Name, a.Effect, true));
+            }
+            Assert.Empty(classNames);
+        }
     }
 }
