@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading;
 using com.belvaro;
 using com.belvaro.notifications;
+using com.belvaro.rtnetwork;
 using EpicCardsShared;
 using Host;
 using Newtonsoft.Json;
@@ -280,12 +281,24 @@ namespace Game.Tests
             Post("queues/join/async", token, ("mmdata", "{\"gametype\":\"random30\"}"), ("deckslotnumber", "0"));
             CreateAccount(NewName());
             Run("click NewGame", "click Random30");
-            Assert.Contains("their turn | " + bob.ToUpperInvariant(), Screen);
-
             var game = Post("games/check", token)["game"];
             var id = game["gameid"].Value<int>();
-            var move = JsonConvert.SerializeObject(new { RowVersion = game["rowversion"], MoveType = "nextplayer2", MoveData = new { }, ClientData = new { } });
-            Post("games/send", token, ("gameid", id.ToString()), ("data", AesUtils.EncodeAesString(EpicServerCore.EpicConfig.networkKey.Salt(id), move).ToString()));
+            var rowVersion = game["rowversion"].Value<string>();
+            string Send(string moveType)
+            {
+                var move = JsonConvert.SerializeObject(new { RowVersion = rowVersion, MoveType = moveType, MoveData = new { }, ClientData = new { } });
+                var sent = Post("games/send", token, ("gameid", id.ToString()), ("data", AesUtils.EncodeAesString(EpicServerCore.EpicConfig.networkKey.Salt(id), move).ToString()));
+                return JObject.Parse(NetworkHelpers.DecryptAes(sent["data"].Value<string>(), EpicServerCore.EpicConfig.networkKey.Salt(id)).Value)["rowversion"].Value<string>();
+            }
+            // Where the deal gave alice the first answer, bob's move first hands the turn to him.
+            if (!Screen.Contains("their turn | " + bob.ToUpperInvariant()))
+            {
+                rowVersion = Send("nextplayer1");
+                Run("click Refresh");
+            }
+            Assert.Contains("their turn | " + bob.ToUpperInvariant(), Screen);
+
+            Send("nextplayer2");
             Assert.True(WaitFor(() => Screen.Contains("your turn | " + bob.ToUpperInvariant())));
             Assert.Contains("[button] Alert(Clone) \"" + bob + " has moved: it is your turn\"", Screen);
 
