@@ -28,6 +28,11 @@ namespace Host
             }
         }
 
+        /// <summary>
+        /// The game server's websocket address, beside its HTTP address.
+        /// </summary>
+        public static string WebsocketUrl => Settings.GetServerUrl().Replace("http", "ws") + "ws";
+
         public static WwwEpicSettings Settings => _settings != null ? _settings : (_settings = ScriptableObject.CreateInstance<WwwEpicSettings>());
 
         /// <summary>

@@ -99,7 +99,7 @@ namespace Host
             var net = kit.Shared<DraftNetController>("Net");
             net.Set("_sender", Assets.Call("drafts/send"));
             net.Set("_poller", Assets.Call("drafts/poll"));
-            net.Set("webSocketUrl", Assets.Settings.GetServerUrl().Replace("http", "ws") + "ws");
+            net.Set("webSocketUrl", Assets.WebsocketUrl);
             var sending = Text("Sending", net.transform, "Sending your pick...");
             net.Set("networkActiveObject", sending.gameObject);
             net.Set("_notificationHandler", net.gameObject.AddComponent<QualeniaNotificationHandler>());

@@ -367,7 +367,7 @@ namespace Host
             radar.animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = radar.animationName, length = 8f } } };
             radar.playEvent = new UnityEngine.Events.UnityEvent();
             radar.playEvent.AddPersistentListener(() => radar.animator.Play(radar.animationName));
-            radar.devUrl = radar.prodUrl = Assets.Settings.GetServerUrl().Replace("http", "ws") + "ws?channel=radar";
+            radar.devUrl = radar.prodUrl = Assets.WebsocketUrl + "?channel=radar";
         }
 
         private static void Page(string scene, string path)

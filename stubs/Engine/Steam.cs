@@ -47,11 +47,11 @@ namespace Steamworks
         public static HAuthTicket GetAuthSessionTicket(byte[] pTicket, int cbMaxTicket, out uint pcbTicket)
         {
             pcbTicket = 0;
-            var ticket = Encoding.UTF8.GetBytes(SteamManager.UserName ?? string.Empty);
             if (!SteamManager.Initialized)
             {
                 return HAuthTicket.Invalid;
             }
+            var ticket = Encoding.UTF8.GetBytes(SteamManager.UserName);
             Array.Copy(ticket, pTicket, ticket.Length);
             pcbTicket = (uint)ticket.Length;
             var handle = new HAuthTicket { m_HAuthTicket = ++lastTicket };

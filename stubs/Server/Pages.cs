@@ -19,6 +19,9 @@ namespace GameServer
 
         private static string Page(params string[] elements) => "<uxml>\n" + string.Join("\n", elements) + "\n</uxml>";
 
+        // A page's Back button, with the link that goes back ("popscreen2" on the newer screens).
+        private static string BackButton(string link) => $"  <button name=\"Back\" click=\"{link}\">Back</button>";
+
         /// <summary>
         /// One storeitem element per expansion (the store screen's prefab of that name). No billing
         /// runs here, so nothing is ever bought: isowned is true only for what the account holds.
@@ -30,7 +33,7 @@ namespace GameServer
             var back = r.Field("stack") == "old" ? "popscreen" : "popscreen2";
             var items = Expansions.Select(e =>
                 $"  <storeitem name=\"{X(e)}\" enumid=\"{X(e)}\" titlename=\"{X(e)}\" description=\"The {X(e)} expansion\" steamprice=\"\" googleid=\"{X(e.ToLowerInvariant())}\" appleid=\"{X(e.ToLowerInvariant())}\" steamappid=\"0\" purchaseid=\"{X(e.ToLowerInvariant())}\" isowned=\"{(a.Purchases.Contains(e) ? "true" : "false")}\" steamsyncurl=\"{X(r.BaseUrl)}store/steamtxn\" />");
-            return Page(new[] { "  <text>Expansions</text>" }.Concat(items).Concat(new[] { $"  <button name=\"Back\" click=\"{back}\">Back</button>" }).ToArray());
+            return Page(new[] { "  <text>Expansions</text>" }.Concat(items).Concat(new[] { BackButton(back) }).ToArray());
         }
 
         public JObject SteamTxn(Request r)
@@ -42,7 +45,7 @@ namespace GameServer
         public string GemsPage(Request r)
         {
             var a = Need(r);
-            return Page($"  <text>You have {a.Gems} gems</text>", "  <text>Gems can't be bought here</text>", "  <button name=\"Back\" click=\"popscreen2\">Back</button>");
+            return Page($"  <text>You have {a.Gems} gems</text>", "  <text>Gems can't be bought here</text>", BackButton("popscreen2"));
         }
 
         /// <summary>
@@ -51,7 +54,7 @@ namespace GameServer
         public string TournamentsPage(Request r)
         {
             Need(r);
-            return Page("  <text>Tournaments</text>", "  <text>No tournament is running now.</text>", "  <button name=\"Back\" click=\"popscreen2\">Back</button>");
+            return Page("  <text>Tournaments</text>", "  <text>No tournament is running now.</text>", BackButton("popscreen2"));
         }
 
         /// <summary>
@@ -73,7 +76,7 @@ namespace GameServer
         {
             var buttons = ResourceNames(folder, fallback).Select(n =>
                 $"  <button name=\"{X(n)}\" image=\"{X(folder + "/" + n)}\" click=\"postempty:{X(r.BaseUrl + path + "/set?name=" + n)}\">{X(n == current ? n + " (chosen)" : n)}</button>");
-            return Page(new[] { $"  <text>{folder}</text>" }.Concat(buttons).Concat(new[] { "  <button name=\"Back\" click=\"popscreen2\">Back</button>" }).ToArray());
+            return Page(new[] { $"  <text>{folder}</text>" }.Concat(buttons).Concat(new[] { BackButton("popscreen2") }).ToArray());
         }
 
         public string SetAvatar(Request r)
@@ -110,7 +113,7 @@ namespace GameServer
             var steamUser = SteamUserOf(r.Field("steamauthticket"));
             var account = NewAccount(r);
             Link(account, steamUser);
-            return Page($"  <text>{X(account.Name)} is created and linked to Steam user {X(steamUser)}.</text>", "  <button name=\"Back\" click=\"popscreen2\">Back</button>");
+            return Page($"  <text>{X(account.Name)} is created and linked to Steam user {X(steamUser)}.</text>", BackButton("popscreen2"));
         }
     }
 }
