@@ -62,9 +62,9 @@ public class PlayOnlineManager : MonoBehaviour
         {
             screen.NavManager.PopAndPushScreen("PlayOnlineTest", toUnload, screensToPop, delegate (qualenia.cardsystem.Nav2Screen scr)
             {
-                // Looked up again here because this callback runs after the screen change, and the
-                // instance cached before that may belong to an unloaded scene.
-                var ponline = FindObjectOfType<PlayOnlineManager>();
+                // Looked up on the new screen because this callback runs while the old scene, with
+                // its own manager, is still loaded.
+                var ponline = scr.GetComponentInChildren<PlayOnlineManager>();
                 ponline.LoadGame();
                 ponline.RefreshGamesList();
             }, false);

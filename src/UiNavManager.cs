@@ -125,7 +125,8 @@ public class UiNavManager : ScriptableObject
         {
             var screen = Object.FindObjectOfType<Nav2Screen>();
             PlayOnlineManager.LoadGameId = Convert.ToInt32(args["StartGameId"]);
-            PlayOnlineManager.OpenPlayOnline(screen, screen.gameObject.scene);
+            // A showing online list is replaced, as the older stack replaces its top screen.
+            PlayOnlineManager.OpenPlayOnline(screen, screen.gameObject.scene, screen.gameObject.scene.name == "PlayOnlineTest" ? 1 : 0);
             return true;
         }
         return false;

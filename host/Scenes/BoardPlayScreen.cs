@@ -328,7 +328,7 @@ namespace Host
             var choiceButton = Resources.NewPrefab("Choice");
             var choiceManager = choiceButton.AddComponent<ButtonWithCostsManager>();
             choiceManager.button = choiceButton.AddComponent<ButtonWithTextMesh>();
-            choiceManager.button.textMesh = Text("ChoiceText", choiceButton.transform);
+            choiceManager.button.textMesh = choiceButton.AddComponent<TextMeshProUGUI>();
             choiceManager.multyInfo = Text("Times", choiceButton.transform);
             kit.Fill(choiceManager, 1);
             choice.standartChoiceButtonPrefab = choiceButton;
@@ -372,6 +372,7 @@ namespace Host
             modes.viewInputMode = Mode<QualeniaInputMode>("ViewInput", modes.transform);
             modes.winInputMode = Mode<WinInputMode>("WinInput", modes.transform);
             modes.choiceEffectInput = Mode<QualeniaInputMode>("ChoiceEffectInput", modes.transform);
+            modes.choiceEffectInput.OnActivated.AddPersistentListener(board.choiceEffectsPopup.ShowInstantly);
             foreach (var view in new[] { modes.nullInputMode, modes.nullInputOppMode, modes.viewInputMode, modes.winInputMode, modes.choiceEffectInput })
             {
                 Assign(view, "Default", cardActions.CardClick, true);
@@ -466,6 +467,13 @@ namespace Host
             foreach (var popup in popups)
             {
                 popup.SetActive(false);
+            }
+
+            // Pass is not offered while a mode waits for a target, a choice or damage.
+            var waiting = new[] { modes.selectTargetForEffectInput.inputMode, modes.selectTargetForDiscardInput.inputMode, modes.assignDamageInput.inputMode, modes.assignDamageEventInput.inputMode, modes.choiceEffectInput };
+            foreach (var mode in modes.GetComponentsInChildren<QualeniaInputMode>(true))
+            {
+                mode.OnActivated.AddPersistentListener(() => board.myPlayer.passButton.gameObject.SetActive(!waiting.Contains(mode)));
             }
         }
 

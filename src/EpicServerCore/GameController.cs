@@ -322,7 +322,7 @@ namespace EpicServerCore
         {
             foreach (var gamePlayer in context.State.Players)
             {
-                context = context.WithState(s => s.WithPlayer(gamePlayer.SetGold(amount)));
+                context = context.WithState(s => s.WithPlayer(gamePlayer.SetGold(amount))).AddSetPlayerAction(gamePlayer.PlayerId);
             }
             context = HandleResult(context);
             HandleInputMode(context);

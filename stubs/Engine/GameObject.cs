@@ -282,10 +282,12 @@ namespace UnityEngine
         }
 
         // This object and its descendants, depth first; inactive branches are skipped unless asked for.
+        // This object itself is always searched, as the engine does.
         internal IEnumerable<GameObject> Descendants(bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy)
             {
+                yield return this;
                 yield break;
             }
             var stack = new Stack<Transform>();

@@ -60,9 +60,13 @@ namespace GameServer
         {
             var a = Need(r);
             var opponent = AccountNamed(r.Field("opponent"));
-            if (opponent == null || opponent == a)
+            if (opponent == null)
             {
                 throw new ServerError("There is no player named " + r.Field("opponent"));
+            }
+            if (opponent == a)
+            {
+                throw new ServerError("You cannot challenge yourself");
             }
             var gameType = GameTypeOf(r);
             var slot = r.IntField("deckslotid");

@@ -92,12 +92,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnEncounterPlayedByEpicAiEndsAgainstTheProgramsAi()
+        public void AnEncounterPlayedByEpicAiPlaysAndAttacksByItsTurnPhases()
         {
             EngineTests.ResetEngine();
+            Resources.RegisterAsset("Encounters/epic_ai_raiders", new TextAsset(Data("epic_ai_raiders.xml")));
             var loader = new UnityXmlLoader();
             var random = new QualeniaRandom(7);
-            var encounter = new CardScriptController("grave_robbers", "Encounters", random, loader);
+            var encounter = new CardScriptController("epic_ai_raiders", "Encounters", random, loader);
             var players = new[]
             {
                 new GamePlayer(0, "Player", "MurderousNecromancer", "good1") { IsFirst = true },
@@ -107,16 +108,23 @@ namespace Game.Tests
             var ctx = new GameContext(new GameState(random, GameConfig.GetConfig(GameType.AI, loader)), players).StartGame();
             Assert.Equal(20, ctx.State.GetPlayer(1).Health);
 
+            var aiMoves = new List<GameMove>();
             ctx = PlayOut(ctx, c =>
             {
                 var ai = new NewEpicAi(c);
                 ai.AttackAi();
                 ai.Play();
                 return ai.Move.Match(m => m, ai.GetDefaultMove);
-            }, epicAi.NextMove);
+            }, c =>
+            {
+                var move = epicAi.NextMove(c);
+                aiMoves.Add(move);
+                return move;
+            });
 
             AssertWonOnHealth(ctx.State);
-            Assert.Equal(0, ctx.State.WinnerId);
+            Assert.Contains(aiMoves, m => m is PlayCardMove);
+            Assert.Contains(aiMoves, m => m is DeclareAttackersMove);
         }
 
         [Fact]

@@ -83,6 +83,31 @@ namespace Game.Tests
             Assert.StartsWith("== VSAITest ==", Run("click Continue"));
         }
 
+        // J6, J25: effects triggered together are chosen from a popup while Pass waits; the board
+        // console's gold shows at once
+        [Fact]
+        public void EffectsTriggeredTogetherAreChosenFromTheirPopup()
+        {
+            Run("click OnlinePlay", "type Username " + ServerFixture.DeveloperName, "type Password pw", "click CreateAccount", "click Back", "wait 1");
+            Run("click VsAi", "click BeginnerEvil", "click Done");
+            for (var i = 0; i < 40 && !Screen.Contains("Phase: Player's Turn / Main phase"); i++)
+            {
+                Run(Screen.Contains("[button] Done") ? "click Done" : "click Pass");
+            }
+            Run("AddCardToLocation ashwing_gargoyle InPlay", "AddCardToLocation soulrend_fiend Hand");
+            Assert.Matches("MyPlayer \"Player \\| health \\| \\d+ \\| gold \\| 5 ", Run("SetGold 5"));
+
+            int OppHealth() => int.Parse(Regex.Match(Screen, "OppPlayer \"Ai \\| health \\| (\\d+)").Groups[1].Value);
+            var health = OppHealth();
+            var choices = Run("click " + Pile("Player.Hand").First(c => c.name.StartsWith("soulrend_fiend")).name, "click Action1");
+            Assert.Contains("[button] Button-Deal 1 damage to your opponent. \"Deal 1 damage to your opponent.\"", choices);
+            Assert.Contains("[button] Button-Break target champion \"Break target champion\"", choices);
+            Assert.DoesNotContain("[button] Pass", choices);
+
+            Run("click Button-Deal 1 damage to your opponent.");
+            Assert.Equal(health - 1, OppHealth());
+        }
+
         // J26
         [Fact]
         public void BugReportFromTheGameMenuReachesTheServer()

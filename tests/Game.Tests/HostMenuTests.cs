@@ -301,6 +301,9 @@ namespace Game.Tests
             Send("nextplayer2");
             Assert.True(WaitFor(() => Screen.Contains("your turn | " + bob.ToUpperInvariant())));
             Assert.Contains("[button] Alert(Clone) \"" + bob + " has moved: it is your turn\"", Screen);
+            // The alert clicked on the list opens its game, and the list it leaves to stays one screen.
+            Assert.StartsWith("== PlayScreen ==", Run("click Alert(Clone)"));
+            Assert.StartsWith("== PlayOnlineTest ==", Run("click Menu", "click Exit"));
 
             // An announcement reaches the clients connected when it is posted: it is posted again
             // until the lobby's ticker, connecting, shows it.
