@@ -469,12 +469,17 @@ namespace Host
                 popup.SetActive(false);
             }
 
-            // Pass is not offered while a mode waits for a target, a choice or damage.
-            var waiting = new[] { modes.selectTargetForEffectInput.inputMode, modes.selectTargetForDiscardInput.inputMode, modes.assignDamageInput.inputMode, modes.assignDamageEventInput.inputMode, modes.choiceEffectInput };
+            // Pass is not offered while a mode waits for a target, a choice or damage, while a move
+            // is on its way or the other player holds the initiative, nor in the AI's debug view;
+            // that view's Done shows only with it.
+            var waiting = new[] { modes.selectTargetForEffectInput.inputMode, modes.selectTargetForDiscardInput.inputMode, modes.assignDamageInput.inputMode, modes.assignDamageEventInput.inputMode, modes.choiceEffectInput, modes.nullInputMode, modes.nullInputOppMode, aiDebug };
+            var aiDone = Button("AIDone", ui.transform, modes.aiDebugInputMode.DoneClick, "Done").gameObject;
             foreach (var mode in modes.GetComponentsInChildren<QualeniaInputMode>(true))
             {
                 mode.OnActivated.AddPersistentListener(() => board.myPlayer.passButton.gameObject.SetActive(!waiting.Contains(mode)));
+                mode.OnActivated.AddPersistentListener(() => aiDone.SetActive(mode == aiDebug));
             }
+            aiDone.SetActive(false);
         }
 
         private static T Mode<T>(string name, Transform parent) where T : QualeniaInputMode

@@ -262,9 +262,13 @@ namespace EpicServerCore
                 QualeniaLogger.LogException(task.Exception);
             }
 
-            if (aiMove != null)
+            // A debug step that needs no view starts the next run from inside this one; the move
+            // they share is taken once.
+            var move = aiMove;
+            aiMove = null;
+            if (move != null)
             {
-                ExecuteMove(aiMove, true);
+                ExecuteMove(move, true);
             }
         }
 

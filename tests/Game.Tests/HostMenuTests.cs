@@ -303,6 +303,8 @@ namespace Game.Tests
             Assert.Contains("[button] Alert(Clone) \"" + bob + " has moved: it is your turn\"", Screen);
             // The alert clicked on the list opens its game, and the list it leaves to stays one screen.
             Assert.StartsWith("== PlayScreen ==", Run("click Alert(Clone)"));
+            // Once alice has moved, Pass waits until bob has.
+            Assert.DoesNotContain("[button] Pass", Run("click Done"));
             Assert.StartsWith("== PlayOnlineTest ==", Run("click Menu", "click Exit"));
 
             // An announcement reaches the clients connected when it is posted: it is posted again
@@ -354,6 +356,19 @@ namespace Game.Tests
             CreateAccount(ServerFixture.DeveloperName);
             Run("click Back", "wait 1", "DebugSwitcher on");
             Assert.Equal("on", PlayerPrefs.GetString("DebugInfo"));
+
+            // The debug game's AI moves when the Done of its view is clicked; Pass waits meanwhile.
+            Run("StartRandom30Debug");
+            for (var i = 0; i < 10 && !Screen.Contains("[button] AIDone"); i++)
+            {
+                Run(Screen.Contains("[button] Done") ? "click Done" : "click Pass");
+            }
+            Assert.DoesNotContain("[button] Pass", Screen);
+            int Moves() => SaveGameRepository.LoadGame("test").GameMoves.Moves.Count;
+            var moves = Moves();
+            Run("click AIDone");
+            Assert.Equal(moves + 1, Moves());
+            Run("click Menu", "click Exit");
 
             Run("click OnlinePlay");
             LogOut();
