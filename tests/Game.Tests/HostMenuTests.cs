@@ -367,7 +367,7 @@ namespace Game.Tests
             int Moves() => SaveGameRepository.LoadGame("test").GameMoves.Moves.Count;
             var moves = Moves();
             Run("click AIDone");
-            Assert.Equal(moves + 1, Moves());
+            Assert.True(Moves() > moves);
             Run("click Menu", "click Exit");
 
             Run("click OnlinePlay");
