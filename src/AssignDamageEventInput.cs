@@ -237,8 +237,9 @@ public class AssignDamageEventInput : AssignDamageInput
 
         // cache result of the event effect
         foreach(KeyValuePair<GameObject, SourceDamageAssignmentManager> kvp in assignDamageState.sourceDamageAssigmentObjects) {
-            // Keyed by the target of the first assignment; an empty list would throw here, and a
+            // Keyed by the target of the first assignment; an empty list is skipped, and a
             // target chosen twice would throw on Add because of the duplicate key.
+            if (kvp.Value.DamageAssignmentList.Count == 0) continue;
             GameObject target = assignDamageState.GetTargetByDamageAssignment(kvp.Value.DamageAssignmentList[0]);
             assignDamageState.assignedDamage.Add(target, kvp.Value.DamageAssignmentList);
         }
