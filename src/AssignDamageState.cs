@@ -417,6 +417,7 @@ public class AssignDamageState
         }
 
         targetDamageAssigmentObjects[targetObject].AddDamage(damageSource, damage);
+        targetDamageAssigmentObjects[targetObject].UpdateVisual();
     }
 
     private void UpdateDamageOnSource(GameObject o, GameObject toObject, int damage)
