@@ -45,6 +45,7 @@ public class BackdropScreenCrossFade : MonoBehaviour
             // Ok, nothing to load
             // Duplicate call? Someone call `BackdropLoader` two times?
             currentBackdrop.ApplySettings(settings);
+            StartCoroutine(currentBackdrop.FadeIn(fadeTime));
 
             yield break;
         }
@@ -89,13 +90,25 @@ public class BackdropScreenCrossFade : MonoBehaviour
         if (b != null)
         {
             // The scene stays loaded; only the fade runs before calling after.
-            _queue.Add(() => b.UnloadBackdropRoutine(fadeTime, false, after));
+            _queue.Add(() => ForceFadeOutRoutine(after));
         }
         else
         {
             // With no backdrop loaded, after runs at once and is never queued.
             after();
         }
+    }
+
+    private IEnumerator ForceFadeOutRoutine(Action after)
+    {
+        // Looked up when the step runs, so an earlier queued load cannot leave a stale backdrop.
+        BackdropScreen b = BackdropScreen.FindBackdrop();
+        if (b == null)
+        {
+            after();
+            yield break;
+        }
+        yield return StartCoroutine(b.UnloadBackdropRoutine(fadeTime, false, after));
     }
 
     private void RefreshEventSystem()
