@@ -47,7 +47,7 @@ public class BattleboardListCardsManager : MonoBehaviour {
                 // row wraps correctly.
                 if (counter == emptyObjectPosition - 1) {
                     gridScroller.elements.Add(emptyGameObject);
-                    counter++;
+                    counter = (counter + 1) % gridWidth;
                 }
 
                 gridScroller.elements.Add(go);
@@ -122,9 +122,8 @@ public class BattleboardListCardsManager : MonoBehaviour {
                 gridScroller.Refresh();
                 cardsListPopup.ShowInstantly();
 
-                BattleboardUIController.Instance.SwitchUIStatus(false);
-
                 if (BattleboardUIController.Instance != null) {
+                    BattleboardUIController.Instance.SwitchUIStatus(false);
                     // A short delay before hiding small panels and re-enabling input.
                     cardSystem.animController.Add(QualeniaWaitAnim.Delay(0.1f));
                     cardSystem.animController.Add(new DelegateAnim(() => {
@@ -198,7 +197,9 @@ public class BattleboardListCardsManager : MonoBehaviour {
 
             gridScroller.elements = new List<GameObject>();
 
-            BattleboardUIController.Instance.SwitchUIStatus(true);
+            if (BattleboardUIController.Instance != null) {
+                BattleboardUIController.Instance.SwitchUIStatus(true);
+            }
 
             gameObject.SetActive(false);
             gridScroller.gameObject.SetActive(false);
