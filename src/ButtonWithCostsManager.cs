@@ -33,8 +33,8 @@ public class ButtonWithCostsManager : MonoBehaviour
         breakCostIcon.SetActive(false);
         coinCostIcon.SetActive(false);
         expendCostIcon.SetActive(false);
-        // The health icon is optional on some buttons, but a Health cost with no icon assigned
-        // would throw below.
+        // The health icon is optional on some buttons; a Health cost with no icon assigned
+        // shows no icon below.
         if (healthCostIcon != null)
         {
             healthCostIcon.SetActive(false);
@@ -60,7 +60,10 @@ public class ButtonWithCostsManager : MonoBehaviour
                     expendCostIcon.SetActive(true);
                     break;
                 case PowerCostEnum.Health:
-                    healthCostIcon.SetActive(true);
+                    if (healthCostIcon != null)
+                    {
+                        healthCostIcon.SetActive(true);
+                    }
                     break;
                 default:
                     QualeniaLogger.LogWarning("[ButtonWithCostsManager] [InitStatus] cost '" + cost + "' is not handled");
