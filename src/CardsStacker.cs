@@ -88,7 +88,7 @@ public class CardsStacker : MonoBehaviour
         {
             scrollers.ForEach((s) =>
             {
-                s.elements.ForEach((e) =>
+                s.elements.ToList().ForEach((e) =>
                 {
                     UnStackIfPossible(e, immediately);
                 });
@@ -186,6 +186,7 @@ public class CardsStacker : MonoBehaviour
         if (!startCard.gameObject.activeInHierarchy)
         {
             startCard = GetMasterFor(startCard.gameObject);
+            if (startCard == null) return;
             newMaster = startCard;
         }
         QualeniaBaseScroller scroller = Battleboard.Instance.cardSystem.GetScroller(startCard.transform.parent.gameObject.name);
@@ -420,11 +421,15 @@ public class CardsStacker : MonoBehaviour
                 else if (baseCard.transform.parent == childs[j].transform.parent)
                 {
                     scroller.AddElement(childs[j]);
+                    childs[j].SetActive(true);
+                    viewCard2.cardStacking.SetAsChild(null);
                 }
                 else
                 {
                     QualeniaBaseScroller scroller2 = Battleboard.Instance.cardSystem.GetScroller(childs[j].transform.parent.gameObject.name);
                     scroller2.AddElement(childs[j]);
+                    childs[j].SetActive(true);
+                    viewCard2.cardStacking.SetAsChild(null);
                     if (!scrollersToRefresh.Contains(scroller2.gameObject.name))
                     {
                         scrollersToRefresh.Add(scroller2.gameObject.name);
