@@ -150,7 +150,7 @@ public class CutscenePanel: PanelBase
     {
         QualeniaLogger.Log("DoAction");
 
-        if (!string.IsNullOrEmpty(_poi.Content.EncounterName))
+        if (string.IsNullOrEmpty(_poi.Content.StoreType) && !string.IsNullOrEmpty(_poi.Content.EncounterName))
         {
             CampaignController.Instance.StartEncounter(_poi);
         }
@@ -164,7 +164,7 @@ public class CutscenePanel: PanelBase
     /// </summary>
     public void Button2()
     {
-        if (!string.IsNullOrEmpty(_poi.Content.EncounterName))
+        if (string.IsNullOrEmpty(_poi.Content.StoreType) && !string.IsNullOrEmpty(_poi.Content.EncounterName))
         {
             if (_poi.Content.EncounterData != null && _poi.Content.EncounterData.EncounterResult != "Open")
             {
