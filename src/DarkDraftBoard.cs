@@ -184,9 +184,8 @@ public class DarkDraftBoard : MonoBehaviour {
 
         DarkDraftGameContext newContext = new DarkDraftGameContext(gameData, _myIdx);
 
-        // Passed cards are compared by Name, not StringId, so two cards with the same name count
-        // as one already shown.
-        List<CardData> notSavedPassedCards = newContext.myAllPassed.Where(c1 => !this._currentContext.myAllPassed.Any(c2 => c2.Name == c1.Name)).ToList();
+        // Passed cards are compared by StringId, the key the draft state lists them by.
+        List<CardData> notSavedPassedCards = newContext.myAllPassed.Where(c1 => !this._currentContext.myAllPassed.Any(c2 => c2.StringId == c1.StringId)).ToList();
 
         // This must run before the assignment below, because it reads the old context as the
         // starting state.
