@@ -179,9 +179,9 @@ public class DarkDraftGameContext
 		var burnedOppCards = new List<CardData>();
 		for (var index = 0; index < ActiveCards.Count; index++)
         {
-            // Assumes every card in the current state still exists in the new one; a missing id
-            // gives null and the next line throws.
+            // A card whose id is no longer among the new state's active cards is skipped.
             var newContextCard = newContext.ActiveCards.FirstOrDefault(c => c.StringId == ActiveCards[index].StringId);
+			if (newContextCard == null) { continue; }
 			if (newContextCard.Location != ActiveCards[index].Location || newContextCard.ControllerId != ActiveCards[index].ControllerId)
 			{
 				// A card leaving play for deck or discard also gets a spell-cast copy, animated
