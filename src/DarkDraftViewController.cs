@@ -168,12 +168,12 @@ public class DarkDraftViewController: MonoBehaviour {
 	/// NET ACTIONS ///
 
 	public void OnNetMoveReceived(DarkDraftMoveData md) {
-		Debug.Log(md.Cards.Length);
+		Debug.Log(md.Cards?.Length);
 
 		// YOUR MOVE | REPLAY CARDS
 		if (md.MoveType == DarkDraftMoveType.send) {
 			var handScroller = cardSystem.GetScroller("Player.Hand");
-			var cardsData = GetCardsDataFromRepository(md.Cards).ToList();
+			var cardsData = GetCardsDataFromRepository(md.Cards ?? Enumerable.Empty<string>()).ToList();
 			if (cardsData == null || cardsData.Count == 0) {
 				QualeniaLogger.Log("[MoveCardsAction] empty");
 				return;
@@ -268,7 +268,7 @@ public class DarkDraftViewController: MonoBehaviour {
 			// Leftover hand cards are animated to the burned pile only when more than one card was
 			// picked. This applies to a manual pick or a replayed one. With a single pick, the
 			// cards left in the hand are not moved here.
-			if (_selectedCards.Count > 1 || (replayCards != null && replayCards.Count > 1)) {
+			if (selectedCardsAsGO.Count > 1 || (replayCards != null && replayCards.Count > 1)) {
 				moveList.AddRange(burnList);
 			}
 			return moveList;
