@@ -141,16 +141,16 @@ namespace DeckBuilder
         {
             // Finishes any running width tween first, so the check reads its final width, not a
             // midway one.
-            DOTween.CompleteAll(layout);
+            DOTween.Complete(layout);
             // Under 10 counts as collapsed, so the toggle opens the panel to Panelwidth; otherwise
             // it collapses to 0, each over 0.3 s.
             if (layout.minWidth < 10)
             {
-                var value = DOTween.To(() => layout.minWidth, v => layout.minWidth = v, Panelwidth, 0.3f);
+                var value = DOTween.To(() => layout.minWidth, v => layout.minWidth = v, Panelwidth, 0.3f).SetTarget(layout);
             }
             else
             {
-                var value = DOTween.To(() => layout.minWidth, v => layout.minWidth = v, 0, 0.3f);
+                var value = DOTween.To(() => layout.minWidth, v => layout.minWidth = v, 0, 0.3f).SetTarget(layout);
             }
         }
     }

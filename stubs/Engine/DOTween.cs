@@ -291,8 +291,6 @@ namespace DG.Tweening
             return n;
         }
 
-        public static int CompleteAll(bool withCallbacks = false) => Complete(null, withCallbacks);
-
         static List<Tween> Matching(object targetOrId) =>
             tweens.FindAll(t => t.active && (targetOrId == null || Equals(t.target, targetOrId)));
 
