@@ -15,6 +15,8 @@ public class DeckStorageManager : MonoBehaviour
     public WwwCall saveConstructedDeckCall;
     public WwwCall saveSealedDeckCall;
 
+    private System.Action pendingOnSuccess;
+
     /// <summary>
     /// Polls every 0.2 s while the request popup is visible, so a save does not start during
     /// another call.
@@ -30,10 +32,12 @@ public class DeckStorageManager : MonoBehaviour
         // run.
         if (deckData.DeckType == OnlineGameType.Constructed)
         {
+            pendingOnSuccess = onSuccess;
             SaveConstructedDeck(deckData, onFail, silent);
         }
         else if (deckData.DeckType == OnlineGameType.Sealed)
         {
+            pendingOnSuccess = onSuccess;
             SaveSealedDeck(deckData, onFail, silent);
         }
         else
@@ -80,6 +84,11 @@ public class DeckStorageManager : MonoBehaviour
         Logger.Log("[DeckIsSaved] result = "+result.ToString());
         if (DeckBuilderManager.Instance != null)
             DeckBuilderManager.Instance.DeckChanged = false;
+
+        System.Action callback = pendingOnSuccess;
+        pendingOnSuccess = null;
+        if (callback != null)
+            callback();
     }
 
 }
