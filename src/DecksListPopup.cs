@@ -192,7 +192,7 @@ public class DecksListPopup : PopupBase
             }
 
 			// With at least one counted card, maxAlignment is set and found in maxCards.
-			cardForSprite = maxCards[maxAlignment];			
+			maxCards.TryGetValue(maxAlignment, out cardForSprite);
         }
         else
         {
