@@ -178,7 +178,7 @@ public class DeclareAttakersInput : MonoBehaviour
             _selectedCardsCount = 0;
             BattleboardUIController.Instance.InputStatus = false;
 
-            Battleboard.Instance.MoveCards(attakersCards.ToArray(), MoveCardReason.Move);
+            Battleboard.Instance.MoveCards(attakersCards.ToArray(), MoveCardReason.Play);
             Battleboard.Instance.cardSystem.PopInputMode();
             cardSystem.animController.Add(
                 new DelegateAnim(() => { CardsSystemManager.Instance.EnableObjects(1f); }));
