@@ -70,8 +70,8 @@ public class DeclareBlockersInput : MonoBehaviour
             // The card is unstacked before the move so that it leaves its stack as a single card.
             CardsStacker.Instance.UnStackIfPossible(viewCardSelected.gameObject);
 
-            // Move to attacking cards
-            Battleboard.Instance.MoveCards(new[] { card }, MoveCardReason.Attack);
+            // Move to blocking cards
+            Battleboard.Instance.MoveCards(new[] { card }, MoveCardReason.Block);
 
             // Update the count of selected cards
             cardSystem.animController.Add(
