@@ -117,7 +117,7 @@ public class DraftGameCardsPopup : PopupBase{
         if (_selectedCards.Contains(name)) {
             _selectedCards.Remove(name);
         } else {
-            if (_selectedCards.Count >= _numbertokeep) {
+            if (_selectedCards.Count >= _numbertokeep && _selectedCards.Count > 0) {
                 _selectedCards.RemoveAt(0);
             }
             _selectedCards.Add(name);
