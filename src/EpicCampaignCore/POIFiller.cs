@@ -49,13 +49,13 @@ namespace EpicCampaignCore
 		}
 
 		/// <summary>
-		/// An entry stays eligible while UsedTimes does not exceed Qty. Its chance is 100 / Weight,
+		/// An entry stays eligible while UsedTimes is below Qty. Its chance is 100 / Weight,
 		/// so Weight 2 gives 50 and Weight 0.5 gives 200.
 		/// </summary>
 		public POIFiller UseContent(out POIContent content){
 			var choices = ImmutableDictionary<int, float>.Empty;
 			for (int i = 0; i < contentList.Count; i++)
-				if (contentList [i].Qty >= contentList [i].UsedTimes)
+				if (contentList [i].Qty > contentList [i].UsedTimes)
 					choices = choices.Add (i, (1 / contentList [i].Weight) * 100);
 			
 			var decide = new DecisionMaker ();
