@@ -151,7 +151,7 @@ namespace EpicServerCore.ABLogic2 {
             // Deploying cards may attack only if they have Blitz.
             var attackers = state.AttackerChampions.Where(c => c.Position == CardPosition.Prepared && (!c.Is("Deploying") || c.Is("Blitz"))).Select(c => c.Def).OrderByDescending(a => a.ChampionValue).ToImmutableList();
             if (attackers.Count > 4) {
-                return attackers.TakeWhile((c, i) => i < 2 || i >= attackers.Count - 2).ToImmutableList();
+                return attackers.Where((c, i) => i < 2 || i >= attackers.Count - 2).ToImmutableList();
             }
             return attackers;
         }
@@ -159,7 +159,7 @@ namespace EpicServerCore.ABLogic2 {
         public static ImmutableList<ChampionDef> GetValidBlockers(BoardState state, ImmutableList<ChampionDef> attackers) {
             var blockers = state.BlockerChampions.Where(c => c.CanBlock(attackers)).Select(c => c.Def).OrderByDescending(a => a.ChampionValue).ToImmutableList();
             if (blockers.Count > 4) {
-                return blockers.TakeWhile((c, i) => i < 2 || i >= blockers.Count - 2).ToImmutableList();
+                return blockers.Where((c, i) => i < 2 || i >= blockers.Count - 2).ToImmutableList();
             }
             return blockers;
         }
