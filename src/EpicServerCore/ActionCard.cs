@@ -27,7 +27,7 @@ namespace EpicServerCore
         public bool CanUsePowers { get; set; }
 
         [JsonIgnore]
-        public CardEval HighestEval { get { return Evals.OrderBy(e => e.Weight).FirstOrDefault(); } }
+        public CardEval HighestEval { get { return Evals.OrderByDescending(e => e.Weight).FirstOrDefault(); } }
         /// <summary>
         /// A move of a type not listed here is never rejected by this card.
         /// </summary>

@@ -86,6 +86,10 @@ namespace Game.Tests
             var loser = game.Controller.State.GetPlayer(1 - game.Winner);
             Assert.True(game.Reason == EndGameReason.ZeroHealth ? loser.Health <= 0 : game.Reason == EndGameReason.DeckEmpty,
                 "ended by " + game.Reason + " with the loser at " + loser.Health);
+
+            // The AI weighs a card by its best evaluation.
+            var card = new ActionCard { Evals = { new CardEval { Weight = 2 }, new CardEval { Weight = 7 } } };
+            Assert.Equal(7, card.HighestEval.Weight);
         }
     }
 }
