@@ -361,8 +361,8 @@ namespace EpicServerCore
             
             List<ActionCard> cardTargets = GetActionCardsByName(CardName, gameContext);
 
-            // If neither a name match nor a selector applies, cardTargets may still be null when
-            // the loop below runs.
+            // If neither a name match nor a selector applies, cardTargets may still be null, and
+            // that case ends in a null move below.
             if (cardTargets == null || cardTargets.Count == 0)
             {
                 //check by target
@@ -377,6 +377,11 @@ namespace EpicServerCore
 
                     cardTargets = GetActionCardsByGameCards(gameCards, gameContext);
                 }
+            }
+
+            if (cardTargets == null)
+            {
+                return null;
             }
 
             //eliminate not playable targetd
@@ -433,6 +438,11 @@ namespace EpicServerCore
 
                     cardTargets = GetActionCardsByGameCards(gameCards, gameContext);
                 }
+            }
+
+            if (cardTargets == null)
+            {
+                return null;
             }
 
             int powerId = -1;
