@@ -49,8 +49,8 @@ namespace EpicServerCore
 
 			if (Name.IndexOf(',') != -1) {
 				string[] dS = Name.Split(new char[1] { ',' });
-				// Split parts are not trimmed here, unlike the single-name case.
-				cardsNames = new List<string>(dS);
+				// Split parts are trimmed here, like the single-name case.
+				cardsNames = new List<string>(dS.Select(s => s.Trim()));
 			} else {
 				cardsNames.Add(Name.Trim());
 			}
