@@ -32,6 +32,9 @@ namespace EpicServerCore
             TargetSelector = src.TargetSelector == null ? null : new TargetSelector(src.TargetSelector);
             // The effects list is shared with the source, not copied; changing one changes both.
             Effects = src.Effects;
+            Property = src.Property;
+            Offense = src.Offense;
+            Defense = src.Defense;
         }
 
         public override GameContext Activate(GameContext gameContext, GameCard source)
