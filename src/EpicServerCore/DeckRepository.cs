@@ -116,16 +116,22 @@ namespace EpicServerCore
                 return state;
             }
 
+            var probeState = new GameState(new QualeniaRandom(), new GameConfig(xmlLoader));
             while (cardsInDeck.Count < 30)
             {
-                GameCard gameCard;
-                state = cardRepository.LoadCard(NextCard(), playerId, CardLocation.Deck, state,
-                    out gameCard);
+                var cardId = NextCard();
+                GameCard probeCard;
+                probeState = cardRepository.LoadCard(cardId, playerId, CardLocation.Deck, probeState,
+                    out probeCard);
 
-                if (gameCard.Is(state, "Token"))
+                if (probeCard.Is(probeState, "Token"))
                 {
                     continue;
                 }
+
+                GameCard gameCard;
+                state = cardRepository.LoadCard(cardId, playerId, CardLocation.Deck, state,
+                    out gameCard);
 
                 cardsInDeck.Add(gameCard);
             }
