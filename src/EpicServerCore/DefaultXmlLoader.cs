@@ -54,7 +54,7 @@ namespace EpicServerCore
 
         /// <summary>
         /// Normalises whitespace, apostrophes, hyphens and dots to underscores, then returns the
-        /// first key that starts with that name, ignoring case. With prefixes, "wolf" can match
+        /// key equal to that name, else the first key that starts with it, ignoring case. With prefixes, "wolf" can match
         /// "wolf_token" or a longer card id, depending on dictionary order.
         /// </summary>
         public string LoadCard(string card)
@@ -62,6 +62,14 @@ namespace EpicServerCore
             string cardName = Regex.Replace(card, @"\s+", "_").Replace("'", "_").Replace("-", "_")
                 .Replace(".", "_");
             
+            foreach (string key in _cardsDictionary.Keys)
+            {
+                if (key.ToLowerInvariant() == cardName.ToLowerInvariant())
+                {
+                    return _cardsDictionary[key];
+                }
+            }
+
             foreach (string key in _cardsDictionary.Keys)
             {
                 if (key.ToLowerInvariant().StartsWith(cardName.ToLowerInvariant()))
