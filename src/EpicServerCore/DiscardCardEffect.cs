@@ -28,6 +28,7 @@ namespace EpicServerCore {
         }
 
         public DiscardCardEffect(DiscardCardEffect src) : base(src) {
+            EndOfTurn = src.EndOfTurn;
         }
 
         public override GameContext ApplyCardEffect(IEnumerable<GameCard> targets, GameContext gameContext, EffectContext effectCtx) {
