@@ -63,6 +63,7 @@ namespace EpicServerCore
                 Id = Id,
                 Stackable = Effect.Stackable,
                 Description = Effect.Description,
+                SourceId = Source.Id,
                 SourceName = Source.Name,
                 SourceStringId = Source.StringId,
                 StringId = Effect.StringId,
