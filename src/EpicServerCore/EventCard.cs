@@ -24,7 +24,7 @@ namespace EpicServerCore
         public EventCard(GameCard src) : base(src)
         {
             // Copying from a card that is not an EventCard leaves MainEffect null, and Powers
-            // would then fail when it reads MainEffect.
+            // then comes from the abilities alone.
             var card = src as EventCard;
             if (card != null)
             {
@@ -43,7 +43,7 @@ namespace EpicServerCore
         /// Powers come from both the main effect and the abilities. The list is built on first read
         /// and kept in the cached field.
         /// </summary>
-        public override List<Power> Powers => powers ?? (powers = (from p in MainEffect.FindAllInstances<Power>().Concat(Abilities.FindAllInstances<Power>())
+        public override List<Power> Powers => powers ?? (powers = (from p in (MainEffect?.FindAllInstances<Power>() ?? Enumerable.Empty<Power>()).Concat(Abilities.FindAllInstances<Power>())
                    select p).ToList());
     }
 }
