@@ -443,9 +443,8 @@ namespace EpicServerCore
                     gameContext.AddAction(
                         new GainHealthAction(targets, gameContext.State.HealData.Where(l => String.IsNullOrEmpty(l.TargetStringId) && l.PlayerId == id).ToList(), String.Empty));
                 gameContext = gameContext.SetState(gameContext.State.WithPlayer(player.AddHealth(heal)).ClearRighteousRestore(id));
-                // The method returns after the first player who has heal data, so only one player
-                // is handled per call.
-                return gameContext.AddAction(new SetPlayerAction(gameContext.State.GetPlayerData(id)));
+                // Every player who has heal data is handled in the same call.
+                gameContext = gameContext.AddAction(new SetPlayerAction(gameContext.State.GetPlayerData(id)));
             }
             return gameContext;
         }
