@@ -191,6 +191,10 @@ namespace EpicServerCore
 
 		public int GetHashCode(SetCardsAction obj)
 		{
+			if (obj.Cards.Length == 1)
+			{
+				return obj.Cards[0].Id.GetHashCode();
+			}
 			return obj.GetHashCode();
 		}
 	}
