@@ -435,18 +435,19 @@ namespace EpicServerCore
             return WithCards(apply, t => true);
         }
         /// <summary>
-        /// This assigns _cards on the current instance inside the loop before copying it, so the
-        /// source snapshot also ends up holding the new cards.
+        /// This builds the new cards in a local map before copying, so the source snapshot keeps
+        /// its own cards.
         /// </summary>
         public GameState WithCards(Func<GameCard, GameCard> apply, Func<GameCard, bool> predicate)
         {
+            var cards = _cards;
             foreach (var card in _cards.AllCards)
             {
-                _cards = _cards.Replace(card.Id, apply, predicate);
+                cards = cards.Replace(card.Id, apply, predicate);
             }
             return new GameState(this)
             {
-                _cards = _cards
+                _cards = cards
             };
         }
 

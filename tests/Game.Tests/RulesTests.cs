@@ -112,6 +112,12 @@ namespace Game.Tests
 
             Assert.Equal(28, ctx.State.GetPlayer(1).Health); // Bramblecoat Wolf 2/2
             Assert.Equal(CardPosition.Expended, ctx.State.GetCard<Champion>(wolf).Position);
+
+            // Readying it, as a turn's start does, makes a new state; the state it came from keeps
+            // it expended.
+            var readied = ctx.State.WithCards(c => ((Champion)c).SetPosition(CardPosition.Prepared), c => c.Id == wolf);
+            Assert.Equal(CardPosition.Prepared, readied.GetCard<Champion>(wolf).Position);
+            Assert.Equal(CardPosition.Expended, ctx.State.GetCard<Champion>(wolf).Position);
         }
 
         [Fact]
