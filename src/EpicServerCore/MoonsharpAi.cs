@@ -126,18 +126,17 @@ namespace EpicServerCore {
       // TakeWhile tests the running total before adding the current card, so the card that reaches
       // the total is kept. Example: defense 5, offenses 3 and 4 give 3 then 7, and both cards are
       // taken.
-      var blockCards = actions.TakeWhile(c =>
+      var blockCards = actions.Where(c => c.CanBlock).TakeWhile(c =>
           {
             bool r = selectedOffense < totalAttackersDefense;
             selectedOffense += mGameContext.State.GetCard<Champion>(c.Id).Offense(mGameContext.State, true);
             return r;
-                                              });
+                                              }).ToList();
 
       com.belvaro.QualeniaLogger.Log("[GameController] selectedOffense = {0}", selectedOffense);
 
-      // blockCards was never enumerated before this line, so selectedOffense still holds the total
-      // from the earlier lazy query. Code that reads the total must run only after blockCards has
-      // been enumerated.
+      // ToList above runs the query, so selectedOffense already holds the total of the cards
+      // taken.
       if (selectedOffense >= totalAttackersDefense)
       {
         return new Option<List<int>>(
@@ -153,9 +152,9 @@ namespace EpicServerCore {
              ).Any())
       {
         // Non-token cards get a 1000 penalty, so the weakest token is chosen first when there is
-        // one. First throws when actions is empty, and that is possible here because actions was
-        // only checked for at least one CanBlock entry.
-        var mock = actions.OrderBy(c => c.Card.Offense + c.Card.Defense + (c.Card.Is("Token") ? 0 : 1000)).First();
+        // one. Only actions that can block are considered, and at least one such entry was
+        // checked for above.
+        var mock = actions.Where(c => c.CanBlock).OrderBy(c => c.Card.Offense + c.Card.Defense + (c.Card.Is("Token") ? 0 : 1000)).First();
         return new Option<List<int>>(new List<int>() { mock.Id });
       }
 
