@@ -144,12 +144,12 @@ namespace EpicServerCore
                 }
 
                 // Otherwise the rest of the breakthrough goes here, and normal damage is either
-                // the minimum or whatever offense remains.
+                // the rest of the minimum or whatever offense remains.
                 var newDamage = new DamageAssignment
                 {
                     Card = target.Card,
                     BreakthroughDamage = breakthroughLeft,
-                    NormalDamage = target.MinDamage < offenseLeft ? target.MinDamage : offenseLeft - breakthroughLeft,
+                    NormalDamage = target.MinDamage < offenseLeft ? target.MinDamage - breakthroughLeft : offenseLeft - breakthroughLeft,
                 };
                 results.Add(newDamage);
                 offenseLeft -= newDamage.NormalDamage + newDamage.BreakthroughDamage;
