@@ -25,10 +25,9 @@ namespace EpicServerCore {
             var target = gameContext.State.GetCard<Champion>(targetEffect.Id);
             // The player comes from ExecutingPlayer, not from the chosen champion's controller.
             var player = GameState_TargetSelectorPlayer.GetPlayer(gameContext.State, ExecutingPlayer, ctx.Source);
-            // Every in-play card of that player except the chosen one is broken, whatever its
-            // type.
+            // Every in-play champion of that player except the chosen one is broken.
             gameContext = gameContext.Break(gameContext.State.GetCards(CardLocation.InPlay, player.PlayerId)
-                .Where(c => c.Id != target.Id));
+                .Where(c => c is Champion && c.Id != target.Id));
             return gameContext;
         }
 
