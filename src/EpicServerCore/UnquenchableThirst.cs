@@ -29,9 +29,9 @@ namespace EpicServerCore
             // Worked number: 2 card targets give healAmount 3 for both the damage and the heal.
             int healAmount = cardTargets.Count() + 1;
 
-            // Only targets in the initiative player's discard are banished, but X counts every
+            // Only targets in the controller's discard are banished, but X counts every
             // card target.
-            gameContext = gameContext.Banish(gameContext.State.GetCards(CardLocation.Discard, gameContext.State.InitiativePlayer.PlayerId).Where(c => cardTargets.Any(t => t.Id == c.Id)).ToList());
+            gameContext = gameContext.Banish(gameContext.State.GetCards(CardLocation.Discard, ctx.Source.ControllerId(gameContext.State)).Where(c => cardTargets.Any(t => t.Id == c.Id)).ToList());
 
             // The damage effect is queued rather than run, so a champion is chosen later; it picks
             // untargetable-excluded champions in play for either player.
