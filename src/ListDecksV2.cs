@@ -104,13 +104,15 @@ public class ListDecksV2 : MonoBehaviour
 
         newDeckButton.gameObject.SetActive(_allowEdit);
 
-        // AddListener adds another handler each time InitDecks runs, so it is never removing
-        // earlier ones.
+        // Earlier handlers are removed so each InitDecks run leaves exactly one handler.
+        newDeckButton.onClick.RemoveAllListeners();
         newDeckButton.onClick.AddListener(() =>
         {
             // slotsOccupied may be != slotNext, if few slots are skipped
             var slotNext = deckslist
-                .Select(deck => DeckBuilderData.Of(deck).Value.SlotNumber + 1)
+                .Select(deck => DeckBuilderData.Of(deck))
+                .Where(maybe => !maybe.IsNone)
+                .Select(maybe => maybe.Value.SlotNumber + 1)
                 .DefaultIfEmpty(0)
                 .Max();
               
