@@ -64,6 +64,10 @@ public class PhaseInformerScroller : MonoBehaviour {
             return;
         }
 
+        if (Battleboard.Instance.myPlayer == null || Battleboard.Instance.myPlayer.Player == null) {
+            return;
+        }
+
         _lastPhase = desc;
 
         ViewPlayer initiativeHolder = phase.InitiativePlayerId == Battleboard.Instance.myPlayer.Player.Id
