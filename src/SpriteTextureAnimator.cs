@@ -34,7 +34,7 @@ public class SpriteTextureAnimator : MonoBehaviour {
         int x = mIndex % columns;
         int y = mIndex / columns;
 
-        render.material.SetTextureOffset(textureName, new Vector2(x * mCellSize.x, 1f - y * mCellSize.y));
+        render.material.SetTextureOffset(textureName, new Vector2(x * mCellSize.x, 1f - (y + 1) * mCellSize.y));
         mIndex = (mIndex + 1) % (rows * columns);
 
         mNextUpdate = Time.time + 1f / fps;
