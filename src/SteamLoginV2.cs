@@ -108,8 +108,8 @@ public class SteamLoginV2 : MonoBehaviour {
   private void UpdateLoginButtonState(string inp) {
     // Newlines from multi-line input are replaced so Enter cannot leave a line break in the
     // credentials.
-    _loginInput.text = _loginInput.text.Replace('\n', '\0');
-    _passwordInput.text = _passwordInput.text.Replace('\n', '\0');
+    _loginInput.text = _loginInput.text.Replace("\n", string.Empty);
+    _passwordInput.text = _passwordInput.text.Replace("\n", string.Empty);
 
     // Linking needs both fields non-blank after trimming.
     _linkButton.interactable = _loginInput.text.Trim().Length > 0 && _passwordInput.text.Trim().Length > 0;
