@@ -89,7 +89,7 @@ public class VSAIUIController : BaseUIController
 
         var deck1 = DeckValidator.DeckFromString(deckRes.ToString());
         var deck2 = DeckValidator.DeckFromString(enemyRes.ToString());
-        StartAi(navManager, deck1.Items.Select(c => c.Name).ToArray(), deck2.Items.Select(c => c.Name).ToArray());
+        StartAi(navManager, deck1.Items.SelectMany(c => Enumerable.Repeat(c.Name, c.Count)).ToArray(), deck2.Items.SelectMany(c => Enumerable.Repeat(c.Name, c.Count)).ToArray());
     }
 
     public void RandomGameStart(int randomMode)
