@@ -294,9 +294,9 @@ public class VsAiScreenController : MonoBehaviour
 
         ResumeGameIfNeeded(() =>
         {
-            // Only item names are passed, so each starter entry yields a single copy whatever its
-            // count.
-            StartAi(screen, deckPlayer.Items.Select(c => c.Name).ToArray(), deckAi.Items.Select(c => c.Name).ToArray(),
+            // Each starter entry yields one name per copy, matching its count.
+            StartAi(screen, deckPlayer.Items.SelectMany(c => Enumerable.Repeat(c.Name, c.Count)).ToArray(),
+                deckAi.Items.SelectMany(c => Enumerable.Repeat(c.Name, c.Count)).ToArray(),
                 _fader);
         });
     }
