@@ -39,9 +39,17 @@ public class WwwCallInputView : MonoBehaviour
         // case.
         if (wwwRun.IsGood)
         {
-            JObject jData = JsonConvert.DeserializeObject<JObject>(wwwRun.TextOrError);
+            JObject jData = null;
+            try
+            {
+                jData = JsonConvert.DeserializeObject<JObject>(wwwRun.TextOrError);
+            }
+            catch (Exception ex)
+            {
+                errorMessage += ex.Message;
+            }
 
-            if (jData["result"] != null)
+            if (jData != null && jData["result"] != null)
             {
                 if (jData["result"].ToString().ToLower() == "ok")
                 {
@@ -71,6 +79,10 @@ public class WwwCallInputView : MonoBehaviour
                         {
                             successAction();
                         }
+                    }
+                    else
+                    {
+                        inputModes.Pop();
                     }
                     if (!errorHappened)
                     {
