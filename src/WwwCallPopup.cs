@@ -160,9 +160,17 @@ public class WwwCallPopup : PopupBase
 
         if (_wwwRun.IsGood)
         {
-            JObject jData = JsonConvert.DeserializeObject<JObject>(_wwwRun.Text);
+            JObject jData = null;
+            try
+            {
+                jData = JsonConvert.DeserializeObject<JObject>(_wwwRun.Text);
+            }
+            catch (Exception ex)
+            {
+                errorMessage += ex.Message;
+            }
 
-            if (jData["result"] != null)
+            if (jData != null && jData["result"] != null)
             {
                 if (jData["result"].ToString().ToLower() == "ok")
                 {
