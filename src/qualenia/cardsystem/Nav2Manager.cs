@@ -116,7 +116,9 @@ namespace qualenia.cardsystem {
             var oldSceneName = TopItem.Scene.Value.name;
             // A level replaces all loaded scenes, so nothing below stays hidden; popping back
             // reloads it by name.
-            TopItem.IsHidden = false;
+            foreach (var item in _screenStack) {
+                item.IsHidden = false;
+            }
             _screenStack.Add(new NavItem {
                 Name = screen,
                 Scene = null,
