@@ -170,9 +170,14 @@ public class UxmlBrowser : MonoBehaviour {
 			ShowError(www.error);
 		} else {
 			var xmldoc = new XmlDocument();
-			// Malformed XML throws here, outside any try, which ends the coroutine with loading
-			// still shown.
-			xmldoc.LoadXml(www.text);
+			// Malformed XML ends loading and shows the parse error.
+			try {
+				xmldoc.LoadXml(www.text);
+			} catch (XmlException exc) {
+				SetLoading(false);
+				ShowError(exc.Message);
+				yield break;
+			}
 			foreach (var image in _context.ParseImageLinks(xmldoc.DocumentElement))
                 if (!_context.IsImageCached(image)) {
                     var loadwww = new WWW(image);
