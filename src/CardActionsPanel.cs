@@ -68,8 +68,8 @@ public class CardActionsPanel : PanelBase {
             }
         }
 
-        // Dereferences Card before the null check below, so Card must be non-null here.
-        cardSprite.texture = ArtResources.Instance.GetCardFace(_actionCard.Card.StringId);
+        // The card face is set only when the action has a card.
+        if (_actionCard.Card != null) cardSprite.texture = ArtResources.Instance.GetCardFace(_actionCard.Card.StringId);
 
         if (_actionCard.Card != null) {
             var card = _actionCard.Card;
