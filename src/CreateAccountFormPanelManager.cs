@@ -24,9 +24,9 @@ public class CreateAccountFormPanelManager : PanelBase
 
 	public void UpdateCreateButtonState()
 	{
-		emailInput.text = emailInput.text.Replace('\n', '\0');
-		nameInput.text = nameInput.text.Replace('\n', '\0');
-		passwordInput.text = passwordInput.text.Replace('\n', '\0');
+		emailInput.text = emailInput.text.Replace("\n", string.Empty);
+		nameInput.text = nameInput.text.Replace("\n", string.Empty);
+		passwordInput.text = passwordInput.text.Replace("\n", string.Empty);
 
 		// Create is enabled only when all three fields contain more than whitespace.
 		if (emailInput.text.Trim().Length > 0 && nameInput.text.Trim().Length > 0 && passwordInput.text.Trim().Length > 0)
