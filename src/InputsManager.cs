@@ -17,8 +17,8 @@ public class InputsManager : MonoBehaviour
 
     public void FilterInput(TMP_InputField input)
     {
-        // Newlines are replaced with '\0' characters, not removed.
-        input.text = input.text.Replace('\n', '\0');
+        // Newlines are removed.
+        input.text = input.text.Replace("\n", string.Empty);
     }
 
     void Start()
