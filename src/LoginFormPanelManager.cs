@@ -20,8 +20,8 @@ public class LoginFormPanelManager : PanelBase
 
 	public void UpdateLoginButtonState()
 	{
-		loginInput.text = loginInput.text.Replace('\n', '\0');
-		passwordInput.text = passwordInput.text.Replace('\n', '\0');
+		loginInput.text = loginInput.text.Replace("\n", string.Empty);
+		passwordInput.text = passwordInput.text.Replace("\n", string.Empty);
 
 		// Login is enabled only when both fields contain more than whitespace.
 		if (loginInput.text.Trim().Length > 0 && passwordInput.text.Trim().Length > 0)
