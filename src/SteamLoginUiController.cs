@@ -176,8 +176,8 @@ public class SteamLoginUiController : BaseUIController
     {
         // Setting text from inside onValueChanged fires the listener again; the second pass
         // changes nothing, so it stops.
-        qualeniaLogin.text = qualeniaLogin.text.Replace('\n', '\0');
-        qualeniaPassword.text = qualeniaPassword.text.Replace('\n', '\0');
+        qualeniaLogin.text = qualeniaLogin.text.Replace("\n", string.Empty);
+        qualeniaPassword.text = qualeniaPassword.text.Replace("\n", string.Empty);
         // Whitespace-only input keeps the button disabled.
         loginButton.interactable = qualeniaLogin.text.Trim().Length > 0 && qualeniaPassword.text.Trim().Length > 0;
     }
