@@ -154,7 +154,7 @@ public class ListDecksV2 : MonoBehaviour
         if (targetQty > 0)
         {
             var cards = deckx.Items.Select(e =>
-                new xd<DbCard, int>(
+                new CardCount<DbCard, int>(
                     _deckCardsRepository.GetCardById(e.Name),
                     e.Count
                 )
