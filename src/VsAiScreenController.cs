@@ -328,8 +328,8 @@ public class VsAiScreenController : MonoBehaviour
             // the player, the next half to the AI. For example, randomMode 20 draws 40.
             var deckCards = repo.GetRandomCards(randomMode * 2);
 
-            var ccc = CommonUtils.ShuffleList(deckCards) as List<string>;
-            StartAi(screen, ccc.Take(randomMode).ToArray(), ccc.Skip(randomMode).Take(randomMode).ToArray(), _fader);
+            var shuffledCards = CommonUtils.ShuffleList(deckCards) as List<string>;
+            StartAi(screen, shuffledCards.Take(randomMode).ToArray(), shuffledCards.Skip(randomMode).Take(randomMode).ToArray(), _fader);
         });
     }
 
