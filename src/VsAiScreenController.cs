@@ -294,9 +294,9 @@ public class VsAiScreenController : MonoBehaviour
 
         ResumeGameIfNeeded(() =>
         {
-            // Only item names are passed, so each starter entry yields a single copy whatever its
-            // count.
-            StartAi(screen, deckPlayer.Items.Select(c => c.Name).ToArray(), deckAi.Items.Select(c => c.Name).ToArray(),
+            // Each starter entry yields one name per copy, matching its count.
+            StartAi(screen, deckPlayer.Items.SelectMany(c => Enumerable.Repeat(c.Name, c.Count)).ToArray(),
+                deckAi.Items.SelectMany(c => Enumerable.Repeat(c.Name, c.Count)).ToArray(),
                 _fader);
         });
     }
@@ -328,8 +328,8 @@ public class VsAiScreenController : MonoBehaviour
             // the player, the next half to the AI. For example, randomMode 20 draws 40.
             var deckCards = repo.GetRandomCards(randomMode * 2);
 
-            var ccc = CommonUtils.ShuffleList(deckCards) as List<string>;
-            StartAi(screen, ccc.Take(randomMode).ToArray(), ccc.Skip(randomMode).Take(randomMode).ToArray(), _fader);
+            var shuffledCards = CommonUtils.ShuffleList(deckCards) as List<string>;
+            StartAi(screen, shuffledCards.Take(randomMode).ToArray(), shuffledCards.Skip(randomMode).Take(randomMode).ToArray(), _fader);
         });
     }
 
