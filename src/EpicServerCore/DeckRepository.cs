@@ -116,23 +116,19 @@ namespace EpicServerCore
                 return state;
             }
 
-            var probeState = new GameState(new QualeniaRandom(), new GameConfig(xmlLoader));
             while (cardsInDeck.Count < 30)
             {
-                var cardId = NextCard();
-                GameCard probeCard;
-                probeState = cardRepository.LoadCard(cardId, playerId, CardLocation.Deck, probeState,
-                    out probeCard);
+                GameCard gameCard;
+                var loaded = cardRepository.LoadCard(NextCard(), playerId, CardLocation.Deck, state,
+                    out gameCard);
 
-                if (probeCard.Is(probeState, "Token"))
+                // A token is skipped by keeping the state from before its load.
+                if (gameCard.Is(loaded, "Token"))
                 {
                     continue;
                 }
 
-                GameCard gameCard;
-                state = cardRepository.LoadCard(cardId, playerId, CardLocation.Deck, state,
-                    out gameCard);
-
+                state = loaded;
                 cardsInDeck.Add(gameCard);
             }
 
