@@ -50,10 +50,8 @@ public class AIDebugCardActionsPanel : PanelBase {
         _powersIds.Clear();
         
         
-        // The card face is set only when the action has a card.
-        if (_actionCard.Card != null) cardSprite.texture = ArtResources.Instance.GetCardFace(_actionCard.Card.StringId);
-        
         if (_actionCard.Card != null) {
+            cardSprite.texture = ArtResources.Instance.GetCardFace(_actionCard.Card.StringId);
             var card = _actionCard.Card;
             var tags = new List<string>();
         

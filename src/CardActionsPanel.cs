@@ -68,10 +68,8 @@ public class CardActionsPanel : PanelBase {
             }
         }
 
-        // The card face is set only when the action has a card.
-        if (_actionCard.Card != null) cardSprite.texture = ArtResources.Instance.GetCardFace(_actionCard.Card.StringId);
-
         if (_actionCard.Card != null) {
+            cardSprite.texture = ArtResources.Instance.GetCardFace(_actionCard.Card.StringId);
             var card = _actionCard.Card;
             var tags = new List<string>();
             
