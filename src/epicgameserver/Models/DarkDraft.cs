@@ -167,8 +167,7 @@ namespace epicgameserver.Models
         static public void CheckMove(DarkDraftMoveData send, DarkDraftMoveData rcv)
         {
             // check so send is a subset of rcv
-            if (!send.Cards.All(c => rcv.Cards.Contains(c))
-                || send.Cards.Any(c => send.Cards.Count(x => x == c) > rcv.Cards.Count(x => x == c)))
+            if (send.Cards.Any(c => send.Cards.Count(x => x == c) > rcv.Cards.Count(x => x == c)))
                 throw new DarkDraftMoveException("Sent cards not in receive");
 
             // check set count Sel actual
