@@ -24,7 +24,7 @@ public class DeckOptionsLegacy {
 	public DeckOptionsLegacy() { }
 
 	public DeckOptionsLegacy(Deck deck) {
-		Deck.ToJson(deck);
+		deckStack = deck.Items.SelectMany(i => Enumerable.Repeat(i.Name, i.Count)).ToList();
 	}
 
 	/// <summary>

@@ -67,10 +67,10 @@ public class EventCardPanel : PanelBase
 			}
 			else
 			{
-                // With no action card, an id of -1 sends PlayCardMove, which reads _actionCard.Id
-                // while _actionCard is null.
+                // With no action card, an id of -1 plays the choice's source card with the chosen
+                // index as its input.
                 if (choiceEffectContext.Id == -1)
-				    Battleboard.Instance.ExecuteMove(new PlayCardMove(_actionCard.Id));
+				    Battleboard.Instance.ExecuteMove(new PlayCardMove(choiceEffectContext.SourceId, new List<EffectInput> { new ChoiceEffectInput(index) }));
 			    else
                     Battleboard.Instance.ExecuteMove(new ResolveChoiceEffectMove(choiceEffectContext.Id, index));
 			}

@@ -216,14 +216,15 @@ public class ListDecksV2 : MonoBehaviour
     private void PreviewDeck(DeckBuilderData deck, Action<DeckBuilderData> deckAction, bool editable)
     {
         // When a callback was supplied, picking a deck returns it to the caller instead of opening
-        // the editor.
+        // the editor; without one, only an editable deck opens the editor.
         if (deckAction != null)
         {
             PopScreenWith(deckAction)(deck);
             return;
         }
 
-        EditDeckClick(deck);
+        if (editable)
+            EditDeckClick(deck);
     }
 
     private void GetDecks(Action<DeckBuilderData> deckAction)

@@ -23,10 +23,8 @@ public class OnlineTabButtonManager : MonoBehaviour {
     buttonImage.sprite = OffSprite;
     text.color = activeButtonTextColor;
   }
-  /// <summary>
-  /// Does not set interactable to false, so a button enabled earlier can still be clicked.
-  /// </summary>
   public void SetDisabled() {
+    button.interactable = false;
     text.color = Color.gray;
     buttonImage.sprite = OffSprite;
   }

@@ -76,7 +76,7 @@ namespace EpicCampaignCore {
         }
 
         public static Campaign LoadCampaign(string v) {
-            IFormatter formatter = new BinaryFormatter { SurrogateSelector = new CampaignSaveSurrogate() };
+            IFormatter formatter = new BinaryFormatter { SurrogateSelector = new CampaignSaveSurrogate(), Binder = new EpicServerCore.SavedTypesBinder() };
 
             var stream = new MemoryStream(System.Convert.FromBase64String(v));
             Campaign state = null;

@@ -39,7 +39,7 @@ namespace EpicServerCore
         public string TargetEffectType;
 
         [JsonIgnore]
-        public List<CardEval> Evals;
+        public List<CardEval> Evals = new List<CardEval>();
 
         public List<DamageSource> DamageSources = new List<DamageSource>();
         public List<DamageTarget> DamageTargets = new List<DamageTarget>();

@@ -704,7 +704,7 @@ namespace EpicServerCore {
 						foreach (XmlElement me in evalEl.ChildNodes.OfType<XmlElement>()) {
 							evl.Modifiers.Add( GetMod(me) );
 						}
-						(effect as TargetedEffect).Evals.Add(evl);
+						ade.Evals.Add(evl);
 					}
 				}
 				ade.SetAttributesFromXml(el);

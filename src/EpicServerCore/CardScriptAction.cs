@@ -559,8 +559,7 @@ namespace EpicServerCore
         }
 
         /// <summary>
-        /// Matches by StringId, so every copy of a card sharing its id is returned, and a card
-        /// appears once for each time its id occurs in gameCards.
+        /// Matches by card Id, so each selected card gives its own action card once.
         /// </summary>
         protected List<ActionCard> GetActionCardsByGameCards(List<GameCard> gameCards, GameContext gameContext)
         {
@@ -575,7 +574,7 @@ namespace EpicServerCore
             {
                 foreach (ActionCard target in gameContext.GetActionCards() as List<ActionCard>)
                 {
-                    if (target.Card.StringId == gameCard.StringId)
+                    if (target.Card.Id == gameCard.Id)
                     {
                         cardTargets.Add(target);
                     }

@@ -122,7 +122,7 @@ namespace EpicServerCore
     	/// Rejects any "$type" that is not a plain, non-generic type name from this assembly; a "["
     	/// excludes generic or array type names.
     	/// </summary>
-    	private static void CheckTypeNames(JToken token)
+    	protected static void CheckTypeNames(JToken token)
     	{
       		string assemblyName = typeof(GameMove).Assembly.GetName().Name;
       		JContainer container = token as JContainer;

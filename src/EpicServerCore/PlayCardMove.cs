@@ -64,7 +64,11 @@ namespace EpicServerCore
     		// built move.
     		if (hash.ContainsKey("inputs"))
     		{
-		  		Inputs = new List<EffectInput>((hash["inputs"] as Newtonsoft.Json.Linq.JToken).ToObject<EffectInput[]>());
+		  		var inputs = hash["inputs"] as Newtonsoft.Json.Linq.JToken;
+		  		// The game's settings rebuild each input's concrete type, once its type names pass
+		  		// the same check as Deserialize.
+		  		CheckTypeNames(inputs);
+		  		Inputs = new List<EffectInput>(inputs.ToObject<EffectInput[]>(JsonSerializer.Create(settings)));
     		}
   		}
 	}

@@ -17,15 +17,15 @@ namespace EpicServerCore {
         }
 
         /// <summary>
-        /// Cards go to the deck with reason Banish, and tokens are counted per player. Example: 3
-        /// cards in play gives 3 wolf tokens. Every in-play card counts, not only champions.
+        /// Champions go to the deck with reason Banish, and tokens are counted per player. Example:
+        /// 3 champions in play gives 3 wolf tokens.
         /// </summary>
         public override GameContext Execute(GameContext gameContext, EffectContext ctx) {
             gameContext.Logger.Log("Executing Wave Of Transformation effect {0}", GetType().Name);
             var players = new[] {TargetSelectorPlayerEnum.Current, TargetSelectorPlayerEnum.Next};
             foreach (var playerSelector in players) {
                 var player = GameState_TargetSelectorPlayer.GetPlayer(gameContext.State, playerSelector);
-                var cards = gameContext.State.GetCards(CardLocation.InPlay, player.PlayerId).ToList();
+                var cards = gameContext.State.GetCards(CardLocation.InPlay, player.PlayerId).Where(c => c is Champion).ToList();
                 // Each player's cards are read just before their own move, so one player's cards
                 // never count for the other.
                 gameContext = gameContext.MoveCards(cards, CardLocation.Deck, MoveCardReason.Banish, true);

@@ -121,6 +121,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AScriptedAiAttacksOnceWithEachCardItsSelectorPicks()
+        {
+            var ctx = NewGame();
+            Place(ref ctx, CardLocation.InPlay, "bramblecoat_wolf", 0);
+            Place(ref ctx, CardLocation.InPlay, "bramblecoat_wolf", 0);
+            ctx = NextTurnOf(ctx, 0);
+
+            // An encounter's AI action, as CardScriptAction.Init reads it: attack with one of two copies.
+            var attack = (DeclareAttackersMove)new DeclareAttackers
+            {
+                MaxAttackers = 2,
+                TargetSelector = CardRepository.ParseCardsTargetSelector("Current.InPlay.CanAttack.Take(1)")
+            }.Execute(ctx);
+            Assert.Single(attack.Attackers);
+        }
+
+        [Fact]
         public void BreakthroughCarriesOffenseBeyondTheBlockersDefenseToThePlayer()
         {
             var ctx = Attack(BoardReady(out var ceratops, "thunderhoof_ceratops", out var squire, "dawnfield_squire"), ceratops, squire);
@@ -316,6 +333,12 @@ namespace Game.Tests
 
             Assert.Equal(expected, Snapshot(resumed.State));
             Assert.Equal(count, SaveGameRepository.LoadGame(key).GameMoves.Moves.Count);
+
+            // A card move read back from its saved fields keeps each input's own kind.
+            var fields = Newtonsoft.Json.Linq.JObject.Parse(GameMove.Serialize(new PlayCardMove(7, new List<EffectInput> { new ChoiceEffectInput(1) })));
+            var reloaded = new PlayCardMove();
+            reloaded.LoadFromHash(fields.Properties().ToDictionary(p => (object)p.Name, p => (object)p.Value));
+            Assert.IsType<ChoiceEffectInput>(reloaded.Inputs.Single());
         }
 
         [Fact]
