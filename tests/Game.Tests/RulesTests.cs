@@ -128,7 +128,7 @@ namespace Game.Tests
             Place(ref ctx, CardLocation.InPlay, "bramblecoat_wolf", 0);
             ctx = NextTurnOf(ctx, 0);
 
-            // An encounter's AI action, as CardScriptAction.Init reads it: attack with one of two copies.
+            // An encounter's AI attack action whose selector picks one of two copies.
             var attack = (DeclareAttackersMove)new DeclareAttackers
             {
                 MaxAttackers = 2,
